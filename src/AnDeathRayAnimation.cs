@@ -1,0 +1,74 @@
+using Rentetor.ValleLia.TacticMap.Attack;
+using Rentetor.Tools;
+using System.Collections;
+using UnityEngine;
+using EDirection = Rentetor.ValleLia.Pathfinding.EDirection;
+
+namespace Rentetor.ValleLia.TacticMap
+{
+    [CreateAssetMenu(fileName = "AnDeathRayAnimation", menuName = "ValleLia/AreaShaderAnimations/AnDeathRayAnimation")]
+    internal class AnDeathRayAnimation : AreaShaderAnimation
+    {
+        [SerializeField, Min(0)] private float _lerpTo;
+        [SerializeField, Min(0.01f)] private float _lerpSpeed;
+        [SerializeField] private bool _loop;
+
+        /// <summary>
+        /// Plays a laser that starts at the hit's pivot and travels in the hit's direction. The
+        /// progression runs from 0 toward _lerpTo, one step per tick.
+        /// </summary>
+        public override IEnumerator PlayAnim(DelayedHit delayedHit, Material material)
+        {
+            float lerp = 0;
+            // A zero speed stored in the asset is raised to 0.01 so the progression always
+            // advances.
+            _lerpSpeed = Mathf.Max(0.01f, _lerpSpeed);
+
+            // LOOP stays off during the progression. It is enabled at the end only when _loop is
+            // set.
+            Loop(material, false);
+
+            material.SetVector("_laserStart", delayedHit.pivot.ElevatedPosition);
+            material.SetInt("_laserDirection", GetDirection(delayedHit.direction));
+
+            while (lerp < _lerpTo)
+            {
+                lerp += Time.deltaTime * _lerpSpeed;
+                // The value sent to "_laserProgression" stays within 0..1. For example, a speed of
+                // 4 at 60 fps adds about 0.067 per frame.
+                lerp = Mathf.Clamp01(lerp);
+
+                material.SetFloat("_laserProgression", lerp);
+
+                yield return Tick.FrameDuration;
+            }
+
+            Loop(material, true);
+        }
+
+        /// <summary>
+        /// Maps the grid direction to the integer index the shader reads. Any direction not listed
+        /// falls back to 0.
+        /// </summary>
+        private int GetDirection(EDirection direction)
+        {
+            return direction switch
+            {
+                EDirection.N => 2,
+                EDirection.E => 0,
+                EDirection.S => 1,
+                EDirection.W => 2,
+
+                _ => 0,
+            };
+        }
+
+        private void Loop(Material material, bool toggle)
+        {
+            if (!_loop) return;
+
+            if (toggle) material.EnableKeyword("LOOP");
+            else material.DisableKeyword("LOOP");
+        }
+    }
+}

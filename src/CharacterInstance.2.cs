@@ -1,0 +1,49 @@
+using Rentetor.Tools.References;
+using Rentetor.Tools;
+using Rendering.PixelPerfect;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using Values;
+using DTTools;
+using Characteristics;
+using Pathfinding;
+using UnityEngine.Tilemaps;
+using Rentetor.ValleLia.PlayerController;
+using RentetorTools.Audio;
+using Rentetor.ValleLia.Weapons.CI;
+using Rentetor.ValleLia.Weapons;
+using ExtensionMethods;
+using Rentetor.ValleLia.World;
+using Rentetor.ValleLia.Entities;
+
+namespace Rentetor.ValleLia.TacticMap
+{
+    /// <summary>
+    /// Project asset holding a list of character instances; all list behaviour comes from
+    /// ListValue.
+    /// </summary>
+    [CreateAssetMenu(fileName = "CharacterInstanceList", menuName = "ValleLia/TacticMap/Characters/CharacterInstanceList")]
+    public class CharacterInstanceList : ListValue<CharacterInstance>
+    {
+    }
+
+    [CreateAssetMenu(fileName = "CharacterInstanceReference", menuName = "ValleLia/TacticMap/Characters/CharacterInstanceReference")]
+    public class CharacterInstanceReference : Reference<CharacterInstance>
+    {
+        //---------------Other methods-------------------------
+        public override void SetObject(CharacterInstance obj)
+        {
+            // Only defers to the base, so setting the object behaves exactly as in Reference.
+            base.SetObject(obj);
+        }
+
+        /// <summary>
+        /// Lets callers notify listeners after changing the referenced character in place, when
+        /// SetObject is not called again.
+        /// </summary>
+        public void CallUpdateCallback()
+        {
+            this.InvokeOnChanged();
+        }
+    }
+}

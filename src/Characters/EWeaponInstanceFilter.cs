@@ -1,0 +1,15 @@
+namespace Rentetor.ValleLia.TacticMap.Characters
+{
+    /// <summary>
+    /// Filters which weapon instances are returned.
+    /// </summary>
+    public enum EWeaponInstanceFilter
+    {
+        All,
+        Equipped,
+        Removed,
+        AllSelf,
+        EquippedSelf,
+        RemovedSelf
+    }
+}

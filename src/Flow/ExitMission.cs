@@ -1,0 +1,12 @@
+using Rentetor.Tools.FSM;
+
+namespace Rentetor.ValleLia.TacticMap.Flow
+{
+    class ExitMission : StateActivator
+    {
+        protected override bool TryAutomaticActivation()
+        {
+            return true;
+        }
+    }
+}

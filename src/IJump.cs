@@ -1,0 +1,10 @@
+namespace Rentetor.ValleLia.TacticMap
+{
+    /// <summary>
+    /// Supplies the context for jump animations.
+    /// </summary>
+    public interface IJump
+    {
+        JumpAnimationContext GetJumpAnimationContext();
+    }
+}

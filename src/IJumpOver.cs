@@ -1,0 +1,10 @@
+namespace Rentetor.ValleLia.TacticMap
+{
+    /// <summary>
+    /// Called when a unit jumps over this.
+    /// </summary>
+    public interface IJumpOver : IJump
+    {
+        void OnJumpOver();
+    }
+}

@@ -1,0 +1,12 @@
+using Rentetor.ValleLia.Pathfinding;
+using Rentetor.Tools.GUI;
+using Rentetor.Tools.PaintTools;
+using UnityEngine;
+
+namespace Rentetor.ValleLia.TacticMap
+{
+    internal class NodeRangeUI : SelectableUI<NodeRange, NodeRangeReference, NodeRangeUIView>
+    {
+        
+    }
+}

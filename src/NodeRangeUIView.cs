@@ -1,0 +1,11 @@
+using Rentetor.ValleLia.Pathfinding;
+using Rentetor.Tools.GUI;
+using Rentetor.Tools.PaintTools;
+using UnityEngine;
+
+namespace Rentetor.ValleLia.TacticMap
+{
+    public abstract class NodeRangeUIView : SelectableUiElement<NodeRange>
+    {
+    }
+}

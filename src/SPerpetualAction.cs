@@ -1,0 +1,10 @@
+namespace Rentetor.ValleLia.TacticMap
+{
+    /// <summary>
+    /// Holds the unit that triggered a perpetual action.
+    /// </summary>
+    public struct SPerpetualAction
+    {
+        public CharacterInstance triggered;
+    }
+}
