@@ -1,0 +1,93 @@
+// Stand-in for UnityEngine.Bounds and BoundsInt: axis-aligned boxes in world space and in cells.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
+
+        public bool Contains(Vector3 point) =>
+            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
+
+        public void Encapsulate(Vector3 point)
+        {
+            var newMin = Vector3.Min(min, point);
+            var newMax = Vector3.Max(max, point);
+            center = (newMin + newMax) * 0.5f;
+            extents = (newMax - newMin) * 0.5f;
+        }
+    }
+
+    [Serializable]
+    public struct BoundsInt : IEquatable<BoundsInt>
+    {
+        public Vector3Int position;
+        public Vector3Int size;
+
+        public BoundsInt(Vector3Int position, Vector3Int size)
+        {
+            this.position = position;
+            this.size = size;
+        }
+
+        public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ)
+            : this(new Vector3Int(xMin, yMin, zMin), new Vector3Int(sizeX, sizeY, sizeZ))
+        {
+        }
+
+        public int x { get => position.x; set => position.x = value; }
+        public int y { get => position.y; set => position.y = value; }
+        public int z { get => position.z; set => position.z = value; }
+        public int xMin => position.x;
+        public int yMin => position.y;
+        public int zMin => position.z;
+        public int xMax => position.x + size.x;
+        public int yMax => position.y + size.y;
+        public int zMax => position.z + size.z;
+        public Vector3Int min { get => position; set { var oldMax = max; position = value; size = oldMax - value; } }
+        public Vector3Int max { get => position + size; set => size = value - position; }
+        public Vector3 center => new Vector3(position.x + size.x / 2f, position.y + size.y / 2f, position.z + size.z / 2f);
+
+        public IEnumerable<Vector3Int> allPositionsWithin
+        {
+            get
+            {
+                for (var z = zMin; z < zMax; z++)
+                {
+                    for (var y = yMin; y < yMax; y++)
+                    {
+                        for (var x = xMin; x < xMax; x++)
+                        {
+                            yield return new Vector3Int(x, y, z);
+                        }
+                    }
+                }
+            }
+        }
+
+        public bool Contains(Vector3Int p) =>
+            p.x >= xMin && p.y >= yMin && p.z >= zMin && p.x < xMax && p.y < yMax && p.z < zMax;
+
+        public static bool operator ==(BoundsInt a, BoundsInt b) => a.Equals(b);
+        public static bool operator !=(BoundsInt a, BoundsInt b) => !a.Equals(b);
+
+        public bool Equals(BoundsInt other) => position == other.position && size == other.size;
+        public override bool Equals(object other) => other is BoundsInt b && Equals(b);
+        public override int GetHashCode() => HashCode.Combine(position, size);
+        public override string ToString() => $"Position: {position}, Size: {size}";
+    }
+}
