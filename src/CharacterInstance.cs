@@ -47,7 +47,7 @@ namespace Rentetor.ValleLia.TacticMap
         [SerializeField] private CharacterMovementConfiguration _enemyMoveConfig;
 
         private CharacterModifiers     _modifiers;
-        private Abilities              _abilities;
+        private Abilities.Abilities    _abilities;
         private List<Ability>          _cancelledAbilities;
         private List<Ability>          _addedAbilities;
         private Action                 _onUpdatedCallback;
@@ -121,7 +121,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// previews, never meet a null collection.
         /// </summary>
         private CharacterModifiers MyModifiers => _modifiers   ??= new CharacterModifiers();
-        private Abilities    MyAbilities  => _abilities   ??= new Abilities();
+        private Abilities.Abilities MyAbilities => _abilities ??= new Abilities.Abilities();
         private List<Ability> CancelledAbilities => _cancelledAbilities ??= new List<Ability>(10);
         private List<Ability> AddedAbilities     => _addedAbilities ??= new List<Ability>(10);
 
@@ -139,7 +139,7 @@ namespace Rentetor.ValleLia.TacticMap
         protected CharacterInstanceView GetView(bool self) => self
             ? _view
             : View;
-        protected Abilities Abilities => Vehicle != null
+        protected Abilities.Abilities Abilities => Vehicle != null
             ? Vehicle.Abilities
             : MyAbilities;
         protected Modifiers Modifiers => Vehicle != null
@@ -916,7 +916,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         public void ConsumeInteract() { }
 
-        public void AddModifiers(Modifiers modifiers, bool toggle)
+        public void AddModifiers(Modifiers modifiers, bool toggle = true)
         {
             // The scope reacts to health changes caused by the modifier change. Movement points
             // are recomputed inside it so the new totals apply this turn.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
+using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.SaveData;
 using Rentetor.Tools;

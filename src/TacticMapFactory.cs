@@ -12,6 +12,7 @@ using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.ValleLia.Values;
+using Values;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;

@@ -151,7 +151,7 @@ namespace Rentetor.ValleLia.TacticMap
                 Modifiers.Remove(modifiers);
         }
         
-        public void AddModifiers(RuntimeModifier modifiers, bool toggle)
+        public void AddModifiers(RuntimeModifier modifiers, bool toggle = true)
         {
             if (toggle)
                 Modifiers.Add(modifiers);

@@ -124,7 +124,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             // Outside the player's turn one extra charge is added to end-of-turn modifiers,
             // presumably so the end of the current enemy turn does not use one up; for example a
             // ChargeCount of 2 becomes 3.
-            var chargeCount = modifiers.ChargeType == Modifier.ELimitedType.EndOfTurn && !_flow.IsPlayerTurn ?
+            var chargeCount = modifiers.ChargeType == EChargeType.Turn && !_flow.IsPlayerTurn ?
                 modifiers.ChargeCount + 1 :
                 modifiers.ChargeCount;
             target.AddModifiers(modifiers.Mods, modifiers.ChargeType, chargeCount);

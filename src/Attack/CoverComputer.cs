@@ -11,7 +11,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 		private System.Collections.Generic.List<Ability> _counterAbilities;
 
 		[SerializeField]
-		private Characteristics.Status _shred;
+		private Status _shred;
 
 		/// <summary>
 		/// Returns false with a reduction of 0 when the character is missing, there is no graph, or

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.Characteristics.ModifierImplementation;
+using static Rentetor.ValleLia.Characteristics.ModifierImplementation;
 using Rentetor.ValleLia.Fx;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Damage;

@@ -11,7 +11,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
     [CreateAssetMenu(fileName = "ScareMinersAttackPostProcessor", menuName = "ValleLia/TacticMap/AttackPostProcess/ScareMinersAttackPostProcessor")]
     internal class ScareMinersAttackPostProcessor : AttackPostProcessor
     {
-        [SerializeField] private Status _mummy;
+        [SerializeField] private Abilities.Ability _mummy;
 
         [SerializeField] string _toAfraidAnim = "normalToAfraid"; 
         [SerializeField] string _lookAroundAfraidAnim = "lookaroundAfraid";

@@ -1,4 +1,5 @@
 using Rentetor.ValleLia.Values;
+using Values;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Attack

@@ -19,7 +19,7 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
 
     using UI;
     using UnityEngine;
-    using Status = Characteristics.Status;
+    using Status = Rentetor.ValleLia.TacticMap.Status;
 
     using Sirenix.OdinInspector;
     using Sirenix.Utilities;

@@ -12,6 +12,7 @@ using Rentetor.ValleLia.Weapons;
 using Rentetor.Timeline;
 using Rentetor.Tools;
 using Rentetor.Values;
+using Values;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Characters

@@ -5,7 +5,7 @@ using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.Characteristics.ModifierImplementation;
+using static Rentetor.ValleLia.Characteristics.ModifierImplementation;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Narration;

@@ -6,7 +6,7 @@ using Rentetor.ValleLia.Characteristics;
 using Rentetor.Tools;
 using Rentetor.Tools.FSM;
 using UnityEngine;
-using Status = Rentetor.ValleLia.Abilities.Status;
+using Status = Rentetor.ValleLia.TacticMap.Status;
 
 namespace Rentetor.ValleLia.TacticMap.Flow {
     [CreateAssetMenu(fileName = "ApplyChiropracticsModifiersFlowPostProcessor",

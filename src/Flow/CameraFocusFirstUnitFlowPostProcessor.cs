@@ -2,6 +2,7 @@ using System.Collections;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools.FSM;
 using Rentetor.Values;
+using Values;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow {

@@ -7,6 +7,7 @@ using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.Tools.FSM;
 using Rentetor.Values;
+using Values;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -19,12 +19,12 @@ namespace Rentetor.ValleLia.TacticMap.Path
         private string _feedback = "+[BONUS] MOVE";
         [SerializeField]
         private SpecialActionProxy _spinningKick;
-        [Header("Eri's " + nameof(TacticMap.Abilities.Liveliness))]
+        [Header("Eri's Liveliness")]
         [SerializeField]
         private Ability _liveliness;
         [SerializeField]
         private int _livelinessBonusModifiers = 2;
-        [Header("Fio's " + nameof(Dynamo))]
+        [Header("Fio's Dynamo")]
         [SerializeField]
         private Ability _dynamo;
         [SerializeField]

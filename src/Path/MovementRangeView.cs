@@ -12,6 +12,7 @@ using Rentetor.Tools;
 using Rentetor.Tools.Components;
 using Rentetor.Tools.References;
 using Rentetor.Tools.Values;
+using Values;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,6 +7,7 @@ using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.ValleLia.Values;
+using Values;
 using Rentetor.ValleLia.ValuesModifiers;
 using Rentetor.ValleLia.Variables;
 using Rentetor.Tools;

@@ -14,6 +14,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Path

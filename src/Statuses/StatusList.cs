@@ -1,4 +1,5 @@
 using Rentetor.Tools.Values;
+using Values;
 using UnityEngine;
 namespace Rentetor.ValleLia.TacticMap.Statuses
 {

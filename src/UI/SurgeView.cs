@@ -1,4 +1,5 @@
 using Components.Values;
+using Values;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Adrenaline;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Rentetor.Tools;
+using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Abilities.Descriptions;
 using Rentetor.ValleLia.Weapons.Descriptions;
 using Rentetor.ValleLia.Weapons;

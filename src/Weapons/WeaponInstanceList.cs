@@ -1,5 +1,6 @@
 using UnityEngine;
 using Rentetor.Tools.Values;
+using Values;
 using Rentetor.Tools;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools { public abstract class ContextualizableDescriptor<T> : RentetorScriptableObject where T : IContextualizable { } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools { public class Description { } }

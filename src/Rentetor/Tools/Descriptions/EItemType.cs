@@ -1,0 +1,1 @@
+namespace Rentetor.Tools { public enum EItemType { Title, Description, Text, Separator, WeaponPreview } }

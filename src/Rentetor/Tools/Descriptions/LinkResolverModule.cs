@@ -1,0 +1,1 @@
+namespace Rentetor.Tools { public abstract class LinkResolverModule : RentetorScriptableObject { } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI.Popups { public abstract class DescriptionModule : UnityEngine.MonoBehaviour { } }

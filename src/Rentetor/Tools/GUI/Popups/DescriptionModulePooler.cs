@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI.Popups { public abstract class DescriptionModulePooler<TM,TP> : RentetorScriptableObject { } }

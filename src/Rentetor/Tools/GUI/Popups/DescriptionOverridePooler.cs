@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI.Popups { public abstract class DescriptionOverridePooler<T,TI,TP> : RentetorScriptableObject { } public class DescriptionOverridePooler<T,TI> : RentetorScriptableObject { } }

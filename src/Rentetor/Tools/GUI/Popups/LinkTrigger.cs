@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI.Popups { public class LinkTrigger : UnityEngine.MonoBehaviour { } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI { public class SpriteFont : RentetorScriptableObject { } }

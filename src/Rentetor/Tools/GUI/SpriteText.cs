@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.GUI { public class SpriteText : UnityEngine.MonoBehaviour { } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.Localization { public static class LocalizationExtensions { } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.Localization { public class LocalizeStringValueTarget : Rentetor.Tools.ValueTarget.ValueTarget<LocalizedStringHandler> { protected override void UpdateTarget(LocalizedStringHandler v){} } }

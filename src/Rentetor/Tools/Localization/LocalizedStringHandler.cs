@@ -1,0 +1,1 @@
+namespace Rentetor.Tools.Localization { [System.Serializable] public class LocalizedStringHandler { public LocalizedStringHandler(UnityEngine.Localization.Tables.TableReference t, UnityEngine.Localization.Tables.TableEntryReference e){} } }

@@ -1,0 +1,1 @@
+namespace Rentetor.Tools { [System.Serializable] public struct SFormat { public SFormat(bool a, string b){} } }

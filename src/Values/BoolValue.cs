@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Values
+{
+    [CreateAssetMenu(fileName = "BoolValue", menuName = "Values/BoolValue")]
+    public class BoolValue : Value<bool>
+    {
+    }
+}

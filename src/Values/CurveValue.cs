@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Values
+{
+    [CreateAssetMenu(fileName = "CurveValue", menuName = "Values/CurveValue")]
+    public class CurveValue : Value<AnimationCurve>
+    {
+    }
+}

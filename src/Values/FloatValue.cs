@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Values
+{
+    [CreateAssetMenu(fileName = "FloatValue", menuName = "Values/FloatValue")]
+    public class FloatValue : Value<float>
+    {
+    }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Values
+{
+    /// <summary>
+    /// Asset holding a shared list. The asset keeps its own list: Set copies the given items into it, and every
+    /// change made through the asset notifies the listeners.
+    /// </summary>
+    public class ListValue<T> : Value<List<T>>
+    {
+        public ListValue()
+        {
+            _value = new List<T>();
+        }
+
+        /// <summary>Replaces the items by the given ones (none for null); the list may be the asset's own.</summary>
+        public override void Set(List<T> value)
+        {
+            if (!ReferenceEquals(value, _value))
+            {
+                _value.Clear();
+                if (value != null)
+                {
+                    _value.AddRange(value);
+                }
+            }
+            CallOnValueChanged();
+        }
+
+        /// <summary>Replaces the items only when they differ from the given ones (in content or order).</summary>
+        public void ReplaceIfNotIdentical(List<T> value)
+        {
+            if (value == null ? _value.Count > 0 : !_value.SequenceEqual(value))
+            {
+                Set(value);
+            }
+        }
+
+        public void Add(T item)
+        {
+            _value.Add(item);
+            CallOnValueChanged();
+        }
+
+        public void AddRange(IEnumerable<T> items)
+        {
+            _value.AddRange(items);
+            CallOnValueChanged();
+        }
+
+        public bool Remove(T item)
+        {
+            var removed = _value.Remove(item);
+            if (removed)
+            {
+                CallOnValueChanged();
+            }
+            return removed;
+        }
+
+        public void Clear()
+        {
+            _value.Clear();
+            CallOnValueChanged();
+        }
+
+        public bool Contains(T item) => _value.Contains(item);
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for SmartFormat's entry point (UnityEngine.Localization.SmartFormat): the shared formatter, the one the
+// string database formats its strings with.
+using UnityEngine.Localization.Settings;
+
+namespace UnityEngine.Localization.SmartFormat
+{
+    public static class Smart
+    {
+        public static SmartFormatter Default => LocalizationSettings.StringDatabase.SmartFormatter;
+
+        public static string Format(string format, params object[] args) => Default.Format(format, args);
+    }
+}

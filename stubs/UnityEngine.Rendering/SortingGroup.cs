@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine.Rendering.SortingGroup: sorts the renderers under it together, at its own sorting layer and
+// order; it holds them and draws nothing.
+namespace UnityEngine.Rendering
+{
+    public sealed class SortingGroup : Behaviour
+    {
+        [SerializeField] private int m_SortingLayerID;
+        [SerializeField] private int m_SortingOrder;
+
+        public int sortingLayerID
+        {
+            get => m_SortingLayerID;
+            set => m_SortingLayerID = value;
+        }
+
+        public string sortingLayerName
+        {
+            get => SortingLayer.IDToName(m_SortingLayerID);
+            set => m_SortingLayerID = SortingLayer.NameToID(value);
+        }
+
+        public int sortingOrder
+        {
+            get => m_SortingOrder;
+            set => m_SortingOrder = value;
+        }
+    }
+}
