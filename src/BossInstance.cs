@@ -14,6 +14,7 @@ using Rentetor.Tools.GUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap

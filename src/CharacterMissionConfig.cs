@@ -72,7 +72,7 @@ namespace Rentetor.ValleLia.TacticMap
     [Serializable]
     public class WeaponMissionConfig
     {
-        public Weapons.WeaponSheet sheet;
+        public ValleLia.Weapons.WeaponSheet sheet;
         public List<WeaponMods.WeaponModSheet> mods;
 
         [NonSerialized] public string slot;

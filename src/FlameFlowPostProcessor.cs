@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Rentetor.Extensions;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Characteristics;

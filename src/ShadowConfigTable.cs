@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Missions;

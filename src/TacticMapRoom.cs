@@ -688,7 +688,7 @@ namespace Rentetor.ValleLia.TacticMap
             ExitZoneNodes[node] = exitZoneNode;
         }
 
-        internal void FillExitZoneNodes(List<Node> nodes, EDirection direction, bool strict)
+        internal void FillExitZoneNodes(List<Node> nodes, EDirection direction, bool strict = false)
         {
             // EDirection.None selects every exit square. Otherwise, squares with no direction are
             // also included unless strict is set.
@@ -735,7 +735,7 @@ namespace Rentetor.ValleLia.TacticMap
             return false;
         }
 
-        internal void ClearExitZones(EDirection direction, bool strict)
+        internal void ClearExitZones(EDirection direction, bool strict = false)
         {
             if (direction == EDirection.None)
             {

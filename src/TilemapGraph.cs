@@ -439,7 +439,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
 
             // Exits are snapped straight into place when tilemaps are not dropped.
-            yield return room.Reveal(direction, false, _targetFeedback, snapExits: !dropTilemaps, instant: instant);
+            yield return room.Reveal(direction, false, _targetFeedback, dontDropTilemaps: !dropTilemaps, instant: instant);
 
             // revealedFrom stays null when from is not in the context, which records the room with
             // a fromIndex of -1.
@@ -600,7 +600,7 @@ namespace Rentetor.ValleLia.TacticMap
                     var room = RoomsContext.GetRoom(entry);
                         
                     if (room.IsNotNull())
-                        CoroutineHelper.StartAndAddRoutine(room.Reveal(entry.direction, true, _targetFeedback, snapExits: !dropTilemaps), reveals);
+                        CoroutineHelper.StartAndAddRoutine(room.Reveal(entry.direction, true, _targetFeedback, dontDropTilemaps: !dropTilemaps), reveals);
                 }
 
                 // Waits one frame after starting the reveals before showing the living agents and

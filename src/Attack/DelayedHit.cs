@@ -5,6 +5,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
     using Rentetor.ValleLia.Weapons;
     using Rentetor.Tools;
     using Rentetor.Tools.GUI;
+    using Rentetor.Helpers.Coroutines;
     using Sirenix.OdinInspector;
     using Sirenix.Utilities;
     using System;

@@ -48,7 +48,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         [SerializeField]
         private AssetReferenceT<LevelBuilding.MsTile> _flameTileRef;
         [SerializeField]
-        private Weapons.WeaponSheet _flameWeapon;
+        private ValleLia.Weapons.WeaponSheet _flameWeapon;
         [SerializeField]
         private AssetReferenceGameObject _flamePrefabRef;
 
@@ -57,7 +57,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         [SerializeField]
         private Fx.FxHandle _holyFireAnim;
         [SerializeField]
-        private Weapons.WeaponSheet _holyFireWeapon;
+        private ValleLia.Weapons.WeaponSheet _holyFireWeapon;
         [SerializeField]
         private AssetReferenceGameObject _holyFirePrefabRef;
         [SerializeField]
@@ -71,7 +71,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         [SerializeField]
         private Abilities.Ability _combustionLV2;
         [SerializeField]
-        private Weapons.AoEPatron _combustionAoe;
+        private ValleLia.Weapons.AoEPatron _combustionAoe;
         [SerializeField]
         private Fx.FxHandle _combustionFxUl;
         [SerializeField]

@@ -16,7 +16,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         [SerializeField]
         private Abilities.Ability _flashbang;
         [SerializeField]
-        private Characters.CharacterSheet _afterImage;
+        private ValleLia.Characters.CharacterSheet _afterImage;
         [SerializeField]
         private string _feedback = "Flashbang";
         [SerializeField]

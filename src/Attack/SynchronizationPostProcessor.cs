@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Fx;

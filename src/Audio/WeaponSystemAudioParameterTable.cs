@@ -28,13 +28,13 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
 
         [SerializeField] private AudioParameter _parameter;
 
-        [SerializeField] private SerializedDictionary<Weapons.WeaponSystem, Entry> _entries;
+        [SerializeField] private SerializedDictionary<ValleLia.Weapons.WeaponSystem, Entry> _entries;
         [Header("Default")]
         [SerializeField] private Entry _default;
         /// <summary>
         /// This list is never read, so every system not in the dictionary gets the default.
         /// </summary>
-        [SerializeField] private List<Weapons.WeaponSystem> _sheetsWithoutEntries;
+        [SerializeField] private List<ValleLia.Weapons.WeaponSystem> _sheetsWithoutEntries;
 
 
         #region Accessors
@@ -46,7 +46,7 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
             Fill(weapon.Sheet.System, parameters);
         }
 
-        public void Fill(Weapons.WeaponSystem system, Dictionary<string, float> parameters) {
+        public void Fill(ValleLia.Weapons.WeaponSystem system, Dictionary<string, float> parameters) {
             if (_parameter.IsNull() || _parameter.Name.IsNullOrEmpty() || system.IsNull()) {
                 return;
             }

@@ -8,7 +8,7 @@ using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools.Stats;
 using UnityEngine;
-using Status = Rentetor.ValleLia.Weapons.Status;
+using Status = Rentetor.ValleLia.TacticMap.Status;
 
 namespace Rentetor.ValleLia.TacticMap.Characters
 {

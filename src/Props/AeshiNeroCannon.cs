@@ -13,7 +13,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
         public override bool HasAoe => false;
 
-        public AeshiNeroCannon(TacticMapGraph tacticMap, int healthPoints, System.Collections.Generic.List<UnityEngine.Sprite> hitAnim, System.Collections.Generic.List<UnityEngine.Sprite> deathAnim, int elevation, Damage.ApplyDamage applyDamage, Weapons.WeaponSheet weapon, AttackFactory attackFactory, AttackManager attackManager, AttackPostProcess postProcess, EDirection direction) 
+        public AeshiNeroCannon(TacticMapGraph tacticMap, int healthPoints, System.Collections.Generic.List<UnityEngine.Sprite> hitAnim, System.Collections.Generic.List<UnityEngine.Sprite> deathAnim, int elevation, Damage.ApplyDamage applyDamage, ValleLia.Weapons.WeaponSheet weapon, AttackFactory attackFactory, AttackManager attackManager, AttackPostProcess postProcess, EDirection direction) 
             : base(healthPoints, hitAnim, deathAnim, elevation, applyDamage, weapon, attackFactory, attackManager, postProcess)
         {
             _graph = tacticMap;

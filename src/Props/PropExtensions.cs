@@ -130,7 +130,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
 			foreach (RoomTilemap tmLayer in tmr.AllTilemaps)
 			{
-				if (pt == tmLayer)
+				if (pt == tmLayer.Tilemap)
 				{
 					propTilemap = tmLayer;
 					return true;

@@ -25,7 +25,7 @@ namespace Rentetor.ValleLia.TacticMap.Props {
         
         [SerializeField] private List<Abilities.Ability> _abilitiesPreventingSpawn;
         [SerializeField] private List<string> _systemsPreventingSpawn;
-        [SerializeField] private List<Weapons.WeaponSystem> _weaponSystemsPreventingSpawn;
+        [SerializeField] private List<ValleLia.Weapons.WeaponSystem> _weaponSystemsPreventingSpawn;
         
         [SerializeField] private AudioPlayer _audioPlayer;
         [SerializeField] private AudioEvent _spawnSfx;

@@ -46,6 +46,23 @@ namespace Rentetor
             }
         }
 
+        /// <summary>
+        /// Keeps the listener on the value asset the field currently points at: registered remembers the asset listened
+        /// to, so a field pointed elsewhere since moves the listener; toggle false removes it.
+        /// </summary>
+        public static void ListenValueRef<T, TValue>(this ValueReference<T, TValue> reference, object owner, Action callback,
+            ref TValue registered, bool toggle) where TValue : Value<T>
+        {
+            var current = toggle && reference != null ? reference.Variable : null;
+            if (registered == current)
+            {
+                return;
+            }
+            registered.Listen(owner, callback, false);
+            registered = current;
+            registered.Listen(owner, callback, true);
+        }
+
         /// <summary>The referenced value, or the type's default when the field is missing.</summary>
         public static T SafeGetOrDefault<T, TValue>(this ValueReference<T, TValue> reference) where TValue : Value<T> =>
             reference != null ? reference.GetValue : default;

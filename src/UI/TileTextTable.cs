@@ -7,6 +7,7 @@ using Rentetor.Tools.Tables;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Localization.Pseudo;
 

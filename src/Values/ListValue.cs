@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using Rentetor.Tools.GUI;
 
 namespace Values
 {
     /// <summary>
-    /// Asset holding a shared list. The asset keeps its own list: Set copies the given items into it, and every
-    /// change made through the asset notifies the listeners.
+    /// Asset holding a shared list. The asset keeps its own list: Set (and SetItems, as a list controller) copies the
+    /// given items into it, and every change made through the asset notifies the listeners.
     /// </summary>
-    public class ListValue<T> : Value<List<T>>
+    public class ListValue<T> : Value<List<T>>, IListController<T>
     {
         public ListValue()
         {
@@ -28,6 +29,8 @@ namespace Values
             CallOnValueChanged();
         }
 
+        public void SetItems(List<T> items) => Set(items);
+
         /// <summary>Replaces the items only when they differ from the given ones (in content or order).</summary>
         public void ReplaceIfNotIdentical(List<T> value)
         {
@@ -47,6 +50,24 @@ namespace Values
         {
             _value.AddRange(items);
             CallOnValueChanged();
+        }
+
+        /// <summary>Adds the items that are neither null nor already in the list.</summary>
+        public void AddRangeNotNullNoDuplicate(IEnumerable<T> items)
+        {
+            var added = false;
+            foreach (var item in items)
+            {
+                if (item != null && !_value.Contains(item))
+                {
+                    _value.Add(item);
+                    added = true;
+                }
+            }
+            if (added)
+            {
+                CallOnValueChanged();
+            }
         }
 
         public bool Remove(T item)

@@ -23,6 +23,13 @@ namespace Values
 
         public T GetValue => _variable != null ? _variable.GetValue : _constant;
 
-        public static implicit operator T(ValueReference<T, TValue> reference) => reference.GetValue;
+        /// <summary>The value asset, null when the field holds a constant (which never changes).</summary>
+        public TValue Variable => _variable;
+
+        /// <summary>
+        /// A field the engine never filled reads as the default constant, as the engine's own serializer would have
+        /// created it.
+        /// </summary>
+        public static implicit operator T(ValueReference<T, TValue> reference) => reference != null ? reference.GetValue : default;
     }
 }

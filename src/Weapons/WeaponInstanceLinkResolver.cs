@@ -1,6 +1,7 @@
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
+using Rentetor.ValleLia.TacticMap.Weapons.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons

@@ -66,6 +66,9 @@ namespace UnityEngine.InputSystem
 
         public bool IsPressed() => enabled && _pressed;
 
+        /// <summary>Started or performed, and not yet canceled.</summary>
+        public bool inProgress => _phase == InputActionPhase.Started || _phase == InputActionPhase.Performed;
+
         public bool WasPressedThisFrame() => IsCurrentInputFrame(_pressedFrame);
 
         /// <summary>The current value; a button reads 1 while pressed, 0 otherwise; a value of another type reads default.</summary>

@@ -25,6 +25,11 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
 
+        public AnimationCurve()
+        {
+            keys = Array.Empty<Keyframe>();
+        }
+
         public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys ?? Array.Empty<Keyframe>();

@@ -1,5 +1,6 @@
 // Stand-in for the engine's serialization and inspector attributes: they mark fields and classes and do nothing at run time,
-// except SerializeField and SerializeReference, which Object.Instantiate reads to know which fields a clone copies.
+// except SerializeField and SerializeReference, which Object.Instantiate reads to know which fields a clone copies, and
+// RequireComponent, whose components AddComponent adds first.
 using System;
 
 namespace UnityEngine
@@ -113,8 +114,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
+        public readonly Type m_Type0;
+
         public RequireComponent(Type requiredComponent)
         {
+            m_Type0 = requiredComponent;
         }
     }
 

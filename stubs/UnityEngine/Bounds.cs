@@ -52,11 +52,11 @@ namespace UnityEngine
         public int x { get => position.x; set => position.x = value; }
         public int y { get => position.y; set => position.y = value; }
         public int z { get => position.z; set => position.z = value; }
-        public int xMin => position.x;
-        public int yMin => position.y;
+        public int xMin { get => position.x; set { var oldMax = xMax; position.x = value; size.x = oldMax - value; } }
+        public int yMin { get => position.y; set { var oldMax = yMax; position.y = value; size.y = oldMax - value; } }
         public int zMin => position.z;
-        public int xMax => position.x + size.x;
-        public int yMax => position.y + size.y;
+        public int xMax { get => position.x + size.x; set => size.x = value - position.x; }
+        public int yMax { get => position.y + size.y; set => size.y = value - position.y; }
         public int zMax => position.z + size.z;
         public Vector3Int min { get => position; set { var oldMax = max; position = value; size = oldMax - value; } }
         public Vector3Int max { get => position + size; set => size = value - position; }
@@ -77,6 +77,12 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        public void SetMinMax(Vector3Int minPosition, Vector3Int maxPosition)
+        {
+            position = minPosition;
+            size = maxPosition - minPosition;
         }
 
         public bool Contains(Vector3Int p) =>

@@ -1,6 +1,7 @@
 // Object.Instantiate's engine part: clones a hierarchy or an asset. A clone gets the fields the engine serializes (public or
 // [SerializeField], not [NonSerialized]); references to objects inside the cloned hierarchy point at their clones,
-// [Serializable] plain objects, arrays and lists are copied, everything else is shared.
+// [Serializable] plain objects, arrays and lists are copied, everything else is shared. FillDefaults gives a new object's
+// serialized fields what the engine's serializer gives them: never a null string, list, array or [Serializable] object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -112,6 +113,50 @@ namespace UnityEngine
                 }
             }
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
+
+        /// <summary>
+        /// Fills the null serialized fields of a new object as the engine does: "" for strings, empty lists and arrays, and a
+        /// new instance (filled in turn) for [Serializable] classes; [SerializeReference] fields stay null.
+        /// </summary>
+        internal static void FillDefaults(object target, int depth)
+        {
+            if (depth >= MaxDepth)
+            {
+                return;
+            }
+            for (var type = target.GetType(); type is not null && type != typeof(object) && type != typeof(Object); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(field) || field.IsDefined(typeof(SerializeReference), false) || field.GetValue(target) is not null)
+                    {
+                        continue;
+                    }
+                    var fieldType = field.FieldType;
+                    if (fieldType == typeof(string))
+                    {
+                        field.SetValue(target, "");
+                    }
+                    else if (fieldType.IsArray)
+                    {
+                        field.SetValue(target, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                    else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(target, Activator.CreateInstance(fieldType));
+                    }
+                    else if (fieldType.IsClass && !fieldType.IsAbstract && !fieldType.ContainsGenericParameters
+                             && !typeof(Object).IsAssignableFrom(fieldType) && !typeof(Delegate).IsAssignableFrom(fieldType)
+                             && fieldType.IsDefined(typeof(SerializableAttribute), false) && !IsFrameworkOrEngineValue(fieldType)
+                             && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is not null)
+                    {
+                        var value = Activator.CreateInstance(fieldType, true);
+                        FillDefaults(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
         }
 
         private static bool IsSerialized(FieldInfo field) =>

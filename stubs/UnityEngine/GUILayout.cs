@@ -24,6 +24,10 @@ namespace UnityEngine
 
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
 
+        /// <summary>A window at clientRect; as nothing is drawn, its content is not laid out and it stays where it is.</summary>
+        public static Rect Window(int id, Rect clientRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) =>
+            clientRect;
+
         /// <summary>Lays out the controls made inside it in a row, until it is disposed.</summary>
         public class HorizontalScope : IDisposable
         {

@@ -58,7 +58,15 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (GetComponent(require.m_Type0) is null)
+                {
+                    AddComponent(require.m_Type0);
+                }
+            }
             var component = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillDefaults(component, 0);
             AttachComponent(component);
             if (!Suspended)
             {

@@ -44,11 +44,13 @@ namespace UnityEngine
         /// <summary>Stores a copy of values, so later changes to the caller's array do not reach the material.</summary>
         public void SetVectorArray(string name, Vector4[] values) => Set(Shader.PropertyToID(name), values.Clone());
 
-        public float GetFloat(string name) => Get(name) is float value ? value : 0f;
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+
+        public float GetFloat(int nameID) => Get(nameID) is float value ? value : 0f;
 
         public int GetInt(string name) => (int)GetFloat(name);
 
-        public Vector4 GetVector(string name) => Get(name) is Vector4 value ? value : Vector4.zero;
+        public Vector4 GetVector(string name) => Get(Shader.PropertyToID(name)) is Vector4 value ? value : Vector4.zero;
 
         public void EnableKeyword(string keyword)
         {
@@ -75,11 +77,7 @@ namespace UnityEngine
             }
         }
 
-        private object Get(string name)
-        {
-            var id = Shader.PropertyToID(name);
-            return m_Properties.Find(p => p.id == id)?.value;
-        }
+        private object Get(int id) => m_Properties.Find(p => p.id == id)?.value;
 
         private static object Copy(object value) => value is Array array ? array.Clone() : value;
 

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.ScriptableObject: a data asset; Awake and OnEnable run when it is created.
+// Stand-in for UnityEngine.ScriptableObject: a data asset; its serialized fields get the engine's defaults, then Awake and
+// OnEnable run when it is created.
 using System;
 
 namespace UnityEngine
@@ -10,6 +11,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(instance, 0);
             instance.name = "";
             EngineLoop.Register(instance);
             EngineLoop.Awake(instance);

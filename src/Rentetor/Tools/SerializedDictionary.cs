@@ -50,6 +50,19 @@ namespace Rentetor.Tools
             }
         }
 
+        /// <summary>Every key whose value equals value.</summary>
+        public IEnumerable<TKey> GetKeysWithValue(TValue value)
+        {
+            var comparer = EqualityComparer<TValue>.Default;
+            foreach (var pair in this)
+            {
+                if (comparer.Equals(pair.Value, value))
+                {
+                    yield return pair.Key;
+                }
+            }
+        }
+
         public void OnBeforeSerialize()
         {
             _entries.Clear();

@@ -17,7 +17,10 @@ namespace Rentetor.Tools
         private static Runner _runner;
 
         /// <summary>The number of ticks since the start of the game time.</summary>
-        public static int CurrentFrame => Mathf.FloorToInt(Time.time / FrameDuration);
+        public static int CurrentFrame => Mathf.FloorToInt(Time.time / FrameDuration + FrameEpsilon);
+
+        /// <summary>Absorbs the rounding of the summed frame times, so a tick that is due is not seen one frame late.</summary>
+        private const float FrameEpsilon = 0.001f;
 
         /// <summary>Waits until the given number of ticks has passed.</summary>
         public static IEnumerator WaitForFrames(int frames = 1)

@@ -46,8 +46,9 @@ namespace Rentetor.Helpers.Coroutines
                 wait.Stop();
                 return wait;
             }
+            var runner = RunnerInstance;
             Running.Add(wait);
-            wait.Attach(RunnerInstance.StartCoroutine(wait.Run(routine)));
+            wait.Attach(runner.StartCoroutine(wait.Run(routine)));
             return wait;
         }
 
@@ -81,21 +82,10 @@ namespace Rentetor.Helpers.Coroutines
 
         public static bool IsNullOrStopped(this WaitForRentetorCoroutine routine) => routine == null || !routine.IsRunning;
 
-        public static void SafeStopIfRunning(this WaitForRentetorCoroutine routine)
+        /// <summary>Stops the routine if it still runs; a null routine is ignored.</summary>
+        public static void SafeStopIfRunning(WaitForRentetorCoroutine routine)
         {
             routine?.Stop();
-        }
-
-        public static void SafeStopIfRunning(this List<WaitForRentetorCoroutine> routines)
-        {
-            if (routines == null)
-            {
-                return;
-            }
-            foreach (var routine in routines)
-            {
-                routine?.Stop();
-            }
         }
 
         /// <summary>Stops every routine the helper runs.</summary>

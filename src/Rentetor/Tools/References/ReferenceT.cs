@@ -16,9 +16,16 @@ namespace Rentetor.Tools.References
             }
         }
 
-        public override bool HasValue => _object is UnityEngine.Object unityObject ? unityObject != null : _object != null;
+        public override bool HasValue
+        {
+            get
+            {
+                CheckObjectValidity();
+                return _object is UnityEngine.Object unityObject ? unityObject != null : _object != null;
+            }
+        }
 
-        public virtual void SetObject(T obj)
+        public virtual void SetObject(T obj = default)
         {
             if (Equals(_object, obj))
             {

@@ -1,1 +1,0 @@
-namespace Rentetor.Tools { public abstract class ContextualizableDescriptor<T> : RentetorScriptableObject where T : IContextualizable { } }

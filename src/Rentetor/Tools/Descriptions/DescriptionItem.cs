@@ -1,1 +1,0 @@
-namespace Rentetor.Tools { public class DescriptionItem { } }

@@ -1,1 +1,0 @@
-namespace Rentetor.Tools { public enum EItemType { Title, Description, Text, Separator, WeaponPreview } }

@@ -1,1 +1,0 @@
-namespace Rentetor.Tools { public abstract class LinkResolverModule : RentetorScriptableObject { } }

@@ -1,0 +1,12 @@
+namespace Rentetor.ValleLia.LevelBuilding
+{
+    /// <summary>
+    /// Biome a mission or an enemy belongs to; Always stands for any biome.
+    /// </summary>
+    public enum EBiome
+    {
+        Always = 0,
+        Desert = 1,
+        Jungle = 2,
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using Rentetor.Tools;
+using Rentetor.ValleLia.Characteristics;
+using Rentetor.ValleLia.Characters;
+using Rentetor.ValleLia.TacticMap;
+using Rentetor.ValleLia.TacticMap.Flow;
+using UnityEngine;
+
+namespace Rentetor.ValleLia.Missions.UI
+{
+    /// <summary>
+    /// Turns an objective into its text through the objective evaluator, with the player party's
+    /// units, the current turn (1 before the mission starts) and the turns left of a turn-limited
+    /// objective (its turns count from the current turn on, the current one included). The seed is
+    /// the battle's, so a text that picks a unit at random keeps the same one.
+    /// </summary>
+    [CreateAssetMenu(fileName = "MissionObjectiveFormatter", menuName = "ValleLia/Missions/MissionObjectiveFormatter")]
+    public class MissionObjectiveFormatter : RentetorScriptableObject
+    {
+        [SerializeField] private MissionObjectiveEvaluator _evaluator;
+        [SerializeField] private TacticMapFlowManager _flow;
+        [SerializeField] private CharacterParty _playerParty;
+        [SerializeField] private Characteristic _turnsCount;
+
+        /// <summary>
+        /// The objective's text; its asset name when no computer formats it.
+        /// </summary>
+        public string Format(MissionObjective objective)
+        {
+            using (PoolableList<CharacterSheet>.Pool(out List<CharacterSheet> players))
+            {
+                foreach (var config in _playerParty.GetValue)
+                {
+                    if (config != null && config.character != null)
+                    {
+                        players.Add(config.character);
+                    }
+                }
+
+                using (var context = ObjectivesFormattingContext.Pool(players))
+                {
+                    context.CurrentTurn = _flow.HasStarted ? _flow.Turns : 1;
+                    context.RemainingTurns = Mathf.Max(0, objective.GetValue(_turnsCount) - context.CurrentTurn + 1);
+                    context.RandomSeed = _flow.TacticMap != null ? _flow.TacticMap.EnemiesSpawnSeed : 0;
+                    return _evaluator.TryFormat(objective, context, out var text) ? text : objective.name;
+                }
+            }
+        }
+    }
+}
