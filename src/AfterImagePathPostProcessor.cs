@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
-using Rentetor.ValleLia.Attributes;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Flow;

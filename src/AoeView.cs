@@ -1,4 +1,3 @@
-using DT.Tools.Extensions;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;

@@ -1,5 +1,4 @@
 using Rentetor.Attributes;
-using Rentetor.Attributes.Drawers;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;
@@ -263,7 +262,7 @@ namespace Rentetor.ValleLia.TacticMap
 
             if (!status.timed)
             {
-                target.AddStatus(attack.Attacker, status.status, removeStatusOnTurnEnds: true);
+                target.AddStatus(attack.Attacker, status.status, toggle: true);
             }
             else
             {

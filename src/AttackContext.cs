@@ -232,7 +232,7 @@ namespace Rentetor.ValleLia.TacticMap {
       return true;
     }
 
-    public void SetIsDummy (bool dummy, bool playAnim) {
+    public void SetIsDummy (bool dummy, bool playAnim = true) {
       this.IsDummy  = dummy;
       this.PlayAnim = playAnim;
     }

@@ -1,6 +1,4 @@
-using Rentetor.ValleLia.Managers;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.Runtime;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.ValleLia.Abilities;

@@ -3,7 +3,6 @@ using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
-using Rentetor.ValleLia.Logic;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;

@@ -8,7 +8,6 @@ namespace Rentetor.ValleLia.TacticMap {
     using Rentetor.Tools;
     using Rentetor.Tools.ValueTarget;
     using UnityEngine;
-    using UnityEngine.Assertions;
     
     [AddComponentMenu("ValleLia/TacticMap/View/CharacterAoeRangeView")]
     internal class CharacterAoeRangeView : SubGraphPainter {

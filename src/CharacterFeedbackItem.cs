@@ -1,12 +1,6 @@
 using System.Collections;
 using DTTools.RentetorTween;
-using Rentetor.Extensions.UnityObject;
-using Rentetor.Extensions.Vector;
-using Rentetor.Extensions.GameObject;
-using Rentetor.Extensions.Color;
-using Rentetor.Extensions.Transform;
 using Rentetor.Helpers.Coroutines;
-using Rentetor.ValleLia.Adventure.Combat;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools.ValueTarget;

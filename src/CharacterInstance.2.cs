@@ -1,20 +1,11 @@
 using Rentetor.Tools.References;
 using Rentetor.Tools;
-using Rendering.PixelPerfect;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Values;
 using DTTools;
-using Characteristics;
-using Pathfinding;
 using UnityEngine.Tilemaps;
-using Rentetor.ValleLia.PlayerController;
-using RentetorTools.Audio;
-using Rentetor.ValleLia.Weapons.CI;
 using Rentetor.ValleLia.Weapons;
-using ExtensionMethods;
-using Rentetor.ValleLia.World;
-using Rentetor.ValleLia.Entities;
 
 namespace Rentetor.ValleLia.TacticMap
 {
@@ -31,7 +22,7 @@ namespace Rentetor.ValleLia.TacticMap
     public class CharacterInstanceReference : Reference<CharacterInstance>
     {
         //---------------Other methods-------------------------
-        public override void SetObject(CharacterInstance obj)
+        public override void SetObject(CharacterInstance obj = null)
         {
             // Only defers to the base, so setting the object behaves exactly as in Reference.
             base.SetObject(obj);

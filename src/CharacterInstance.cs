@@ -12,7 +12,6 @@ using Rentetor.Tools.GUI;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.Respawn;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.TacticMap.Characters;
@@ -769,14 +768,14 @@ namespace Rentetor.ValleLia.TacticMap
             return result;
         }
 
-        public void FillWeapons(List<WeaponInstance> weapons, EWeaponInstanceFilter filter)
+        public void FillWeapons(List<WeaponInstance> weapons, EWeaponInstanceFilter filter = EWeaponInstanceFilter.All)
         {
             switch (filter)
             {
                 // These filters read the effective module, which is the vehicle's while riding;
                 // every other filter reads this unit's own weapons.
                 case EWeaponInstanceFilter.AllSelf:
-                case EWeaponInstanceFilter.Active:
+                case EWeaponInstanceFilter.Equipped:
                 case EWeaponInstanceFilter.Removed:
                     GetAttackModule(self: false).FillWeapons(weapons, filter);
                     break;
@@ -790,7 +789,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         public WeaponInstance GetRemovedWeaponOnSlot(string slotId) => _attackModule.GetRemovedWeaponOnSlot(slotId);
 
-        public void RemoveWeapon(WeaponInstance weapon, bool remove) => _attackModule.DeactivateWeapon(weapon, remove);
+        public void RemoveWeapon(WeaponInstance weapon, bool remove = true) => _attackModule.DeactivateWeapon(weapon, remove);
 
         public bool TryGetFirstEmptySlot(List<string> slotIds, out string emptySlot) =>
             _attackModule.TryGetFirstEmptySlot(slotIds, out emptySlot);
@@ -1008,7 +1007,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         public bool HasStatus(Status status) => _statusesModule.HasStatus(status);
 
-        public void AddStatus(Status status, bool toggle) => AddStatus(this, status, toggle);
+        public void AddStatus(Status status, bool toggle = true) => AddStatus(this, status, toggle);
 
         /// <summary>
         /// The user is kept as the status source; removal ignores it.

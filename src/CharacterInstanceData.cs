@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Characters;
-using Rentetor.ValleLia.TacticMap.SaveData;
 using Rentetor.Tools;
 using UnityEngine;
 

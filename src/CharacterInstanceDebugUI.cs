@@ -1,8 +1,4 @@
-using Rentetor.ValleLia.PhotonManager;
 using Rentetor.ValleLia.TacticMap.Characters;
-using Rentetor.ValleLia.TacticMap.FSM;
-using Rentetor.ValleLia.TacticMap.Vehicles;
-using Rentetor.ValleLia.TacticMap.WorldStates;
 using Rentetor.Tools;
 using UnityEngine;
 

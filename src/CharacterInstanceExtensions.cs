@@ -104,14 +104,14 @@ namespace Rentetor.ValleLia.TacticMap
             return currentAmmo > maxAmmoRequiredForNextAttacks;
         }
 
-        public static bool EquipWeapon(this CharacterInstance agent, int weaponIndex)
+        public static bool EquipWeapon(this CharacterInstance agent, int index = 0)
         {
             // The index runs over every weapon (filter All). An index outside the list yields the
             // default, so the method returns false instead of throwing.
             using (var weaponRef = PoolableList<WeaponInstance>.Pool())
             {
                 agent.FillWeapons(weaponRef.List, EWeaponInstanceFilter.All);
-                WeaponInstance weapon = weaponRef.List.SafeGetWithDefault(weaponIndex);
+                WeaponInstance weapon = weaponRef.List.SafeGetWithDefault(index);
                 // Only a weapon that can fire is equipped; otherwise the current weapon is left
                 // unchanged.
                 if (weapon.IsNotNull() && weapon.CanFire())
@@ -831,7 +831,7 @@ namespace Rentetor.ValleLia.TacticMap
             return false;
         }
 
-        public static void AddAbilities(this CharacterInstance unit, List<Ability> abilities, bool toggle, bool unicity)
+        public static void AddAbilities(this CharacterInstance unit, List<Ability> abilities, bool toggle, bool unicity = false)
         {
             if (unit.IsNull() || abilities.IsNullOrEmpty())
             {
@@ -1021,7 +1021,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
         
-        public static void ActivateAllWeapons(this CharacterInstance unit, bool activate)
+        public static void ActivateAllWeapons(this CharacterInstance unit, bool activate = true)
         {
             if (unit.IsNull())
             {
@@ -1029,7 +1029,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
             // Activating touches only disabled weapons, including vehicle ones. Deactivating
             // removes every weapon of the unit's own.
-            var filter = activate ? EWeaponInstanceFilter.DisabledSelfVehicle : EWeaponInstanceFilter.AllSelf;
+            var filter = activate ? EWeaponInstanceFilter.Removed : EWeaponInstanceFilter.AllSelf;
             using (unit.PoolWeapons(filter, out List<WeaponInstance> weapons))
             {
                 foreach (var weaponInstance in weapons)

@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DT.Tools.Extensions;
 using Rentetor.Extensions;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Characters;
-using Rentetor.ValleLia.Characters.Modes;
 using Rentetor.ValleLia.Difficulty;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Missions;
@@ -18,7 +16,6 @@ using Rentetor.ValleLia.TacticMap.Statuses;
 using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.Rendering;
 using Rentetor.Tools;
-using Rentetor.Tools.Colors;
 using Rentetor.Tools.References;
 using Rentetor.Tools.Tables;
 using UnityEngine;
@@ -591,7 +588,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         void SetUpAbilities(List<Ability> abilities, CharacterInstance instance)
         {
-            instance.AddAbilities(abilities, force:true);
+            instance.AddAbilities(abilities, toggle:true);
             foreach (var ability in abilities)
             {
                 if (_abilityModifiers.TryGetValue(ability, out var mods))
@@ -601,7 +598,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         void SetUpAbilities(EnemySheet sheet, int level, CharacterInstance instance)
         {
-            using var _ = _enemyDifficultyTable.PoolModifiers(sheet, level, out var modifiers);
+            using var modifiers = _enemyDifficultyTable.PoolModifiers(sheet, level);
             using var __ = _enemyDifficultyTable.PoolAbilities(sheet, level, out var abilities);
             instance.AddModifiers(modifiers);
             SetUpAbilities(abilities, instance);

@@ -9,13 +9,11 @@ using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.Pathfinding.MapElement;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.Rendering;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
-using Rentetor.Tools.SoundElement;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -247,7 +245,7 @@ namespace Rentetor.ValleLia.TacticMap
             _characterDepth = null;
         }
 
-        public IEnumerator SetSheet(CharacterSheet sheet, EDirection direction, CharacterMovementConfiguration moveConfiguration, bool isPlayer)
+        public IEnumerator SetSheet(CharacterSheet sheet, EDirection direction, CharacterMovementConfiguration moveConfiguration = null, bool isPlayer = true)
         {
             AnimationPrefix = sheet.Prefix;
             _isCharacter = true;
@@ -325,7 +323,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
 
-        public IEnumerator OverrideAnimation(string overrideAnimationPrefix, string suffix, EDirection direction, string fallbackAnimationPrefix)
+        public IEnumerator OverrideAnimation(string overrideAnimationPrefix, string suffix, EDirection direction, string fallbackAnimationPrefix = null)
         {
             OverridenAnimationSuffix = suffix;
             OverridenAnimationPrefix = overrideAnimationPrefix;
@@ -697,7 +695,7 @@ namespace Rentetor.ValleLia.TacticMap
             SetColor(Color.white);
         }
 
-        public virtual IEnumerator Die(EDirection direction, string attackerWeapon)
+        public virtual IEnumerator Die(EDirection direction, string attackerWeapon = null)
         {
             if (direction == EDirection.None)
             {
@@ -878,7 +876,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
 
-        public void HideShadow(bool hide)
+        public void HideShadow(bool hide = true)
         {
             if (_shadow.IsNotNull())
             {
@@ -1706,7 +1704,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
 
-        protected OrientedMsAnimation GetAnimation(string animName, EDirection direction, string attackerWeapon, List<OrientedMsAnimation> compositeAnims)
+        protected OrientedMsAnimation GetAnimation(string animName, EDirection direction, string attackerWeapon = null, List<OrientedMsAnimation> compositeAnims = null)
         {
             if (compositeAnims is not null)
             {
@@ -1813,7 +1811,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// Returns at once without any player, or when no animation was found, so callers wait for
         /// nothing.
         /// </summary>
-        public virtual IEnumerator PlayAnimRoutine(string animName, EDirection direction, string attackerWeapon, bool cancelLoop = false)
+        public virtual IEnumerator PlayAnimRoutine(string animName, EDirection direction, string attackerWeapon = null, bool cancelLoop = false)
         {
             if (!HasAnimPlayer())
             {

@@ -1,4 +1,3 @@
-using Rentetor.Extensions.UnityObject;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.Tools.Generic;

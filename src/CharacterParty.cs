@@ -106,7 +106,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// A non-empty override wins over the serialized list in GetValue; an empty or null list
         /// clears it, so the asset's own list is used again.
         /// </summary>
-        public void SetParty(List<CharacterMissionConfig> entries)
+        public void SetParty(List<CharacterMissionConfig> entries = null)
         {
             _overridenEntries = _overridenEntries ?? new List<CharacterMissionConfig>(entries.SafeCount());
             _overridenEntries.Clear();

@@ -19,7 +19,7 @@ namespace Rentetor.ValleLia.TacticMap
 		/// every dead unit counts as lost.
 		/// </summary>
 		public static bool HasLostAnyUnit(
-			this CharacterParty party, CanReviveComputer canReviveComputer)
+			this CharacterParty party, CanReviveComputer canReviveComputer = null)
 		{
 			if (party.IsNull()) return false;
 			foreach (CharacterInstance unit in party.AllInstances)
@@ -265,7 +265,7 @@ namespace Rentetor.ValleLia.TacticMap
 		public static PoolableList<CharacterInstance> PoolUnitsWithStatus(this CharacterParty party, Status status, out List<CharacterInstance> units)
 		{
 			PoolableList<CharacterInstance> poolable = PoolableList<CharacterInstance>.Pool(out units);
-			party.Instances.FillUnitsWithStatus(queriedStatus: status, units: units);
+			party.Instances.FillUnitsWithStatus(status, units);
 			return poolable;
 		}
 		

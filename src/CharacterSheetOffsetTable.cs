@@ -1,5 +1,4 @@
 using System;
-using Rentetor.Extensions.UnityObject;
 using Rentetor.ValleLia.Characters;
 using Rentetor.Tools;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Rentetor.Extensions.List;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.Tools;

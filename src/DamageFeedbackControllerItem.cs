@@ -11,7 +11,6 @@ using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Values;
 
 namespace Rentetor.ValleLia.TacticMap

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
-using Rentetor.ValleLia.Attributes;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Flow;
 using UnityEngine;

@@ -79,7 +79,7 @@ namespace Rentetor.ValleLia.TacticMap
 			// The sprite moves onto the gameplay layer when faded, when its node is in gameplay
 			// view, or when it is always visible on a hidden node; otherwise it goes on the ground
 			// layer.
-			if (alphad || state == EVisibilityState.Gameplay || (_alwaysVisible && state == EVisibilityState.Hide))
+			if (alphad || state == EVisibilityState.Gameplay || (_alwaysVisible && state == EVisibilityState.Hidden))
 			{
 				_renderer.sortingLayerName = _gameplayLayer;
 			}

@@ -17,7 +17,7 @@ namespace Rentetor.ValleLia.TacticMap
             this.AttackModule.BossAddWeapon(weapon);
         }
 
-        public void BossSetWeapon(WeaponInstance weapon, Node currentNode, Abilities.Abilities abilities, Modifiers modifiers)
+        public void BossSetWeapon(WeaponInstance weapon, Node currentNode, Abilities.Abilities abilities = null, Modifiers modifiers = null)
         {
             // The abilities and modifiers passed in are not used; the unit's own are passed on
             // instead.

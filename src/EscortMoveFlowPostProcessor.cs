@@ -16,7 +16,7 @@ namespace Rentetor.ValleLia.TacticMap
         [SerializeField]
         private TacticMapFlowManager _flow;
         [SerializeField]
-        private global::PathFactory _pathFactory;
+        private PathFactory _pathFactory;
         [SerializeField]
         private PathPostProcess _pathPostProcess;
         [SerializeField]

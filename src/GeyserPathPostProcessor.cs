@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using static DTTools.Utilities.AssertUtility;
 
 namespace Rentetor.ValleLia.TacticMap
 {

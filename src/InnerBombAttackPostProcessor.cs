@@ -1,7 +1,6 @@
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.VFX;
 using Rentetor.Tools;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +71,7 @@ namespace Rentetor.ValleLia.TacticMap
                 }
 
                 // The status is added again as untimed once triggered.
-                attack.Attacker.AddStatus(_innerBomb, isTimed: false);
+                attack.Attacker.AddStatus(_innerBomb, toggle: false);
                 if (!_feedback.IsNullOrWhitespace())
                 {
                     yield return CharacterFeedback.FeedbackStatus(_feedback, attack.Attacker, _innerBomb);

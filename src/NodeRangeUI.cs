@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools.GUI;
-using Rentetor.Tools.PaintTools;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap

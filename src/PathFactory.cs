@@ -96,7 +96,7 @@ namespace Rentetor.ValleLia.TacticMap
 			return newContext;
 		}
 		
-		public void ComputeGraph(TacticMapGraph graph, CharacterInstance selectedAgent, Node target)
+		public void ComputeGraph(TacticMapGraph graph, CharacterInstance selectedAgent, Node target = null)
 		{
 			ResetGraph(graph);
 			ApplyComputers(graph, selectedAgent, target);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Pathfinding;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 namespace Rentetor.ValleLia.TacticMap
 {

@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Rentetor.ValleLia.CharacterActions;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Missions;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.Scenario;
 using Rentetor.ValleLia.TacticMap.Objectives;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.Tools;

@@ -66,10 +66,10 @@ namespace Rentetor.ValleLia.TacticMap
 
 
 
-        public Prop(Node node, TacticMapRoom room, Tilemap tilemap, bool spawned)
+        public Prop(Node node, TacticMapRoom room, Tilemap tilemap = null, bool spawned = false)
             : this(new List<Node> { node }, room, tilemap, spawned) { }
 
-        public Prop(List<Node> nodes, TacticMapRoom room, Tilemap tilemap, bool spawned)
+        public Prop(List<Node> nodes, TacticMapRoom room, Tilemap tilemap, bool spawned = false)
         {
             // Spawned props get no id, so only props placed with the map can be matched against
             // saved state.

@@ -1,4 +1,3 @@
-using DT.Tools.Extensions;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.Characters;

@@ -48,7 +48,7 @@ namespace Rentetor.ValleLia.TacticMap
                     // The status is only touched on units that already have it; AddStatus on an
                     // existing status removes or refreshes it.
                     if (unit.HasStatus(entry.status))
-                        unit.AddStatus(entry.status, gainFeedback: false);
+                        unit.AddStatus(entry.status, toggle: false);
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Rentetor.ValleLia.TacticMap
         private IEnumerator ApplyBonus(CharacterInstance attacker, int reduction)
         {
             // Actions being held are included, so their cost is lowered too.
-            using (attacker.PoolSpecialActions(includeHolding: true, out var specials))
+            using (attacker.PoolSpecialActions(self: true, out var specials))
             {
                 foreach (var special in specials)
                 {

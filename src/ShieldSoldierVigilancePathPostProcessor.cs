@@ -8,7 +8,6 @@ using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
 using System.Collections;
 using System.Collections.Generic;
-using Tutorials.FightForward;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap

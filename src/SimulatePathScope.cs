@@ -42,7 +42,7 @@ namespace Rentetor.ValleLia.TacticMap
 			return result;
 		}
 
-		public static SimulatePathScope Pool(PathContext path)
+		public static SimulatePathScope Pool(PathContext path = null)
 		{
 			return Pool(path?.Owner, path);
 		}

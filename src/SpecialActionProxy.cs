@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.Characteristics.Core;
-using Rentetor.ValleLia.Validation;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.ValleLia.Weapons;

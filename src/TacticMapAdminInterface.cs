@@ -9,7 +9,6 @@ using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Heal;
 using Rentetor.ValleLia.TacticMap.Objectives;
-using Rentetor.ValleLia.TacticMap.Rooms;
 using Rentetor.ValleLia.TacticMap.Statuses;
 using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.Rendering;

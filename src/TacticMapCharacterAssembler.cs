@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Rentetor.Extensions.Array;
-using Rentetor.Extensions.List;
 using Rentetor.Extensions.StringExt;
-using Rentetor.Extensions.UnityObject;
 using Rentetor.ValleLia.Characters;
 using Rentetor.Tools;
 

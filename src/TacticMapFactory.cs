@@ -11,7 +11,6 @@ using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
-using Rentetor.ValleLia.Values;
 using Values;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.Tools;
@@ -293,7 +292,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
 
-        internal Prop SpawnProp(TacticMapGraph graph, Node node, TacticMapRoom room, Tilemap tilemap)
+        internal Prop SpawnProp(TacticMapGraph graph, Node node, TacticMapRoom room = null, Tilemap tilemap = null)
         {
             var prop = new Prop(node, room, tilemap, true);
             AddProp(graph, prop);

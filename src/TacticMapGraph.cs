@@ -1,5 +1,4 @@
 using Rentetor.Helpers.Coroutines;
-using Rentetor.ValleLia.Damage;
 using Rentetor.ValleLia.Difficulty;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Pathfinding;
@@ -79,6 +78,7 @@ namespace Rentetor.ValleLia.TacticMap
         internal HashSet<Node> NodesHash => NavigationGraph.Hashset;
         
         private Action _onPropsUpdatedCallback, _onPropsDeactivatedCallback;
+        private Action OnPropsDeactivatedCallback => _onPropsDeactivatedCallback ??= CleanDeactivatedProps;
 
         private Dictionary<Node, SSorting> _sortingNoCosmectic;
         private Dictionary<Node, SSorting> _sortingIncludeCosmectic;
@@ -496,7 +496,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// <summary>
         /// Preenche <paramref name="toFill"/> com os nós mais próximos a uma posição do mundo.
         /// </summary>
-        public void FillNodesAtPosition(Vector3 targetPosition, List<Node> toFill, float maxDist)
+        public void FillNodesAtPosition(Vector3 targetPosition, List<Node> toFill, float maxDist = 0.1f)
         {
             NodesList.FillNodesAtPosition(targetPosition, toFill, maxDist);
         }
@@ -681,6 +681,8 @@ namespace Rentetor.ValleLia.TacticMap
             {
             }
         }
+
+        public static DijkstraGraph ComputeGraphImmediate(Room room) => ComputeGraphImmediate(room, Vector2Int.zero, new List<Node>());
 
         public static DijkstraGraph ComputeGraphImmediate(Room room, Vector2Int offset, List<Node> nodes)
         {

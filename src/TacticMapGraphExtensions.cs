@@ -186,7 +186,7 @@ namespace Rentetor.ValleLia.TacticMap
 			tacticMap.NavigationGraph.FindPathIgnoreBlockers(@path, from, to);
 		}
 
-		public static void FillNextRoomFrontierNodes(this TacticMapGraph tacticMap, TacticMapRoom room, EDirection direction, List<Node> frontier, List<Node> nextFrontier)
+		public static void FillNextRoomFrontierNodes(this TacticMapGraph tacticMap, TacticMapRoom room, EDirection direction, List<Node> frontier, List<Node> nextFrontier = null)
 		{
 			room.FillFrontiers(direction, frontier, nextFrontier);
 		}

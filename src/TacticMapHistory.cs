@@ -1,7 +1,6 @@
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap.Fx;
 using Rentetor.ValleLia.TacticMap.Props;
 using System;
 using System.Collections.Generic;

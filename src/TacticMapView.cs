@@ -1,4 +1,3 @@
-using DT.Tools;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Rentetor.ValleLia.LevelBuilding;
-using Rentetor.ValleLia.LevelBuilding.Initialization;
 using TacticMapHistory = Rentetor.ValleLia.TacticMap.TacticMapHistory;
 
 namespace Rentetor.ValleLia.TacticMap

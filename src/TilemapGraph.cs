@@ -458,7 +458,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// <summary>
         /// Unblocks the view; the camera post-reveal step runs only once more than one room exists.
         /// </summary>
-        internal IEnumerator AfterRevealRoom(bool resetCamera)
+        internal IEnumerator AfterRevealRoom(bool resetCamera = true)
         {
             _view.Block(false);
             if (RevealedRooms.Count > 1)

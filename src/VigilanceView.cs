@@ -50,7 +50,7 @@ namespace Rentetor.ValleLia.TacticMap
                         {
                             // Nodes from every unit go into one list, so overlapping zones may be
                             // drawn more than once.
-                            _preProcessor.FillNodesInVigilance(_flow.TacticMap, unit, nodes.List, ignoreElevation: false);
+                            _preProcessor.FillNodesInVigilance(_flow.TacticMap, unit, nodes.List, includeExtend: false);
                         }
                     }
                     

@@ -223,7 +223,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// The extra modifiers are added only for this one lookup and removed right after. The list
         /// is shared, so this relies on the two calls staying paired.
         /// </summary>
-        public int GetValue(Characteristic characteristic, Modifiers modifiers)
+        public int GetValue(Characteristic characteristic, Modifiers modifiers = null)
         {
             // With no sheet or no characteristic, every value reads as 0.
             if (_sheet.SafeIsUnityNull() || characteristic == null)

@@ -2,14 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
-using Rentetor.ValleLia.Assets;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Flow;
-using Rentetor.Tools.Synthesie;
-using Rentetor.ValleLia.TacticMap.Values;
-using Plugins.Tools.Rentetor.Tools;
-using TacticMapScripts.TacticMap.Constants;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Adrenaline

@@ -39,7 +39,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             attack.TargetsContext.FillTargets(_.List, TargetsContext.ETargetFilter.ActualOnly);
             foreach (var target in _.List)
             {
-                if (target.TargetType != ETargetType.Unit) continue;
+                if (target.TargetType != ETargetType.Character) continue;
                 if (target.TotalDamage <= 0) continue;
                 var unit = target.GetCharacterTarget();
                 // A unit with no adrenaline can't lose any, so the reduction calls are skipped.

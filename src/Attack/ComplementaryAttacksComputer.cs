@@ -9,11 +9,6 @@ using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Damage;
 using UnityEngine;
-using Rentetor.ValleLia.Fx.Cysh;
-using Localization.TacticMap;
-using Rentetor.ValleLia.Items;
-using Rentetor.ValleLia.Fx.Triggers;
-using Rentetor.ValleLia.Unit;
 
 
 namespace Rentetor.ValleLia.TacticMap.Attack

@@ -67,7 +67,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 							var node = target.GetNode();
 							// Only unit targets get cover. When several covers apply, the later
 							// one overwrites the earlier one.
-							if (target.TargetType == Target.ETargetType.Unit && cover.IsCovered(node))
+							if (target.TargetType == ETargetType.Character && cover.IsCovered(node))
 							{
 								if (d != null)
 								{

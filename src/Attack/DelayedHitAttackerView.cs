@@ -28,7 +28,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 
             if (_unitUi.IsNotNull())
             {
-                using (Characters.OverrideWeaponScope.Pool(instance.attacker, weapon))
+                using (OverrideWeaponScope.Pool(instance.attacker, weapon))
                 {
                     _unitUi.SetInstance(instance.attacker);
                 }

@@ -9,6 +9,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         Destructible,
         Vehicle,
         BossModule,
-        Miner
+        Miner,
+        None
     }
 }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Rentetor.Attributes;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Props;
-using Rentetor.ValleLia.Tools;
 using Rentetor.Tools;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using Rentetor.ValleLia.Attack;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
-using Rentetor.ValleLia.Target;
 using Rentetor.Tools;
 using UnityEngine;
 

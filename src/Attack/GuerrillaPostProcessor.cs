@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rentetor.Tools;
 using Rentetor.ValleLia.Abilities;
-using Rentetor.ValleLia.Audio;
-using Rentetor.ValleLia.Flow;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Path;
 using Rentetor.ValleLia.Vehicles;
@@ -120,7 +118,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 // Any other entity type leaves the list empty, and the method returns false.
                 if (frag.destructible != null && frag.destructible.TryGetModule(out Tower tower))
                     nodesToCheck.Synchronize(tower.Nodes);
-                else if (frag.entityType == Rentetor.ValleLia.Fragments.EEntityType.Character && frag.TryGetEntity(out CharacterInstance character))
+                else if (frag.entityType == ETargetType.Character && frag.TryGetEntity(out CharacterInstance character))
                     nodesToCheck.AddNotNullNoDuplicate(character.PreviousNode);
 
                 foreach (Node nodeToCheck in nodesToCheck)

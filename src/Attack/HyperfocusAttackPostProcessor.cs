@@ -5,6 +5,7 @@ using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.ValleLia.Pathfinding;
+using Rentetor.ValleLia.TacticMap.Path;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Attack

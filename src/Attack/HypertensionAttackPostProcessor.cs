@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DTT.AreaOfEffectRegions;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
-using Rentetor.ValleLia.Target;
 using Rentetor.Tools;
 using UnityEngine;
-using Attackers = Rentetor.ValleLia.Target.TargetList<Rentetor.ValleLia.TacticMap.Attack.AttackTarget>;
 
 namespace Rentetor.ValleLia.TacticMap.Attack
 {

@@ -8,7 +8,6 @@ using Rentetor.ValleLia.Fx;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.ValleLia.TacticMap.Flow;
-using Rentetor.ValleLia.TacticMap.SceneSubpart.Scripts.Weapons;
 using Rentetor.ValleLia.Weapons;
 using Sirenix.OdinInspector;
 using Rentetor.Tools;

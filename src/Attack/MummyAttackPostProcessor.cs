@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Fx;
-using Rentetor.ValleLia.Levelbuilding;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Narration;

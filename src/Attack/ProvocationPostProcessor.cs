@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Flow;
-using Rentetor.ValleLia.TacticMap.Serialization;
 using Rentetor.Tools;
 using Rentetor.Tools.IMGUI;
 using System.Collections;

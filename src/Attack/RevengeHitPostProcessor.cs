@@ -12,6 +12,7 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.Tools.Audio;
+using Rentetor.ValleLia.Characters;
 
 namespace Rentetor.ValleLia.TacticMap.Attack
 {

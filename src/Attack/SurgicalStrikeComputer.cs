@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Rentetor.Attributes;
-using Rentetor.Attributes.Drawers;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Weapons;
-using Rentetor.ValleLia.Tools;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
-using Attackers = Rentetor.ValleLia.Target.TargetList<Rentetor.ValleLia.TacticMap.Attack.AttackTarget>;
 using Values;
 using Rentetor.Tools.Extensions;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Props;
-using Rentetor.ValleLia.Tools;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Values;
-using Debug = DTTools.Debug;
 
 namespace Rentetor.ValleLia.TacticMap.Attack
 {

@@ -9,7 +9,6 @@ using UnityEngine.ResourceManagement;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using Values;
-using Debug = DTTools.Debug;
 using Graphic = UnityEngine.UI.Graphic;
 using Image = UnityEngine.UI.Image;
 using Object = UnityEngine.Object;

@@ -2,7 +2,6 @@ using Rentetor.ValleLia.Characters;
 using Rentetor.Tools.Audio;
 using Sirenix.Utilities;
 using UnityEngine;
-using Debug = DTTools.Debug;
 
 namespace Rentetor.ValleLia.TacticMap.Attack
 {

@@ -1,4 +1,3 @@
-using Rentetor.ValleLia.Values;
 using Values;
 using UnityEngine;
 

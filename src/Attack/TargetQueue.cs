@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Abilities;
-using Rentetor.ValleLia.Combat;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.Tools;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.Tools;
-using UnityEngine.Pool;
-using Rentetor.ValleLia.TacticMap.Grid;
 using Rentetor.ValleLia.Pathfinding;
 
 namespace Rentetor.ValleLia.TacticMap.Attack
@@ -215,7 +213,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             TargetQueue.FillAll(toFill);
         }
 
-        public int GetTargetsCount(ETargetFilter targetType)
+        public int GetTargetsCount(ETargetFilter targetType = ETargetFilter.All)
         {
             using var list = GetPoolableTargetList(targetType);
             return list.Count;
@@ -224,7 +222,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         /// <summary>
         /// The caller owns the returned TargetList and must dispose it to return it to the pool.
         /// </summary>
-        public TargetList GetPoolableTargetList(ETargetFilter targetType)
+        public TargetList GetPoolableTargetList(ETargetFilter targetType = ETargetFilter.All)
         {
             var returned = TargetList.Get();
             FillTargets(returned, targetType);

@@ -153,7 +153,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 _applyAdrenaline.ClearDodgeGainCache();
             }
             
-            using var _ = attack.TargetsContext.PoolTargetsHitRecursive(out var targetsHit);
+            using var _ = attack.PoolTargetsHitRecursive(out var targetsHit);
             var baseContext = attack.GetBase();
             foreach (var target in targetsHit)
             {

@@ -1,4 +1,3 @@
-using DTT.AnimationBaker;
 using Rentetor.ValleLia.TacticMap.Path;
 using Rentetor.ValleLia.Weapons;
 using System.Collections;

@@ -5,7 +5,6 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
     using Rentetor.Tools.Audio;
     using Rentetor.Tools.Generic;
 
-    using Menu.Battle.Components;
     using Rentetor.ValleLia.LevelBuilding;
     using Rentetor.ValleLia.Characters;
 
@@ -14,7 +13,6 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
     using UI;
     using Rentetor.ValleLia.Vehicles;
     using Rentetor.ValleLia.Weapons;
-    using Rentetor.ValleLia.Weapons.Charged;
     using Rentetor.ValleLia.Abilities;
 
     using UnityEngine;

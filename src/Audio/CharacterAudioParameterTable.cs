@@ -5,13 +5,10 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
 
     using Rentetor.Tools.Audio;
     using Rentetor.Tools.Generic;
-    using Rentetor.Tools.Characteristics;
 
-    using Menu.Battle.Components;
 
     using Rentetor.ValleLia.Characters;
     using Rentetor.ValleLia.Weapons;
-    using Rentetor.ValleLia.Weapons.Charged;
     using Rentetor.ValleLia.Abilities;
     using Rentetor.ValleLia.LevelBuilding;
     using Rentetor.ValleLia.Vehicles;

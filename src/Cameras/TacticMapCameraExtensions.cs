@@ -3,7 +3,6 @@ using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.Tools;
 using UnityEngine;
-using Utility;
 
 namespace Rentetor.ValleLia.TacticMap.Cameras
 {

@@ -2,16 +2,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Rentetor.Extensions.Logging;
-using Rentetor.Extensions.ReadOnly;
 using Rentetor.Extensions.StringExt;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.ValleLia.WeaponMods;
 using Rentetor.ValleLia.Weapons;
-using Rentetor.Timeline;
 using Rentetor.Tools;
-using Rentetor.Values;
 using Values;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Rentetor.ValleLia.DataStructures;
 using Rentetor.Tools.Extensions;
 using UnityEngine;
 using static Rentetor.Tools.Extensions.ConditionalObjectExtensions;

@@ -337,7 +337,7 @@ namespace Rentetor.ValleLia.TacticMap.Characters
             }
             context.selectedSpecialAction.CallUpdate();
         }
-        public void OverrideSpecialActionCost(CharacterInstance unit, SpecialActionProxy action, int overridenCost, int useCount)
+        public void OverrideSpecialActionCost(CharacterInstance unit, SpecialActionProxy action, int overridenCost, int useCount = 1)
         {
             if (Data.TryGetSaCostOverride(unit, action, out var overrideData))
             {

@@ -1,8 +1,6 @@
-using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.Extensions;
 using UnityEngine;
 using Values;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.Tools;
-using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Characteristics;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Characters;
-using Rentetor.ValleLia.Game;
-using Rentetor.ValleLia.Items;
 using UnityEngine;
 using Values;
 

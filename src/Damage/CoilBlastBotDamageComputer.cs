@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Rentetor.Helpers.GameFlowNodes.GameEvents;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.TacticMap.Props;
 using UnityEngine;

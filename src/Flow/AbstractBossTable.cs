@@ -1,7 +1,5 @@
 using System.Collections;
-using Rentetor.ValleLia.Pathfinding.Jobs;
 using Rentetor.ValleLia.TacticMap.Characters;
-using Rentetor.ValleLia.TacticMap.Flow.Bosses;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

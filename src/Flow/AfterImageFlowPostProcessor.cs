@@ -2,7 +2,6 @@ using System.Collections;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characters;
 using Rentetor.Tools.FSM;
-using Rentetor.Tools.Events;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools.FSM;
-using Rentetor.Values;
 using Values;
 using UnityEngine;
 

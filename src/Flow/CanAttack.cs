@@ -6,7 +6,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
     [CreateAssetMenu(fileName = nameof(CanAttack), menuName = "ValleLia/TacticMap/Flow/" + nameof(CanAttack))]
     class CanAttack : FsmCondition
     {
-        [SerializeField] Characters.CharacterInstanceReference _selectedCharacter;
+        [SerializeField] CharacterInstanceReference _selectedCharacter;
 
         /// <summary>
         /// Fails when no unit is selected.

@@ -8,7 +8,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
     /// </summary>
     public abstract class CanInteractCondition : FsmCondition
     {
-        [SerializeField] protected Characters.CharacterInstanceReference _selectedCharacter;
+        [SerializeField] protected CharacterInstanceReference _selectedCharacter;
 
         internal abstract bool IsValid(Pathfinding.Node node);
     }

@@ -10,7 +10,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// When set to false, the condition passes for units that cannot move.
         /// </summary>
         [SerializeField] bool _expectedCanMove = true;
-        [SerializeField] Characters.CharacterInstanceReference _selectedCharacter;
+        [SerializeField] CharacterInstanceReference _selectedCharacter;
 
         public override bool IsValid()
             => _selectedCharacter.Object != null

@@ -173,7 +173,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             }
 
             _nodeSelector.FocusOn(node);
-            TacticCamera.Focus(node.ElevatedPosition, updatePosition: true);
+            TacticCamera.Focus(node.ElevatedPosition, clamp: true);
         }
         private bool CanSelect(CharacterInstance unit)
         {

@@ -6,7 +6,6 @@ using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.Tools.FSM;
-using Rentetor.Values;
 using Values;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using Rentetor.ValleLia.Characters;
+using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.EnemyReinforcements;
 using Rentetor.Tools.FSM;
 using Rentetor.Tools.Stats;

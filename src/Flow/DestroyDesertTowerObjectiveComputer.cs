@@ -2,8 +2,6 @@ using Rentetor.ValleLia.Missions;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Objectives;
 using Rentetor.ValleLia.TacticMap.Props;
-using Rentetor.ValleLia.TacticMap.TacticInput;
-using Rentetor.ValleLia.TacticMap.Turns;
 using Rentetor.Tools.Localization;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

@@ -12,7 +12,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// </summary>
         protected override bool TryAutomaticActivation()
         {
-            return _evaluator.GetMissionStatus() != EMissionStatus.None;
+            return _evaluator.GetMissionStatus() != EMissionStatus.OnGoing;
         }
     }
 }

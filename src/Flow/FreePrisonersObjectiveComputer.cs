@@ -2,7 +2,6 @@ using System;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Missions;
-using Rentetor.ValleLia.TacticMap.Extensions;
 using Rentetor.ValleLia.TacticMap.Objectives;
 using Rentetor.Tools;
 using Rentetor.Tools.Localization;

@@ -2,7 +2,6 @@ using Rentetor.Tools.FSM;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 using Values;
-using Rentetor.Pawn.Health;
 using Rentetor.ValleLia.TacticMap.Damage;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -46,7 +46,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 
         private IEnumerator PostProcess()
         {
-            using (_flow.TacticMap.PoolPropModules(out var incubators))
+            using (_flow.TacticMap.PoolPropModules<Incubator>(out var incubators))
             {
                 bool playedAnnounce = false;
                 foreach (Incubator incubator in incubators)

@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Missions;
-using Rentetor.ValleLia.TacticMap.Extensions;
 using Rentetor.ValleLia.TacticMap.Objectives;
 using Rentetor.Tools;
 using Rentetor.Tools.Localization;

@@ -9,7 +9,6 @@ using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Narration;
 using Rentetor.ValleLia.TacticMap.Objectives;
 using Rentetor.Tools;
-using Rentetor.Tools.PoolingUtility;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -96,7 +96,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 			{
 				CurrentPath = _tilemapGraph.Graph.GetPath(SelectedCharacterInstance, target, _pathFactory);
 			}
-			_view.Draw(target, CurrentPath, copyPath: true);
+			_view.Draw(target, CurrentPath, requiresCanWalk: true);
 			_latest = target;
 		}
 		protected override void FillNodesOfInterest(List<Node> nodes)

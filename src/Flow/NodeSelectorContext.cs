@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Path;
-using Rentetor.ValleLia.TacticMap.Utils;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.Tilemaps;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -4,7 +4,6 @@ using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.Tools;
-using Rentetor.Tools.PoolingUtility;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -3,7 +3,6 @@ using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.Tools.FSM;
 using Rentetor.Tools.Inputs;
 using Rentetor.Tools.References;
-using SystemExtensionsAssembly;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -22,7 +22,6 @@ using Rentetor.Tools.FSM;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools.PropertyDriver;
 using Rentetor.Tools.References;
-using Rentetor.Tools.ResourceHandling;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Flow
@@ -374,7 +373,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 			yield return SetCurrentParty();
 		}
 
-		public IEnumerator ForceReveal(TacticMapRoom from, EDirection direction, bool initSpawnedUnits, bool resetCamera = true)
+		public IEnumerator ForceReveal(TacticMapRoom from, EDirection direction, bool initSpawnedUnits = true, bool resetCamera = true)
 		{
 			yield return ClearHoles();
 			yield return _graph.RevealAndConnectNextRoom(from, direction);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Characters;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.Fx;
@@ -17,7 +16,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Values;
-using Debug = Rentetor.Tools.Debug;
 using Random = UnityEngine.Random;
 
 namespace Rentetor.ValleLia.TacticMap.Flow

@@ -93,7 +93,7 @@ namespace Rentetor.ValleLia.TacticMap.Narration
             this._audioPlayer.SafeStop(this._mordenSfx);
         }
 
-        public IEnumerator PlayMargaretText(CharacterInstance unit, LocalizedStringHandler text, bool blockFlow)
+        public IEnumerator PlayMargaretText(CharacterInstance unit, LocalizedStringHandler text, bool blockFlow = false)
         {
             if (!this._feedbackTable.TryGetValue(unit, out CharacterNarrationFeedback feedback))
             {

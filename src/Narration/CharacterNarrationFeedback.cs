@@ -2,7 +2,6 @@ using System.Collections;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.UI;
-using Rentetor.Pawn;
 using Rentetor.Tools.ValueTarget;
 using Values;
 using UnityEngine;

@@ -2,12 +2,10 @@ using Rentetor.Tools.Localization;
 using Rentetor.ValleLia.Missions;
 using System.Collections.Generic;
 using UnityEngine;
-using Rentetor.ValleLia.TacticMap.Mission;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.TacticMap.Intel;
 using Rentetor.ValleLia.TacticMap.Flow;
 
 using static Rentetor.Tools.Localization.LocalizationExtensions;

@@ -6,7 +6,6 @@ using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.Tools.References;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools;
-using Rentetor.ValleLia.Field;
 using System.Linq;
 
 namespace Rentetor.ValleLia.TacticMap.Objectives

@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Missions;
 using Rentetor.ValleLia.TacticMap.Flow;
-using Rentetor.ValleLia.TacticMap.Rewards;
 using Rentetor.Tools.References;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.TacticMap.Abilities;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.Tools;

@@ -8,7 +8,6 @@ using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
 using Rentetor.Tools;
 using Rentetor.Tools.References;
-using Rentetor.Tools.Values;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

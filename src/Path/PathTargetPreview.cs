@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.TacticMap.Vehicles;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.Tools;
 using Sirenix.Utilities;

@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.ExtensionMethods;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
-using Rentetor.ValleLia.Values;
 using Values;
-using Rentetor.ValleLia.ValuesModifiers;
-using Rentetor.ValleLia.Variables;
 using Rentetor.Tools;
 using UnityEngine;
 using Collider = System.Collections.Generic.List<System.ValueTuple<Rentetor.ValleLia.Pathfinding.Edge, Rentetor.ValleLia.Pathfinding.Edge>>;
-using ListExtensions = Rentetor.ValleLia.ExtensionMethods.ListExtensions;
 
 namespace Rentetor.ValleLia.TacticMap.Path
 {

@@ -767,7 +767,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
 
             // Every range from the previous state is carried over, so the compute pass only has to
             // redo the units whose own checks say they are stale.
-            if (latest != null) newest.Copy(latest, forceCopyAll: true);
+            if (latest != null) newest.Copy(latest, keepAliveOnly: false);
         }
 
         /// <summary>

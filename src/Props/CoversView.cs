@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
-using Rentetor.Tools.LifeCycle.Behaviours;
 using Rentetor.Tools.References;
 using UnityEngine;
 

@@ -555,7 +555,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
         private IEnumerator Destruction(TacticMapGraph graph)
         {
-            yield return _prop.PlayAnim(_deathAnim, loop: false);
+            yield return _prop.PlayAnim(_deathAnim, resetVisual: false);
             Fallback(graph);
         }
 

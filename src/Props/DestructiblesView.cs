@@ -3,7 +3,6 @@ using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Fx;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
-using Rentetor.Tools.LifeCycle.Behaviours;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Props

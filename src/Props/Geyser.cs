@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools.Audio;
-using SerializableCallback;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -7,7 +7,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
-using Rentetor.ValleLia.TacticMap.WeaponActions;
 
 namespace Rentetor.ValleLia.TacticMap.Props
 { 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
 using Sirenix.OdinInspector;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rentetor.Helpers;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Cameras;
-using Rentetor.ValleLia.TacticMap.Pathfinding;
 using Rentetor.Tools.Audio;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Rentetor.ValleLia.TacticMap.Flow;
 using Values;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI.Popups;
-using Rentetor.Tools.LifeCycle.Behaviours;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Props

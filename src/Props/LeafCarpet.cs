@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Rentetor.ValleLia.Dt;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
 using UnityEngine;

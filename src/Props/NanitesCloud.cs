@@ -1,5 +1,4 @@
 using System.Collections;
-using Rentetor.ValleLia.Attributes;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -10,7 +9,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
     {
         public int DurationInTurns { get; private set; }
         public int TurnsCount { get; private set; }
-        public NanitesCloudData Data { get; private set; } = null;
+        public NanitesCloudData Data { get; private set; } = default;
         public NanitesCloudInstance Instance { get; set; } = null;
 
         public NanitesCloud(int duration)

@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
-using Rentetor.Tools.LifeCycle.Behaviours;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Props

@@ -93,6 +93,24 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
 		public static bool TryGetIInteractible(this Prop prop, out IInteractible module) => TryGetModuleGeneric(prop, out module);
 
+		/// <summary>
+		/// The first module of the prop that is a T: a module type or an interface modules
+		/// implement.
+		/// </summary>
+		public static bool TryGetModuleGeneric<T>(this Prop prop, out T module)
+		{
+			foreach (PropModule candidate in prop.Modules)
+			{
+				if (candidate is T found)
+				{
+					module = found;
+					return true;
+				}
+			}
+			module = default;
+			return false;
+		}
+
 		public static void FillNodes(this Prop prop, List<Node> nodes) => nodes.AddRangeNotNullNoDuplicate(prop?.Nodes);
 
 		/// <summary>

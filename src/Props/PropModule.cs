@@ -59,7 +59,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 		}
 
 		internal void ClearModule() => Clear();
-		internal void Fallback(Props.Prop fallbackProp) => OnFallback(fallbackProp);
+		internal void Fallback(Prop fallbackProp) => OnFallback(fallbackProp);
 		/// <inheritdoc cref="Props.Prop.ReplaceVisual"/>
 		internal void ReplaceVisual(Tile tile) => _prop.ReplaceVisual(tile);
 		/// <inheritdoc cref="Props.Prop.FlipX"/>
@@ -78,7 +78,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 		/// Is called when the prop is destroyed
 		/// </summary>
 		protected virtual void Clear() { }
-		protected virtual void OnFallback(Props.Prop fallbackProp) { }
+		protected virtual void OnFallback(Prop fallbackProp) { }
 		protected virtual void OnDeactivate() { }
 
 		/// <summary>

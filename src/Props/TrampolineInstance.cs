@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using Rentetor.ValleLia.Characters;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools.Audio;
-using Rentetor.ValleLia.TacticMap.Interactiblees;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 

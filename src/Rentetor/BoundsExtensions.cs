@@ -12,6 +12,9 @@ namespace Rentetor
             return new BoundsInt(min, max - min);
         }
 
+        /// <summary>The same bounds moved by the offset.</summary>
+        public static BoundsInt Offset(this BoundsInt bounds, Vector3Int offset) => new BoundsInt(bounds.position + offset, bounds.size);
+
         /// <summary>The smallest rect holding both.</summary>
         public static Rect Expand(this Rect rect, Rect other) =>
             Rect.MinMaxRect(Mathf.Min(rect.xMin, other.xMin), Mathf.Min(rect.yMin, other.yMin),

@@ -9,6 +9,9 @@ namespace Rentetor
         public static bool InRange(this int value, int min, int max, bool exclusive = false) =>
             exclusive ? value > min && value < max : value >= min && value <= max;
 
+        /// <summary>The value kept between min and max, the bounds included.</summary>
+        public static int Clamp(this int value, int min, int max) => Mathf.Clamp(value, min, max);
+
         /// <summary>The remainder of the division, always between 0 and modulo - 1 (-1 modulo 4 is 3).</summary>
         public static int PositiveModulo(this int value, int modulo)
         {

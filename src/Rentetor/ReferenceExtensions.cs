@@ -10,7 +10,7 @@ namespace Rentetor
     {
         public static T SafeGetObject<T>(this Reference<T> reference) => reference != null ? reference.Object : default;
 
-        public static void SafeSetObject<T>(this Reference<T> reference, T obj)
+        public static void SafeSetObject<T>(this Reference<T> reference, T obj = default)
         {
             if (reference != null)
             {

@@ -28,6 +28,21 @@ namespace Rentetor
             }
         }
 
+        /// <summary>
+        /// Sets rect to the world rect the renderer's sprite covers; false, leaving rect alone, for a
+        /// missing renderer or one without a sprite.
+        /// </summary>
+        public static bool TryGetWorldRect(this SpriteRenderer renderer, ref Rect rect)
+        {
+            if (renderer == null || renderer.sprite == null)
+            {
+                return false;
+            }
+            Bounds bounds = renderer.bounds;
+            rect = new Rect(bounds.min.x, bounds.min.y, bounds.size.x, bounds.size.y);
+            return true;
+        }
+
         public static void SafeSetSprite(this SpriteRenderer renderer, Sprite sprite)
         {
             if (renderer != null)

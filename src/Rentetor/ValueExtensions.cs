@@ -29,6 +29,9 @@ namespace Rentetor
             }
         }
 
+        /// <summary>Whether the list asset holds the item; false for a missing asset.</summary>
+        public static bool SafeContains<T>(this ListValue<T> list, T item) => list != null && list.GetValue.Contains(item);
+
         /// <summary>Makes the list asset hold the given items, in their order; listeners hear only a real change.</summary>
         public static void SafeSynchronize<T>(this ListValue<T> list, List<T> items)
         {
@@ -63,8 +66,8 @@ namespace Rentetor
             registered.Listen(owner, callback, true);
         }
 
-        /// <summary>The referenced value, or the type's default when the field is missing.</summary>
-        public static T SafeGetOrDefault<T, TValue>(this ValueReference<T, TValue> reference) where TValue : Value<T> =>
-            reference != null ? reference.GetValue : default;
+        /// <summary>The referenced value, or defaultValue (the type's default unless given) when the field is missing.</summary>
+        public static T SafeGetOrDefault<T, TValue>(this ValueReference<T, TValue> reference, T defaultValue = default) where TValue : Value<T> =>
+            reference != null ? reference.GetValue : defaultValue;
     }
 }

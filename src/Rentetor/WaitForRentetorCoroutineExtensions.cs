@@ -8,8 +8,18 @@ namespace Rentetor
     /// </summary>
     public static class WaitForRentetorCoroutineExtensions
     {
-        /// <summary>Stops the routine if it still runs; a null routine is ignored.</summary>
-        public static void SafeStopIfRunning(this WaitForRentetorCoroutine routine) => CoroutineHelper.SafeStopIfRunning(routine);
+        /// <summary>
+        /// Stops the routine if it still runs; a null or ended routine is ignored, with a warning
+        /// when warnIfNotRunning is set.
+        /// </summary>
+        public static void SafeStopIfRunning(this WaitForRentetorCoroutine routine, bool warnIfNotRunning = false)
+        {
+            if (warnIfNotRunning && routine.IsNullOrStopped())
+            {
+                UnityEngine.Debug.LogWarning("The routine to stop is not running.");
+            }
+            CoroutineHelper.SafeStopIfRunning(routine);
+        }
 
         public static void SafeStopIfRunning(this List<WaitForRentetorCoroutine> routines)
         {

@@ -1,4 +1,3 @@
-using Rentetor.Tools.Values;
 using Values;
 using UnityEngine;
 namespace Rentetor.ValleLia.TacticMap.Statuses

@@ -1,4 +1,3 @@
-using Rentetor.Extensions.UIExt;
 using UnityEngine;
 using UnityEngine.UI;
 

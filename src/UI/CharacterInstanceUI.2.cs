@@ -7,6 +7,7 @@ using Rentetor.ValleLia.Characters.UI;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Flow;
+using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.ValleLia.TacticMap.Weapons.UI;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.ValleLia.Weapons.UI;
@@ -20,13 +21,10 @@ namespace Rentetor.ValleLia.TacticMap.UI
 {
     using System.Collections;
     using System.Collections.Generic;
-    using Animations;
     using Characters;
     using Helpers.Coroutines;
-    using RentetorTween.Components.Tween;
     using TacticMap;
     using TacticMap.Characters;
-    using TacticMap.Settings.AiOrderChanging;
     using TMPro;
     using UnityEngine;
     using UnityEngine.Serialization;

@@ -1,7 +1,6 @@
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Rentetor.Tools.Values;
 using System.Collections;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.Tools.Localization;
-using Rentetor.Tools.Values;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 using Values;

@@ -1,9 +1,7 @@
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Flow;
-using Rentetor.ValleLia.TacticMap.Reinforcement;
 using Rentetor.Tools.Extensions;
 using Rentetor.Tools.References;
-using Missions;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.UI

@@ -61,9 +61,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
                     {
                         using var _ = PoolableList<Node>.Pool(out var frontierNodes);
                         map.FillNextRoomFrontierNodes(room, direction, null, frontierNodes);
-                        // Contains checks the range itself against the list, not each of its
-                        // nodes.
-                        if (frontierNodes.Contains(instance))
+                        // The range matches when it shares a node with this side's frontier.
+                        if (frontierNodes.ContainsAny(instance))
                         {
                             return true;
                         }

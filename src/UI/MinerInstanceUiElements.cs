@@ -1,5 +1,4 @@
 using System;
-using DTTools.Values;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.References;

@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.TacticMap.Reinforcement;
 using Rentetor.Tools;
 using Rentetor.Tools.Localization;
 using Rentetor.Tools.ValueTarget;

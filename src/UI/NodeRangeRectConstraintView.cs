@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DTTools.Values;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.Tools;
 using Rentetor.Tools.ValueTarget;

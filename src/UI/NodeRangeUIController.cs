@@ -1,4 +1,3 @@
-using DTTools.Values;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using UnityEngine;

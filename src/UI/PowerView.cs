@@ -1,5 +1,4 @@
 using System;
-using Components.Values;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
 using Rentetor.Tools;

@@ -6,10 +6,7 @@ using Rentetor.Tools;
 using Rentetor.Tools.GUI.Popups;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools.Localization;
-using Rentetor.Tools.Utilities;
-using Rentetor.Tools.Variables;
 using Sirenix.OdinInspector;
-using Tutorials;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -2,7 +2,6 @@ using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Tutorials;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.UI

@@ -1,7 +1,6 @@
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Rentetor.Tools.Utilities;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 using System;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Tutorials;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,4 +1,3 @@
-using Tutorials;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.UI

@@ -1,9 +1,7 @@
-using Components.Values;
 using Values;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Adrenaline;
-using Rentetor.ValleLia.TacticMap.Synergies;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
 using Rentetor.Tools.ValueTarget;

@@ -7,7 +7,6 @@ using Rentetor.Tools;
 using Rentetor.Tools.Localization;
 using Rentetor.Tools.Tables;
 using UnityEngine;
-using UnityEngine.Localization.Pseudo;
 
 namespace Rentetor.ValleLia.TacticMap.UI
 {

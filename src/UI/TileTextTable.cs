@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Localization.Pseudo;
 
 namespace Rentetor.ValleLia.TacticMap.UI
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Statuses;
-using Rentetor.ValleLia.Vehicle;
 using Rentetor.ValleLia.Vehicles;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;

@@ -104,6 +104,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
             return module.Barycentre + GetOffset(module.PropTile);
         }
 
+        public Vector3 GetWorldPosition(Destructible destructible) => GetWorldPosition((PropModule)destructible);
+
         /// <summary>
         /// A boss module is placed over the centre of all nodes the boss occupies, with the boss's
         /// current node used when there is no map.

@@ -1,5 +1,5 @@
 using Rentetor.ValleLia.TacticMap.Weapons;
-using My_Tools;
+using Rentetor.ValleLia.Weapons;
 using TMPro;
 using UnityEngine;
 

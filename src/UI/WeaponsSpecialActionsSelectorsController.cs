@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DTTools.Values;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.ValleLia.TacticMap.Weapons.UI;

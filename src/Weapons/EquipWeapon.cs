@@ -4,7 +4,6 @@ using Rentetor.Tools;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Characters;
-using Rentetor.ValleLia.Status;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.Weapons;
 using System.Collections.Generic;

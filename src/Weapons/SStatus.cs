@@ -1,4 +1,3 @@
-using Rentetor.ValleLia.TacticMap.Weapons.Descriptions;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons

@@ -2,7 +2,6 @@ using Rentetor.Tools;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Abilities.Descriptions;
-using Rentetor.ValleLia.Status.Descriptions;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap.Weapons.UI;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rentetor.Tools.Values;
 using Values;
 using Rentetor.Tools;
 

@@ -9,6 +9,7 @@ namespace UnityEngine.Tilemaps
 {
     public sealed class Tilemap : GridLayout, ISerializationCallbackReceiver
     {
+        /// <summary>Where in a cell (as fractions of the cell) a tile is anchored: the cell centre.</summary>
         [SerializeField] private Vector3 m_TileAnchor = new Vector3(0.5f, 0.5f, 0f);
         [SerializeField] private Vector3Int m_Origin;
         [SerializeField] private Vector3Int m_Size;
@@ -37,13 +38,6 @@ namespace UnityEngine.Tilemaps
         internal override Vector3 LayoutCellSize => layoutGrid?.cellSize ?? Vector3.one;
 
         internal override CellLayout LayoutCellLayout => layoutGrid?.cellLayout ?? CellLayout.Rectangle;
-
-        /// <summary>Where in a cell (as fractions of the cell) a tile is anchored; the cell centre by default.</summary>
-        public Vector3 tileAnchor
-        {
-            get => m_TileAnchor;
-            set => m_TileAnchor = value;
-        }
 
         /// <summary>The box of cells the tilemap spans.</summary>
         public BoundsInt cellBounds => new BoundsInt(m_Origin, m_Size);

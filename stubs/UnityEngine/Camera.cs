@@ -20,22 +20,18 @@ namespace UnityEngine
             set => m_OrthographicSize = value;
         }
 
-        public int pixelWidth => Screen.width;
+        /// <summary>The view's width in pixels (the screen's, as there is no dynamic resolution).</summary>
+        public int scaledPixelWidth => Screen.width;
 
-        public int pixelHeight => Screen.height;
+        public int scaledPixelHeight => Screen.height;
 
-        /// <summary>The view's width in pixels; without dynamic resolution it is pixelWidth.</summary>
-        public int scaledPixelWidth => pixelWidth;
-
-        public int scaledPixelHeight => pixelHeight;
-
-        public float aspect => pixelHeight == 0 ? 1f : pixelWidth / (float)pixelHeight;
+        private float Aspect => Screen.height == 0 ? 1f : Screen.width / (float)Screen.height;
 
         /// <summary>x and y in pixels from the bottom-left of the screen; z is the distance in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var viewport = WorldToViewportPoint(position);
-            return new Vector3(viewport.x * pixelWidth, viewport.y * pixelHeight, viewport.z);
+            return new Vector3(viewport.x * scaledPixelWidth, viewport.y * scaledPixelHeight, viewport.z);
         }
 
         /// <summary>x and y from 0 to 1 across the view, from its bottom-left; z is the distance in front of the camera.</summary>
@@ -43,7 +39,7 @@ namespace UnityEngine
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             return new Vector3(
-                local.x / (2f * m_OrthographicSize * aspect) + 0.5f,
+                local.x / (2f * m_OrthographicSize * Aspect) + 0.5f,
                 local.y / (2f * m_OrthographicSize) + 0.5f,
                 local.z);
         }
@@ -52,8 +48,8 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             var local = new Vector3(
-                (position.x / pixelWidth - 0.5f) * 2f * m_OrthographicSize * aspect,
-                (position.y / pixelHeight - 0.5f) * 2f * m_OrthographicSize,
+                (position.x / scaledPixelWidth - 0.5f) * 2f * m_OrthographicSize * Aspect,
+                (position.y / scaledPixelHeight - 0.5f) * 2f * m_OrthographicSize,
                 position.z);
             return transform.position + transform.rotation * local;
         }

@@ -35,6 +35,8 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) =>
             gameObject.GetComponentsInChildren(includeInactive, results);
 
+        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(false, results);
+
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);

@@ -119,6 +119,8 @@ namespace UnityEngine
             Collect(this, includeInactive, results);
         }
 
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+
         private static void Collect<T>(GameObject go, bool includeInactive, List<T> results)
         {
             if (!includeInactive && !go.activeInHierarchy)

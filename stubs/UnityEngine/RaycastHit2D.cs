@@ -17,9 +17,5 @@ namespace UnityEngine
 
         /// <summary>How far along the query the collider was met.</summary>
         public float distance { get; }
-
-        public Transform transform => collider?.transform;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 }

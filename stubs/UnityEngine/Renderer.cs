@@ -66,5 +66,28 @@ namespace UnityEngine
             }
             set => sharedMaterial = value;
         }
+
+        /// <summary>
+        /// The world box around what the renderer shows: its local box through the transform, or a point at its position
+        /// when it shows nothing.
+        /// </summary>
+        public Bounds bounds
+        {
+            get
+            {
+                if (!(LocalBounds is Bounds local))
+                {
+                    return new Bounds(transform.position, Vector3.zero);
+                }
+                var world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+                world.Encapsulate(transform.TransformPoint(new Vector3(local.max.x, local.min.y, local.min.z)));
+                world.Encapsulate(transform.TransformPoint(new Vector3(local.min.x, local.max.y, local.min.z)));
+                world.Encapsulate(transform.TransformPoint(new Vector3(local.max.x, local.max.y, local.max.z)));
+                return world;
+            }
+        }
+
+        /// <summary>The box, in local space, around what the renderer shows; null when it shows nothing.</summary>
+        internal virtual Bounds? LocalBounds => null;
     }
 }

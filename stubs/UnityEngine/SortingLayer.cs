@@ -19,9 +19,6 @@ namespace UnityEngine
 
         public string name => IDToName(id);
 
-        /// <summary>The layer's place in the drawing order: a layer with a higher value draws over a lower one.</summary>
-        public int value => GetLayerValueFromID(id);
-
         public static SortingLayer[] layers => Enumerable.Range(0, Names.Count).Select(i => new SortingLayer(i)).ToArray();
 
         /// <summary>The id of the named layer; an unknown name is added after the known layers.</summary>
@@ -45,6 +42,7 @@ namespace UnityEngine
         /// <summary>The value of the named layer; an unknown (or null) name gives the value of "Default", 0.</summary>
         public static int GetLayerValueFromName(string name) => name is null ? 0 : Mathf.Max(0, Names.IndexOf(name));
 
+        /// <summary>The layer's place in the drawing order: a layer with a higher value draws over a lower one.</summary>
         public static int GetLayerValueFromID(int id) => id >= 0 && id < Names.Count ? id : 0;
     }
 }

@@ -31,5 +31,19 @@ namespace UnityEngine
             get => m_FlipY;
             set => m_FlipY = value;
         }
+
+        internal override Bounds? LocalBounds
+        {
+            get
+            {
+                if (m_Sprite == null)
+                {
+                    return null;
+                }
+                var box = m_Sprite.bounds;
+                box.center = new Vector3(m_FlipX ? -box.center.x : box.center.x, m_FlipY ? -box.center.y : box.center.y, box.center.z);
+                return box;
+            }
+        }
     }
 }

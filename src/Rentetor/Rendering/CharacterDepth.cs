@@ -5,7 +5,7 @@ namespace Rentetor.Rendering
 {
     /// <summary>
     /// Gives a character's renderers the values their depth material sorts, outlines and tints
-    /// them with: the depth position (x, y, elevation), the facing, the tilemap whose shading it
+    /// them with: the depth position (x, y, elevation, flip), the facing, the tilemap whose shading it
     /// takes (-1 for none), the outline colour, and the state flags (moving, half transparent,
     /// target, synchronisation preview, forced outline). The position follows the object each
     /// frame unless UpdatePosition fixed it; disabled, it stops following.
@@ -129,13 +129,13 @@ namespace Rentetor.Rendering
         }
 
         /// <summary>
-        /// Fixes the depth position to a ground position and an elevation; the object's moves no
-        /// longer change it.
+        /// Fixes the depth position to a ground position, an elevation and whether the sprite is
+        /// flipped (w: 1 when flipped); the object's moves no longer change it.
         /// </summary>
-        public void UpdatePosition(Vector3 position, int elevation)
+        public void UpdatePosition(Vector3 position, float elevation, bool flip = false)
         {
             _fixedPosition = true;
-            _position = new Vector4(position.x, position.y, elevation, 0f);
+            _position = new Vector4(position.x, position.y, elevation, flip ? 1f : 0f);
             Apply();
         }
 
@@ -150,7 +150,7 @@ namespace Rentetor.Rendering
             {
                 return;
             }
-            _position = new Vector4(position.x, position.y, _position.z, 0f);
+            _position = new Vector4(position.x, position.y, _position.z, _position.w);
             Apply();
         }
 

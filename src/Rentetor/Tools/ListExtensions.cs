@@ -195,5 +195,8 @@ namespace Rentetor.Tools
             }
             return builder.ToString();
         }
+
+        /// <summary>The elements as text, joined by the separator (string.Join as an extension).</summary>
+        public static string Join<T>(this IEnumerable<T> items, string separator) => string.Join(separator, items);
     }
 }

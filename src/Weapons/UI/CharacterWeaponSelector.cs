@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Rentetor.ValleLia.Characters;
-using Rentetor.ValleLia.TacticMap.Reinforcements.UI;
 using Rentetor.ValleLia.Weapons.UI;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;

@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Weapons;
-using Rentetor.Tools.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

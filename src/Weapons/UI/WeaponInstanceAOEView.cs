@@ -1,6 +1,5 @@
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

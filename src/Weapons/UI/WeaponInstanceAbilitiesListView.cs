@@ -3,7 +3,6 @@ using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Abilities.Descriptions;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

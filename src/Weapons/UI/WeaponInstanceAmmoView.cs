@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.Tools.UI;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.Tools;
 using Rentetor.Tools.Localization;
-using Rentetor.Tools.UI;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using Rentetor.ValleLia.Characteristics;
-using Rentetor.ValleLia.Common;
 using Rentetor.Tools;
 using Rentetor.Tools.GUI;
-using Rentetor.Tools.UI;
 
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

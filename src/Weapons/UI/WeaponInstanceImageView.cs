@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.Weapons;
-using Rentetor.Tools.UI;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 

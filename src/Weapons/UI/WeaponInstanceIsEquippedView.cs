@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.TacticMap.UI;
-using Rentetor.Tools.UI;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Rentetor.Tools.UI;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 

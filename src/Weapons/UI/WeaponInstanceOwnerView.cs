@@ -1,5 +1,4 @@
 using Rentetor.ValleLia.TacticMap.UI;
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

@@ -1,6 +1,5 @@
 using System;
 using Rentetor.Tools.GUI.Popups;
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

@@ -1,4 +1,3 @@
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

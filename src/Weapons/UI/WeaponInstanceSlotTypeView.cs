@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.Extensions.StringExt;
 using Rentetor.ValleLia.Characters;
-using Rentetor.Tools.UI;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 

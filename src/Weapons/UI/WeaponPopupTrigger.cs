@@ -1,6 +1,4 @@
-using Rentetor.Extensions.UnityObjectExt;
 using Rentetor.Tools.GUI.Popups;
-using Rentetor.Tools.UI;
 using UnityEngine;
 
 namespace Rentetor.ValleLia.TacticMap.Weapons.UI

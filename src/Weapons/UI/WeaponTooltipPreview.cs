@@ -1,13 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using Rentetor.ValleLia.Attack;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
 using Rentetor.ValleLia.Pathfinding;
 using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;
-using Rentetor.ValleLia.Tools.Ui;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
 using Rentetor.Helpers.Coroutines;

@@ -58,9 +58,12 @@ namespace Rentetor.Helpers.Coroutines
         /// <summary>Starts the routine without keeping anything to wait on.</summary>
         public static void Start(IEnumerator routine) => StartCoroutine(routine);
 
-        public static void StartAndAddRoutine(this IEnumerator routine, List<WaitForRentetorCoroutine> routines)
+        /// <summary>Starts the routine, adds it to routines and returns it.</summary>
+        public static WaitForRentetorCoroutine StartAndAddRoutine(this IEnumerator routine, List<WaitForRentetorCoroutine> routines)
         {
-            routines.Add(StartCoroutine(routine));
+            WaitForRentetorCoroutine started = StartCoroutine(routine);
+            routines.Add(started);
+            return started;
         }
 
         public static void StartAndAddRoutine(this List<WaitForRentetorCoroutine> routines, IEnumerator routine)

@@ -42,6 +42,14 @@ namespace Rentetor.Tools.Audio
         }
 
         /// <summary>
+        /// Plays the event at the origin after a delay in seconds.
+        /// </summary>
+        public IAudioEventPlayer Play(AudioEvent audioEvent, float delay)
+        {
+            return Play(audioEvent, null, default, delay);
+        }
+
+        /// <summary>
         /// Plays the event and waits until it ends, at least one frame.
         /// </summary>
         public IEnumerator PlayRoutine(AudioEvent audioEvent, Vector3 position)

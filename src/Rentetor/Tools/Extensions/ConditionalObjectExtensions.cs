@@ -6,6 +6,9 @@ namespace Rentetor.Tools.Extensions
 {
     public static class ConditionalObjectExtensions
     {
+        /// <summary>The object's name, or "null" for a missing (null or destroyed) object.</summary>
+        public static string GetName(this UnityEngine.Object obj) => obj != null ? obj.name : "null";
+
         /// <summary>
         /// A deep copy of plain data: fields are copied one by one, lists, arrays and nested plain objects are copied
         /// in turn; strings and engine objects are shared, as they are not owned by the data.

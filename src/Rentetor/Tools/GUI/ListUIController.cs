@@ -46,6 +46,12 @@ namespace Rentetor.Tools.GUI
             OverrideItems(items);
         }
 
+        /// <summary>Shows or hides the list by activating its object.</summary>
+        public void Show(bool show)
+        {
+            gameObject.SetActive(show);
+        }
+
         private void OnEnable()
         {
             DataSource.Listen(this, OnDataSourceChangedCallback, true);

@@ -102,7 +102,7 @@ namespace Rentetor.Tools.Inputs
 
         private static bool IsInProgress(InputAction action)
         {
-            return action != null && action.enabled && (action.phase == InputActionPhase.Started || action.phase == InputActionPhase.Performed);
+            return action != null && action.enabled && action.inProgress;
         }
 
         private static void Register(InputAction action, Action<InputAction> callback)

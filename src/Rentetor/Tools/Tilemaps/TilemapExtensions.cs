@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -5,7 +6,7 @@ using UnityEngine.Tilemaps;
 namespace Rentetor.Tools.Tilemaps
 {
     /// <summary>
-    /// Walks of a tilemap's cells by the tiles they hold.
+    /// Walks of a tilemap's cells by the tiles they hold, and reads and tints of single cells.
     /// </summary>
     public static class TilemapExtensions
     {
@@ -41,6 +42,29 @@ namespace Rentetor.Tools.Tilemaps
         public static TilePosition<T> GetTilePosition<T>(this Tilemap tilemap, T tile, Vector3Int cell) where T : TileBase
         {
             return new TilePosition<T>(tile, cell);
+        }
+
+        /// <summary>
+        /// The cell's tile, or null for a missing (null or destroyed) tilemap.
+        /// </summary>
+        public static TileBase SafeGetTile(this Tilemap tilemap, Vector3Int cell)
+        {
+            return tilemap == null ? null : tilemap.GetTile(cell);
+        }
+
+        /// <summary>
+        /// Fades the cell's tint from its current colour to the target over the duration (game
+        /// time).
+        /// </summary>
+        public static IEnumerator Lerp(this Tilemap tilemap, Vector3Int cell, Color target, float duration)
+        {
+            Color start = tilemap.GetColor(cell);
+            for (float elapsed = 0f; elapsed < duration; elapsed += Time.deltaTime)
+            {
+                tilemap.SetColor(cell, Color.Lerp(start, target, elapsed / duration));
+                yield return null;
+            }
+            tilemap.SetColor(cell, target);
         }
     }
 }

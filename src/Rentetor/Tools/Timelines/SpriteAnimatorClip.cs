@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Timeline;
 using UnityEngine.Playables;
-using Engine.DataStructures;
 using Object = UnityEngine.Object;
 
 namespace Rentetor.Tools.Timelines

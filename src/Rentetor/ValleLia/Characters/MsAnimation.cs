@@ -28,10 +28,10 @@ namespace Rentetor.ValleLia.Characters
         public List<OrientedMsAnimation> OrientedAnims => _orientedAnims;
 
         /// <summary>
-        /// The facing whose orientation matches, ignoring case. Without a match, fallback gives the
-        /// first facing, otherwise null.
+        /// The facing whose orientation matches, ignoring case. Without a match (or without an
+        /// orientation), fallback gives the first facing, otherwise null.
         /// </summary>
-        public OrientedMsAnimation GetOrientedAnim(string orientation, bool fallback)
+        public OrientedMsAnimation GetOrientedAnim(string orientation = null, bool fallback = true)
         {
             foreach (OrientedMsAnimation anim in _orientedAnims)
             {

@@ -353,6 +353,17 @@ namespace Rentetor.ValleLia.Pathfinding
         }
 
         /// <summary>
+        /// Cell steps from origin to this node along direction (the offset projected on its axis):
+        /// negative behind origin, 0 for None.
+        /// </summary>
+        public int Distance(Node origin, EDirection direction)
+        {
+            Vector3Int step = TilemapGraphComputer.GetCoordinatesOffset(direction);
+            Vector3Int offset = Coordinates - origin.Coordinates;
+            return offset.x * step.x + offset.y * step.y;
+        }
+
+        /// <summary>
         /// Elevation of other minus this one: positive when other is higher.
         /// </summary>
         public int ElevationDeltaTo(Node other)

@@ -4,7 +4,6 @@ using UnityEngine;
 using Sirenix.OdinInspector;
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;
-using Rentetor.Tools.Generic.Extensions;
 using Rentetor.ValleLia.Weapons;
 
 #if !SERVER && UNITY_EDITOR

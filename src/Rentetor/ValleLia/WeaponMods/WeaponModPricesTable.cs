@@ -5,8 +5,6 @@ using UnityEngine;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;
-using Rentetor.Tools.Generic.Extensions;
-using Rentetor.Tools.SelectedAssets;
 using Rentetor.ValleLia.Difficulty;
 
 #if !SERVER && UNITY_EDITOR

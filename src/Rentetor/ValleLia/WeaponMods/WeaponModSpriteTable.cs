@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rentetor.Tools;
 using Rentetor.Tools.Tables;
-using Rentetor.Tools.Generic.Extensions;
 
 #if UNITY_EDITOR
 using UnityEditor;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;
-using Rentetor.Tools.Generic.Extensions;
 
 #if !SERVER && UNITY_EDITOR
 using UnityEditor;
