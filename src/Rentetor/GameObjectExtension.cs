@@ -33,8 +33,9 @@ namespace Rentetor
             }
         }
 
-        /// <summary>Destroys the component's whole game object.</summary>
-        public static void DestroyGO(this Component component) => Object.Destroy(component.gameObject);
+        /// <summary>Destroys the component's whole game object; a missing (null or destroyed) component is ignored, as when
+        /// the flow clears a boss slot that holds none.</summary>
+        public static void DestroyGO(this Component component) => component.SafeDestroyGO();
 
         public static void SafeDestroyGO(this Component component)
         {

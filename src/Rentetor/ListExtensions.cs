@@ -235,7 +235,8 @@ namespace Rentetor
             }
         }
 
-        public static T Last<T>(this IList<T> list) => list[list.Count - 1];
+        /// <summary>The last item; default for an empty list (callers test the result against null).</summary>
+        public static T Last<T>(this IList<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
 
         public static void RemoveLast<T>(this IList<T> list) => list.RemoveAt(list.Count - 1);
 

@@ -148,10 +148,12 @@ namespace UnityEngine
                     }
                     else if (fieldType.IsClass && !fieldType.IsAbstract && !fieldType.ContainsGenericParameters
                              && !typeof(Object).IsAssignableFrom(fieldType) && !typeof(Delegate).IsAssignableFrom(fieldType)
-                             && fieldType.IsDefined(typeof(SerializableAttribute), false) && !IsFrameworkOrEngineValue(fieldType)
-                             && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is not null)
+                             && fieldType.IsDefined(typeof(SerializableAttribute), false) && !IsFrameworkOrEngineValue(fieldType))
                     {
-                        var value = Activator.CreateInstance(fieldType, true);
+                        // As the serializer does, a class without a parameterless constructor is made without running one.
+                        var value = fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is not null
+                            ? Activator.CreateInstance(fieldType, true)
+                            : RuntimeHelpers.GetUninitializedObject(fieldType);
                         FillDefaults(value, depth + 1);
                         field.SetValue(target, value);
                     }

@@ -14,6 +14,25 @@ namespace Rentetor.Tools.FSM
         [SerializeField] private List<FlowPostProcessor> _postProcessors;
 
         /// <summary>
+        /// Loads what each processor needs, one after another, before the list first runs.
+        /// </summary>
+        public IEnumerator LoadDependencies()
+        {
+            foreach (FlowPostProcessor postProcessor in _postProcessors)
+            {
+                yield return postProcessor.LoadDependencies();
+            }
+        }
+
+        public void ReleaseDependencies()
+        {
+            foreach (FlowPostProcessor postProcessor in _postProcessors)
+            {
+                postProcessor.ReleaseDependencies();
+            }
+        }
+
+        /// <summary>
         /// Each processor is asked in turn and its routine awaited before the next one is asked;
         /// processors with nothing to do are skipped.
         /// </summary>

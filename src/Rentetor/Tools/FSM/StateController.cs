@@ -5,9 +5,11 @@ namespace Rentetor.Tools.FSM
 {
     /// <summary>
     /// A state of a flow, active while the component is enabled. Entering it registers its
-    /// listeners and its activators (the ways out of it), runs Activate, then tries the activators
-    /// that leave on their own; leaving it undoes this. A state enabled in the scene is entered
-    /// when it starts; the others are entered by the activators that lead to them.
+    /// listeners and its activators (the ways out of it), then runs Activate; leaving it undoes
+    /// this. The activators that leave on their own are tried only when the state asks
+    /// (TryRequestNextState), e.g. once its work is done, so a state may run before they fire. A
+    /// state enabled in the scene is entered when it starts; the others are entered by the
+    /// activators that lead to them.
     /// </summary>
     public abstract class StateController : MonoBehaviour
     {
@@ -49,7 +51,6 @@ namespace Rentetor.Tools.FSM
             _entered = true;
             Register(true);
             Activate();
-            TryRequestNextState();
         }
 
         internal void Exit()

@@ -441,55 +441,6 @@ namespace Rentetor.ValleLia.Pathfinding
         }
 
         /// <summary>
-        /// The node one step away in the direction, among the graph's active nodes on that cell:
-        /// the one this node has an edge to, else the one closest in elevation. Null when there is
-        /// none.
-        /// </summary>
-        public Node Neighbour(DijkstraGraph graph, EDirection direction)
-        {
-            return DistantNeighbour(graph, direction, 1);
-        }
-
-        public Node DistantNeighbour(DijkstraGraph graph, EDirection direction, int distance)
-        {
-            Vector3Int offset = TilemapGraphComputer.GetCoordinatesOffset(direction, distance);
-            return DistantNeighbour(graph, offset);
-        }
-
-        /// <summary>
-        /// The node on the cell at the given offset (x, y) from this one; see Neighbour for the
-        /// choice between elevations.
-        /// </summary>
-        public Node DistantNeighbour(DijkstraGraph graph, Vector3Int orientedOffset)
-        {
-            if (graph == null)
-            {
-                return null;
-            }
-
-            Vector3Int coordinates = Coordinates + orientedOffset;
-            List<Node> candidates = graph.GetNodesAt(new Vector2Int(coordinates.x, coordinates.y));
-            return PickNeighbour(candidates);
-        }
-
-        /// <summary>
-        /// Same as the graph overload, looking among the given nodes.
-        /// </summary>
-        public Node DistantNeighbour(HashSet<Node> nodes, EDirection direction, int distance)
-        {
-            Vector3Int coordinates = Coordinates + TilemapGraphComputer.GetCoordinatesOffset(direction, distance);
-            Node best = null;
-            foreach (Node node in nodes)
-            {
-                if (node.Check2DCoordinates(coordinates) && IsBetterNeighbour(node, best))
-                {
-                    best = node;
-                }
-            }
-            return best;
-        }
-
-        /// <summary>
         /// Among candidates, the one closest to target, ties going to the one closest to this
         /// node; null when there is none.
         /// </summary>
@@ -516,7 +467,11 @@ namespace Rentetor.ValleLia.Pathfinding
             return closest;
         }
 
-        private Node PickNeighbour(List<Node> candidates)
+        /// <summary>
+        /// Among the nodes of a neighbouring cell, the one this node has an edge to, else the one closest in
+        /// elevation; null when there is none.
+        /// </summary>
+        internal Node PickNeighbour(List<Node> candidates)
         {
             if (candidates == null)
             {
@@ -534,7 +489,7 @@ namespace Rentetor.ValleLia.Pathfinding
             return best;
         }
 
-        private bool IsBetterNeighbour(Node candidate, Node best)
+        internal bool IsBetterNeighbour(Node candidate, Node best)
         {
             if (candidate == this || candidate.Deactivated)
             {

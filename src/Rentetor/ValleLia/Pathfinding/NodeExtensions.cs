@@ -14,6 +14,58 @@ namespace Rentetor.ValleLia.Pathfinding
         /// </summary>
         private static readonly Vector3 HalfCell = new Vector3(0.5f, 0.25f, 0f);
 
+        /// <summary>
+        /// The node one step away in the direction, among the graph's active nodes on that cell:
+        /// the one the node has an edge to, else the one closest in elevation. Null when there is
+        /// none, or for a null node (so that steps can be chained past the map's edge).
+        /// </summary>
+        public static Node Neighbour(this Node node, DijkstraGraph graph, EDirection direction)
+        {
+            return node.DistantNeighbour(graph, direction, 1);
+        }
+
+        public static Node DistantNeighbour(this Node node, DijkstraGraph graph, EDirection direction, int distance)
+        {
+            return node.DistantNeighbour(graph, TilemapGraphComputer.GetCoordinatesOffset(direction, distance));
+        }
+
+        /// <summary>
+        /// The node on the cell at the given offset (x, y) from the node; see Neighbour for the
+        /// choice between elevations.
+        /// </summary>
+        public static Node DistantNeighbour(this Node node, DijkstraGraph graph, Vector3Int orientedOffset)
+        {
+            if (node == null || graph == null)
+            {
+                return null;
+            }
+
+            Vector3Int coordinates = node.Coordinates + orientedOffset;
+            return node.PickNeighbour(graph.GetNodesAt(new Vector2Int(coordinates.x, coordinates.y)));
+        }
+
+        /// <summary>
+        /// Same as the graph overload, looking among the given nodes.
+        /// </summary>
+        public static Node DistantNeighbour(this Node node, HashSet<Node> nodes, EDirection direction, int distance)
+        {
+            if (node == null)
+            {
+                return null;
+            }
+
+            Vector3Int coordinates = node.Coordinates + TilemapGraphComputer.GetCoordinatesOffset(direction, distance);
+            Node best = null;
+            foreach (Node candidate in nodes)
+            {
+                if (candidate.Check2DCoordinates(coordinates) && node.IsBetterNeighbour(candidate, best))
+                {
+                    best = candidate;
+                }
+            }
+            return best;
+        }
+
         public static int Distance(Node a, Node b)
         {
             return a.Distance(b);

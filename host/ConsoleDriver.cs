@@ -1,0 +1,486 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rentetor.Tools.FSM;
+using Rentetor.ValleLia.Pathfinding;
+using Rentetor.ValleLia.TacticMap;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+
+namespace TacticMap.Host
+{
+    /// <summary>
+    /// Turns the host's commands into the input the scripts read (the pointer over a cell, the named input actions, the
+    /// buttons of the interface), runs frames, and reports the state the game reaches.
+    /// </summary>
+    public class ConsoleDriver
+    {
+        /// <summary>Frames run after an input so the scripts see it, then as long as the flow is still busy.</summary>
+        private const int InputFrames = 3;
+        private const int MaxSettleFrames = 20000;
+        private const int StableFrames = 10;
+
+        /// <summary>The states where the game waits for the player.</summary>
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "End" };
+
+        private readonly Mission _mission;
+        private readonly System.IO.TextWriter _output;
+        private Node _aim;
+
+        public ConsoleDriver(Mission mission, System.IO.TextWriter output)
+        {
+            _mission = mission;
+            _output = output;
+        }
+
+        public bool Quit { get; private set; }
+
+        #region Commands
+
+        public static string Help => string.Join(Environment.NewLine,
+            "Commands (cells are the map's x y coordinates, shown by 'state'):",
+            "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
+            "  map                        the map: P player unit, E enemy, o prop, * shown movement range, + shown attack,",
+            "                             # shown special action range",
+            "  point X Y                  moves the pointer over the cell",
+            "  click X Y                  points at the cell, then clicks (submit) there",
+            "  submit | cancel            the submit (left click) and cancel (right click) inputs where the pointer is",
+            "  action NAME                performs a named input action: attack (attack mode with the equipped",
+            "                             weapon), special (the unit's special action), undo (the latest move),",
+            "                             deselect, cancel, submit",
+            "  start                      clicks the start button once the squad is deployed",
+            "  endturn                    clicks the end-turn button",
+            "  wait [N]                   runs N frames (default: until the game waits for the player)",
+            "  help | quit");
+
+        public void Execute(string line)
+        {
+            var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+            {
+                return;
+            }
+
+            var command = words[0].ToLowerInvariant();
+            switch (command)
+            {
+                case "help":
+                case "?":
+                    _output.WriteLine(Help);
+                    break;
+                case "quit":
+                case "exit":
+                    Quit = true;
+                    break;
+                case "state":
+                case "s":
+                    _output.Write(Report());
+                    break;
+                case "map":
+                    _output.Write(Map());
+                    break;
+                case "point":
+                    if (TryCell(words, out var pointCell))
+                    {
+                        Point(pointCell);
+                        Settle();
+                    }
+                    break;
+                case "click":
+                    if (TryCell(words, out var clickCell))
+                    {
+                        Point(clickCell);
+                        Press("Submit");
+                        Settle();
+                        _output.Write(Report());
+                    }
+                    break;
+                case "submit":
+                case "cancel":
+                    Press(command == "submit" ? "Submit" : "Cancel");
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "action":
+                    if (words.Length < 2)
+                    {
+                        _output.WriteLine("action needs a name: " + string.Join(", ", _mission.Actions.Keys));
+                        break;
+                    }
+                    Press(words[1]);
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "start":
+                    ClickLButton("start");
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "endturn":
+                    ClickButton("endturn");
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "wait":
+                    if (words.Length > 1 && int.TryParse(words[1], out var frames))
+                    {
+                        RunFrames(frames);
+                    }
+                    else
+                    {
+                        Settle();
+                    }
+                    _output.Write(Report());
+                    break;
+                default:
+                    _output.WriteLine($"Unknown command '{words[0]}'. Type 'help'.");
+                    break;
+            }
+        }
+
+        private bool TryCell(string[] words, out Vector2Int cell)
+        {
+            cell = default;
+            if (words.Length < 3 || !int.TryParse(words[1], out var x) || !int.TryParse(words[2], out var y))
+            {
+                _output.WriteLine($"{words[0]} needs a cell: {words[0]} X Y");
+                return false;
+            }
+
+            cell = new Vector2Int(x, y);
+            return true;
+        }
+
+        #endregion
+
+        #region Input
+
+        /// <summary>
+        /// Puts the pointer over the cell's node, as the mouse over the screen would: the screen position of the node
+        /// through the main camera, given to the pointer device and to the point action.
+        /// </summary>
+        public void Point(Vector2Int cell)
+        {
+            var graph = _mission.Flow.TacticMap;
+            var node = graph != null ? graph.GetNodeAt2DCoordinates(cell) : null;
+            if (node == null)
+            {
+                _output.WriteLine($"No cell {cell.x} {cell.y} on the map.");
+                return;
+            }
+
+            _aim = node;
+            RunFrames(InputFrames);
+        }
+
+        /// <summary>
+        /// Keeps the pointer over the cell last pointed at, as the player's eye follows it: its screen position is
+        /// taken again before each frame, since the camera may have moved.
+        /// </summary>
+        private void Aim()
+        {
+            if (_aim == null)
+            {
+                return;
+            }
+
+            var screen = _mission.Camera.WorldToScreenPoint(_aim.ElevatedPosition);
+            Pointer.current.SetPosition(screen);
+            if (_mission.Actions.TryGetValue("Point", out var point))
+            {
+                point.SetValue<Vector2>(screen);
+            }
+        }
+
+        /// <summary>Presses and releases a named input action; the scripts see it on the next frame.</summary>
+        public void Press(string name)
+        {
+            var action = _mission.Actions.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase));
+            if (action == null)
+            {
+                _output.WriteLine($"No input action '{name}'. Actions: {string.Join(", ", _mission.Actions.Keys)}");
+                return;
+            }
+
+            var inputAction = _mission.Actions[action];
+            if (!inputAction.enabled)
+            {
+                _output.WriteLine($"(nothing listens to '{action}' now)");
+                return;
+            }
+
+            inputAction.Click();
+            RunFrames(InputFrames);
+        }
+
+        public void ClickButton(string name)
+        {
+            var button = _mission.Buttons[name];
+            if (!button.interactable)
+            {
+                _output.WriteLine($"(the {name} button is disabled now)");
+                return;
+            }
+
+            button.OnPointerClick(new PointerEventData());
+            RunFrames(InputFrames);
+        }
+
+        public void ClickLButton(string name)
+        {
+            var button = _mission.LButtons[name];
+            if (!button.Interactable)
+            {
+                _output.WriteLine($"(the {name} button is disabled now)");
+                return;
+            }
+
+            button.Click();
+            RunFrames(InputFrames);
+        }
+
+        #endregion
+
+        #region Frames
+
+        public void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Aim();
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the game waits for the player: the flow rests in a player state for a few frames.
+        /// </summary>
+        public void Settle()
+        {
+            int stable = 0;
+            string last = null;
+            for (int i = 0; i < MaxSettleFrames && stable < StableFrames; i++)
+            {
+                Aim();
+                EngineLoop.RunFrame();
+                var current = CurrentStateName();
+                stable = current != null && current == last && PlayerStates.Contains(current) ? stable + 1 : 0;
+                last = current;
+            }
+        }
+
+        public string CurrentStateName()
+        {
+            foreach (var pair in _mission.States)
+            {
+                if (pair.Value != null && pair.Value.enabled)
+                {
+                    return pair.Key;
+                }
+            }
+
+            return null;
+        }
+
+        #endregion
+
+        #region Report
+
+        public string Report()
+        {
+            var flow = _mission.Flow;
+            var text = new StringBuilder();
+            var state = CurrentStateName();
+            var turn = state == "End" ? "mission over" : flow.Turns > 0 ? $"turn {flow.Turns}, {(flow.IsPlayerTurn ? "player" : "enemy")} phase" : "before the first turn";
+            text.AppendLine($"== {turn}; flow state: {state ?? "(in transition)"}; mission: {MissionStatus()}");
+
+            var objective = flow.Objectives?.MainObjective;
+            if (objective != null && _mission.Evaluator.TryFormat(objective, null, out var objectiveText))
+            {
+                text.AppendLine($"Objective: {objectiveText}");
+            }
+
+            void Units(string title, CharacterParty party)
+            {
+                text.AppendLine(title);
+                foreach (var unit in party.AllInstances)
+                {
+                    text.AppendLine("  " + Describe(unit));
+                }
+            }
+
+            Units("Player units:", _mission.PlayerParty);
+            Units("Enemy units:", _mission.EnemyParty);
+            foreach (var prop in Props())
+            {
+                text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y})");
+            }
+
+            var selected = _mission.SelectedCharacter.Object;
+            text.AppendLine($"Selected: {(selected != null ? selected.UniqueId : "none")}");
+            var hovered = _mission.HoveredNode.Object;
+            if (hovered != null)
+            {
+                text.AppendLine($"Pointer over: ({hovered.Coordinates.x},{hovered.Coordinates.y})");
+            }
+
+            if (selected != null && CurrentStateName() == "Movement" && _mission.PathReference.TryGetPath(selected, out var path) && path.Target != null)
+            {
+                text.AppendLine($"Path shown: {string.Join(" ", path.path.Nodes.Select(n => $"({n.Coordinates.x},{n.Coordinates.y})"))}");
+            }
+
+            var range = ShownRange();
+            if (range.Count > 0)
+            {
+                text.AppendLine($"Range shown: {range.Count} cells ('map' marks them *)");
+            }
+
+            var attack = ShownAttack();
+            if (attack.Count > 0)
+            {
+                text.AppendLine($"Attack shown: {attack.Count} cells ('map' marks them +)");
+            }
+
+            var action = ShownAction();
+            if (action.Count > 0)
+            {
+                text.AppendLine($"Special action range shown: {action.Count} cells ('map' marks them #)");
+            }
+
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// The main objective's status while the mission goes on; once the flow has reached its end, the outcome the
+        /// mission's evaluator gives (victory, or defeat when the squad is lost).
+        /// </summary>
+        public string MissionStatus()
+        {
+            var objectives = _mission.Flow.Objectives;
+            if (objectives == null)
+            {
+                return "not started";
+            }
+
+            return CurrentStateName() == "End" ? _mission.Evaluator.GetMissionStatus().ToString() : objectives.MainStatus.ToString();
+        }
+
+        private static string Describe(CharacterInstance unit)
+        {
+            var node = unit.CurrentNode;
+            var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
+            var weapon = unit.EquippedWeapon != null && unit.EquippedWeapon.Sheet != null ? unit.EquippedWeapon.Sheet.DisplayName : "-";
+            var life = unit.Alive ? $"HP {unit.HP}" : "dead";
+            return $"{unit.UniqueId,-20} at {cell,-12} {life,-7} MP {unit.MovementPoints} AP {unit.AttackPoints} weapon {weapon}";
+        }
+
+        /// <summary>
+        /// The cells the map's movement range painter marks: its tile markers in use.
+        /// </summary>
+        public List<Vector3Int> ShownRange() => PaintedCells(_mission.RangePainters);
+
+        /// <summary>The active props of the map (the map's props are the scripts' own business: read as they hold them).</summary>
+        private IEnumerable<Prop> Props()
+        {
+            var graph = _mission.Flow.TacticMap;
+            if (graph == null)
+            {
+                return Enumerable.Empty<Prop>();
+            }
+
+            var props = (IEnumerable<Prop>)graph.GetType().GetProperty("Props", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(graph);
+            return props.Where(p => p.Active && p.Tile != null && p.Tile.HasProps).OrderBy(p => p.Origin.Coordinates.x).ThenBy(p => p.Origin.Coordinates.y).ToList();
+        }
+
+        /// <summary>The cells the attack painters mark: the weapon's reach and the area the aimed attack hits.</summary>
+        public List<Vector3Int> ShownAttack() => PaintedCells(_mission.AttackPainters);
+
+        /// <summary>The cells the special action's painter marks: its range and valid targets.</summary>
+        public List<Vector3Int> ShownAction() => PaintedCells(_mission.ActionPainters);
+
+        /// <summary>
+        /// The cells the painters mark: their tile markers in use.
+        /// </summary>
+        private static List<Vector3Int> PaintedCells(List<Component> painters)
+        {
+            var cells = new List<Vector3Int>();
+            foreach (var painter in painters)
+            {
+                var pooler = painter.Get("_pooler");
+                var count = (int)pooler.GetType().GetProperty("UsedCount").GetValue(pooler);
+                var getUsed = pooler.GetType().GetMethod("GetUsed");
+                for (int i = 0; i < count; i++)
+                {
+                    var feedback = getUsed.Invoke(pooler, new object[] { i });
+                    var coordinates = (Vector3Int)feedback.GetType().GetProperty("Coordinates", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(feedback);
+                    if (!cells.Contains(coordinates))
+                    {
+                        cells.Add(coordinates);
+                    }
+                }
+            }
+
+            return cells;
+        }
+
+        /// <summary>
+        /// The map seen from above, x to the right and y up: '.' a cell, '*' a cell of the shown movement range, '+' a
+        /// cell of the shown attack, 'P'/'E' a player or enemy unit.
+        /// </summary>
+        public string Map()
+        {
+            var graph = _mission.Flow.TacticMap;
+            var text = new StringBuilder();
+            if (graph == null)
+            {
+                return "(no map yet)" + Environment.NewLine;
+            }
+
+            var range = new HashSet<Vector2Int>(ShownRange().Select(c => new Vector2Int(c.x, c.y)));
+            var attack = new HashSet<Vector2Int>(ShownAttack().Select(c => new Vector2Int(c.x, c.y)));
+            var action = new HashSet<Vector2Int>(ShownAction().Select(c => new Vector2Int(c.x, c.y)));
+            var marks = new Dictionary<Vector2Int, char>();
+            foreach (var prop in Props())
+            {
+                marks[new Vector2Int(prop.Origin.Coordinates.x, prop.Origin.Coordinates.y)] = 'o';
+            }
+
+            foreach (var unit in _mission.PlayerParty.AllInstances.Concat(_mission.EnemyParty.AllInstances))
+            {
+                var node = unit.CurrentNode;
+                if (node != null)
+                {
+                    var isPlayer = _mission.PlayerParty.AllInstances.Contains(unit);
+                    var mark = isPlayer ? 'P' : 'E';
+                    marks[new Vector2Int(node.Coordinates.x, node.Coordinates.y)] = unit.Alive ? mark : char.ToLowerInvariant(mark);
+                }
+            }
+
+            for (int y = MissionBuilder.RoomSize - 1; y >= 0; y--)
+            {
+                text.Append($"{y} ");
+                for (int x = 0; x < MissionBuilder.RoomSize; x++)
+                {
+                    var cell = new Vector2Int(x, y);
+                    char c = graph.GetNodeAt2DCoordinates(cell) == null ? ' ' : marks.TryGetValue(cell, out var mark) ? mark : action.Contains(cell) ? '#' : attack.Contains(cell) ? '+' : range.Contains(cell) ? '*' : '.';
+                    text.Append(c).Append(' ');
+                }
+
+                text.AppendLine();
+            }
+
+            text.Append("  ");
+            for (int x = 0; x < MissionBuilder.RoomSize; x++)
+            {
+                text.Append(x).Append(' ');
+            }
+
+            text.AppendLine();
+            return text.ToString();
+        }
+
+        #endregion
+    }
+}

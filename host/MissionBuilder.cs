@@ -1,0 +1,923 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rentetor.Tools.FSM;
+using Rentetor.Tools.GUI;
+using Rentetor.Tools.Inputs;
+using Rentetor.ValleLia.Characteristics;
+using Rentetor.ValleLia.Characters;
+using Rentetor.ValleLia.LevelBuilding;
+using Rentetor.ValleLia.Missions;
+using Rentetor.ValleLia.Pathfinding;
+using Rentetor.ValleLia.TacticMap;
+using Rentetor.ValleLia.TacticMap.Flow;
+using Rentetor.ValleLia.Weapons;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.Tilemaps;
+using UnityEngine.U2D;
+using UnityEngine.UI;
+
+namespace TacticMap.Host
+{
+    /// <summary>
+    /// Builds, in code, the scene of one small mission and the assets it points to, as the engine would load them:
+    /// the scene objects are made under an inactive root, wired, then activated together; prefabs stay under an
+    /// inactive root. Slots left empty get the project's default asset (DefaultAssets): a slot name is one shared
+    /// asset, so the builder wires by hand only the scene objects and the assets that carry data.
+    /// </summary>
+    public class MissionBuilder
+    {
+        public const string RoomId = "room_yard";
+        public const int RoomSize = 8;
+
+        /// <summary>The cells where the player may deploy, and where the enemies stand.</summary>
+        public static readonly Vector2Int[] PlayerSpawnCells = { new Vector2Int(1, 1), new Vector2Int(1, 3) };
+        public static readonly Vector2Int[] EnemySpawnCells = { new Vector2Int(5, 2), new Vector2Int(6, 5) };
+
+        /// <summary>The cell of the lever, a prop a unit next to it can pull.</summary>
+        public static readonly Vector2Int LeverCell = new Vector2Int(2, 6);
+
+        private readonly Dictionary<string, ScriptableObject> _assets = new Dictionary<string, ScriptableObject>();
+        private Transform _prefabs;
+        private Transform _sceneRoot;
+        private Mission _mission;
+        private Component _view;
+        private NodeSelector _nodeSelector;
+
+        /// <summary>The default assets the build made for the slots it left empty.</summary>
+        public List<string> DefaultAssetsMade { get; private set; }
+
+        public Mission Build()
+        {
+            _mission = new Mission();
+            _prefabs = Scene.Object("Prefabs", null, false).transform;
+            _sceneRoot = Scene.Object("Scene", null, false).transform;
+
+            BuildGrid();
+            BuildData();
+            RegisterPresentationAssets();
+            BuildRoomPrefab();
+            BuildMissionSheet();
+            BuildUnits();
+            BuildGraph();
+            BuildRules();
+            BuildFlow();
+
+            WireSceneSingletons();
+            var defaults = new DefaultAssets(_assets);
+            defaults.Fill(new[] { _prefabs, _sceneRoot });
+            DefaultAssetsMade = defaults.Made;
+
+            _sceneRoot.gameObject.SetActive(true);
+            return _mission;
+        }
+
+        #region Assets
+
+        /// <summary>
+        /// Points the empty slots of the scene's components at the scene's single map objects (the tilemap graph, its
+        /// view, the node selector, the camera), as each of those is the one object of its type in the scene.
+        /// </summary>
+        private void WireSceneSingletons()
+        {
+            var singletons = new Component[] { _mission.TilemapGraph, _view, _nodeSelector, _mission.TilemapGraph.Camera };
+            foreach (var component in _sceneRoot.GetComponentsInChildren<Component>(true))
+            {
+                for (var type = component.GetType(); type != null && type.Assembly == typeof(TilemapGraph).Assembly; type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    {
+                        if (!Scene.IsSerialized(field) || field.GetValue(component) != null)
+                        {
+                            continue;
+                        }
+
+                        foreach (var singleton in singletons)
+                        {
+                            if (field.FieldType.IsInstanceOfType(singleton) && field.FieldType != typeof(Component) && field.FieldType != typeof(MonoBehaviour))
+                            {
+                                field.SetValue(component, singleton);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The asset of the slot name (a shared value, reference or list, or a data asset such as a characteristic):
+        /// every component slot of that name and type points at it.
+        /// </summary>
+        private T Slot<T>(string slotName) where T : ScriptableObject => (T)Get(typeof(T), slotName);
+
+        private ScriptableObject Slot(string typeName, string slotName) => Get(Scene.FindType(typeName), slotName);
+
+        /// <summary>The project's single asset of the type (the flow manager, a factory, a rule).</summary>
+        private T One<T>() where T : ScriptableObject => (T)One(typeof(T));
+
+        private ScriptableObject One(string typeName) => One(Scene.FindType(typeName));
+
+        private ScriptableObject One(Type type)
+        {
+            if (DefaultAssets.Key(type, "") != type.FullName)
+            {
+                throw new ArgumentException($"The project holds one {type.Name} per slot, not one in all: name its slot.");
+            }
+
+            return Get(type, "");
+        }
+
+        private ScriptableObject Get(Type type, string slotName)
+        {
+            var key = DefaultAssets.Key(type, slotName);
+            if (!_assets.TryGetValue(key, out var asset))
+            {
+                asset = ScriptableObject.CreateInstance(type);
+                asset.name = DefaultAssets.Name(type, slotName);
+                _assets[key] = asset;
+            }
+
+            return asset;
+        }
+
+        /// <summary>A shared input action asset, the action the host drives under its name.</summary>
+        private InputActionValue Action(string name)
+        {
+            var value = Slot<InputActionValue>("input " + name);
+            if (value.GetValue == null)
+            {
+                var action = new InputAction(name);
+                value.Set(action);
+                _mission.Actions[name] = action;
+            }
+
+            return value;
+        }
+
+        private InputActionValueRef ActionRef(string name) => new InputActionValueRef().Set("_variable", Action(name));
+
+        private TacticMapFlowManager Flow => One<TacticMapFlowManager>();
+        private CharacterParty PlayerParty => Slot<CharacterParty>("playerParty");
+        private CharacterParty EnemyParty => Slot<CharacterParty>("enemyParty");
+        private CharacterInstanceReference SelectedCharacter => Slot<CharacterInstanceReference>("selectedCharacter");
+
+        #endregion
+
+        #region Data
+
+        private CharacterSheet _ranger, _gunner, _grunt;
+        private WeaponSheet _rifle, _shotgun, _gruntRifle;
+        private EnemySheet _gruntEnemy;
+        private SpecialActionProxy _rally;
+
+        private static void SetValues(ScriptableObject sheet, params (Characteristic characteristic, int value)[] values)
+        {
+            var characteristics = sheet.Get<System.Collections.IDictionary>("_characteristics");
+            foreach (var (characteristic, value) in values)
+            {
+                characteristics[characteristic] = value;
+            }
+        }
+
+        /// <summary>
+        /// The characteristics, the characters of both parties and their weapons.
+        /// </summary>
+        private void BuildData()
+        {
+            var health = Slot<Characteristic>("health");
+            var damageCharacteristic = Slot<Characteristic>("damage");
+            var movement = Slot<Characteristic>("movement");
+            var movementAction = Slot<Characteristic>("movementAction");
+            var attackAction = Slot<Characteristic>("attackAction");
+            var range = Slot<Characteristic>("range");
+            var minimumRange = Slot<Characteristic>("minimumRange");
+            var hitsPerAttack = Slot<Characteristic>("hitsPerAttack");
+            var magazineSize = Slot<Characteristic>("magazineSize");
+            var maxAmmo = Slot<Characteristic>("maxAmo");
+            var startingAmmo = Slot<Characteristic>("startingAmmo");
+            var ammoPerAttack = Slot<Characteristic>("ammoPerAttack");
+            var maxVerticalClimb = Slot<Characteristic>("maxVerticalClimb");
+
+            var rifles = Slot<WeaponSystem>("rifles");
+            WeaponSheet Weapon(string name, int damage, int minRange, int maxRange)
+            {
+                var weapon = Scene.Asset<WeaponSheet>(name).Set("_system", rifles);
+                SetValues(weapon, (damageCharacteristic, damage), (hitsPerAttack, 1), (minimumRange, minRange), (range, maxRange),
+                    (magazineSize, 10), (maxAmmo, 30), (startingAmmo, 10), (ammoPerAttack, 1));
+                return weapon;
+            }
+
+            _rifle = Weapon("Rifle", 4, 1, 5);
+            _shotgun = Weapon("Shotgun", 6, 1, 2);
+            _gruntRifle = Weapon("Grunt Rifle", 3, 1, 4);
+
+            CharacterSheet Character(string name, int hitPoints, int moves)
+            {
+                var sheet = Scene.Asset<CharacterSheet>(name).Set("_prefix", name);
+                SetValues(sheet, (health, hitPoints), (movement, moves), (movementAction, 1), (attackAction, 1), (maxVerticalClimb, 2));
+                return sheet;
+            }
+
+            _ranger = Character("Ranger", 10, 4);
+            _gunner = Character("Gunner", 12, 3);
+            _grunt = Character("Grunt", 6, 3);
+
+            _gruntEnemy = Scene.Asset<EnemySheet>("Grunt");
+            var level = new EnemySheet.Level().Set("_sheet", _grunt).Set("_weapons", new List<WeaponSheet> { _gruntRifle });
+            _gruntEnemy.Set("_levels", new List<EnemySheet.Level> { level });
+
+            var slots = One<Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints>();
+            slots.Set("_slots", new List<Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints.Slot>
+            {
+                new Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints.Slot().Set("_id", "primary"),
+                new Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints.Slot().Set("_id", "secondary"),
+            });
+
+            // The Ranger's special action, given by an ability: it targets an ally in line within two cells. The
+            // project holds the flow of special actions but none of their effects (the action types are subclasses it
+            // lacks), so this one spends the unit's action and does nothing else.
+            _rally = Scene.Asset<SpecialActionProxy>("Rally")
+                .Set("_displayName", "Rally")
+                .Set("_type", ESpecialActionType.Players)
+                .Set("_range", new Vector2Int(1, 2))
+                .Set("_crossShape", true);
+            var leader = Scene.Asset<Rentetor.ValleLia.Abilities.Ability>("Leader");
+            One<AbilitySpecialActionsTable>().Get<System.Collections.IDictionary>("_entries")[leader] = _rally;
+
+            // The squad the player brings: two units, each with its weapon.
+            CharacterMissionConfig Config(CharacterSheet sheet, WeaponSheet weapon) => new CharacterMissionConfig
+            {
+                character = sheet,
+                weapons = new List<WeaponMissionConfig> { new WeaponMissionConfig { sheet = weapon, mods = new List<Rentetor.ValleLia.WeaponMods.WeaponModSheet>() } },
+                abilities = new List<Rentetor.ValleLia.Abilities.Ability>(),
+            };
+
+            var rangerConfig = Config(_ranger, _rifle);
+            rangerConfig.abilities.Add(leader);
+            PlayerParty.Set(new List<CharacterMissionConfig> { rangerConfig, Config(_gunner, _shotgun) });
+            PlayerParty.Set("_team", Scene.Asset<Team>("Players"));
+            EnemyParty.Set("_team", Scene.Asset<Team>("Enemies"));
+        }
+
+        /// <summary>
+        /// The animations of a character, its cursor or its effects, loaded by id: each named animation has a front
+        /// and a back facing of a few frames.
+        /// </summary>
+        private void RegisterAnimations(string id, params string[] names)
+        {
+            var table = Scene.Asset<CharacterAnimationsTable>(id);
+            var animations = new List<MsAnimation>();
+            foreach (var name in names)
+            {
+                var animation = new MsAnimation(name);
+                foreach (var orientation in new[] { "Front", "Back" })
+                {
+                    var oriented = new OrientedMsAnimation(name, orientation);
+                    for (int i = 0; i < 4; i++)
+                    {
+                        oriented.Sprites.Add(NewSprite($"{id} {name} {orientation} {i}"));
+                    }
+
+                    animation.OrientedAnims.Add(oriented);
+                }
+
+                animations.Add(animation);
+            }
+
+            table.Set("_animations", animations);
+            Addressables.Register(id, table);
+        }
+
+        private static Sprite NewSprite(string name)
+        {
+            var sprite = Sprite.Create(null, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+            sprite.name = name;
+            return sprite;
+        }
+
+        /// <summary>
+        /// The assets loaded by key that carry no game data: animations of the units and the cursor, the shadow.
+        /// </summary>
+        private void RegisterPresentationAssets()
+        {
+            var unitAnimations = new[] { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
+            foreach (var prefix in new[] { "Ranger", "Gunner", "Grunt" })
+            {
+                RegisterAnimations(prefix, unitAnimations);
+            }
+
+            RegisterAnimations("selector", "A", "D");
+            RegisterAnimations("fx");
+
+            Addressables.Register("shadow", NewSprite("shadow"));
+            Slot("ShadowConfigTable", "shadowTable").Set("_defaultRef", new UnityEngine.AddressableAssets.AssetReferenceAtlasedSprite("shadow"));
+        }
+
+        #endregion
+
+        #region Room
+
+        /// <summary>
+        /// The isometric grid the rooms are placed on; a cell is 1 wide and 0.5 high, as the half-cell offsets of the
+        /// scripts imply.
+        /// </summary>
+        private void BuildGrid()
+        {
+            var gridObject = Scene.Object("Grid", _sceneRoot);
+            var grid = gridObject.Add<Grid>();
+            grid.cellLayout = GridLayout.CellLayout.Isometric;
+            grid.cellSize = new Vector3(1f, 0.5f, 1f);
+            _mission.Grid = grid;
+        }
+
+        /// <summary>
+        /// World position of the centre of a cell of the room (the room stands at the grid's origin).
+        /// </summary>
+        private Vector3 CellCenter(int x, int y) => _mission.Grid.GetCellCenterWorld(new Vector3Int(x, y, 0));
+
+        /// <summary>
+        /// The room prefab, loaded by its id: a ground layer of floor tiles, the player's deployment spots and the
+        /// enemies' spawn points.
+        /// </summary>
+        private void BuildRoomPrefab()
+        {
+            var room = Scene.Object(RoomId, _prefabs);
+            room.Add<RoomReveal>();
+            room.Add<Room>();
+
+            var ground = Scene.Object("Ground", room.transform);
+            var tilemap = ground.Add<Tilemap>();
+            ground.Add<TilemapRenderer>();
+            ground.Add<RoomTilemap>();
+            // The pointer finds the map through this outline of the layer (the diamond its cells cover).
+            var outline = ground.Add<PolygonCollider2D>();
+            outline.pathCount = 1;
+            outline.SetPath(0, new List<Vector2>
+            {
+                _mission.Grid.CellToLocal(new Vector3Int(0, 0, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(RoomSize, 0, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(RoomSize, RoomSize, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(0, RoomSize, 0)),
+            });
+
+            var floor = Scene.Asset<MsTile>("Floor");
+            floor.sprite = NewSprite("floor");
+            for (int x = 0; x < RoomSize; x++)
+            {
+                for (int y = 0; y < RoomSize; y++)
+                {
+                    tilemap.SetTile(new Vector3Int(x, y, 0), floor);
+                }
+            }
+
+            tilemap.SetTile(new Vector3Int(LeverCell.x, LeverCell.y, 0), BuildLever());
+
+            void Spawn<T>(string name, int x, int y, Action<T> setup) where T : SpawnPoint
+            {
+                var point = Scene.Object(name, room.transform).Add<T>();
+                point.transform.position = CellCenter(x, y);
+                setup(point);
+            }
+
+            foreach (var cell in PlayerSpawnCells)
+            {
+                Spawn<PlayerSpawn>($"PlayerSpawn {cell.x},{cell.y}", cell.x, cell.y, p => p.overridenDirection = EDirection.Up);
+            }
+
+            foreach (var cell in EnemySpawnCells)
+            {
+                Spawn<EnemySpawnPoint>($"EnemySpawn {cell.x},{cell.y}", cell.x, cell.y, p =>
+                {
+                    p.enemySheet = _gruntEnemy;
+                    p.overridenDirection = EDirection.Down;
+                });
+            }
+
+            Addressables.Register(RoomId, room);
+            _mission.RoomPrefab = room;
+        }
+
+        /// <summary>
+        /// The lever: a tile that makes an obstacle a unit can interact with; pulling it plays its animation, then the
+        /// tile of the pulled lever (loaded by key) replaces it.
+        /// </summary>
+        private MsTile BuildLever()
+        {
+            var obstacle = Slot<PropModuleConfig>("obstacle");
+            var pulled = Scene.Asset<MsTile>("Lever (pulled)").Set("_props", new List<PropModuleConfig> { obstacle });
+            pulled.sprite = NewSprite("lever pulled");
+            Addressables.Register("lever_pulled", pulled);
+
+            object Parameter(string slot, Action<object> setValue)
+            {
+                var value = System.Activator.CreateInstance(Scene.FindType("Rentetor.ValleLia.LevelBuilding.MsTile+ParameterValue"), true)
+                    .Set("parameter", Slot<ModuleParameter>(slot));
+                setValue(value);
+                return value;
+            }
+
+            var frames = new List<Sprite> { NewSprite("lever 0"), NewSprite("lever 1"), NewSprite("lever 2") };
+            var lever = Scene.Asset<MsTile>("Lever")
+                .Set("_props", new List<PropModuleConfig> { Slot<PropModuleConfig>("interactible"), obstacle });
+            lever.sprite = NewSprite("lever");
+            var parameters = (System.Collections.IList)lever.Get("_parameters");
+            parameters.Add(Parameter("interactibleAnim", v => v.Set("animation", frames)));
+            parameters.Add(Parameter("interactibleFallback", v => v.Set("tileRef", new AssetReferenceT<MsTile>("lever_pulled"))));
+            return lever;
+        }
+
+        /// <summary>
+        /// The mission: one room, and killing every enemy as its main objective.
+        /// </summary>
+        private void BuildMissionSheet()
+        {
+            var sheet = Scene.Asset<MissionSheet>("Mission Yard");
+            var pool = new MissionRoomPool().Set("_id", "yard").Set("_roomIds", new List<string> { RoomId });
+            sheet.Set("_pools", new List<MissionRoomPool> { pool });
+            sheet.Set("_direction", EDirection.Down);
+
+            var objective = Scene.Asset<MissionObjective>("Kill all enemies").Set("_objectiveType", Slot<MissionObjectiveType>("killAllEnemies"));
+            sheet.Set("_objectives", new List<MissionObjective> { objective });
+
+            Slot<MissionSheetReference>("selectedMission").SetObject(sheet);
+            Slot<MissionSheetReference>("mission").SetObject(sheet);
+        }
+
+        #endregion
+
+        #region Units
+
+        /// <summary>
+        /// The prefab every unit is made from (the instance, its modules and its view) and the weapon prefab.
+        /// </summary>
+        private void BuildUnits()
+        {
+            var weaponPrefab = Scene.Object("WeaponInstance", _prefabs);
+            weaponPrefab.Add<WeaponInstance>();
+
+            var unit = Scene.Object("CharacterInstance", _prefabs);
+            var renderers = Scene.Object("Renderers", unit.transform);
+            var spriteRenderer = renderers.Add<SpriteRenderer>();
+            var animPlayer = renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer);
+            var shadowObject = Scene.Object("Shadow", unit.transform);
+            var shadow = shadowObject.Add("CharacterShadow").Set("_renderer", shadowObject.Add<SpriteRenderer>());
+            var depth = unit.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer });
+            Slot("CharacterMovementConfiguration", "moveConfiguration").Set("_moveSpeed", 4f);
+
+            var view = unit.Add<CharacterInstanceView>()
+                .Set("_renderersRoot", renderers.transform)
+                .Set("_sortingGroup", unit.Add<UnityEngine.Rendering.SortingGroup>())
+                .Set("_spriteRenderer", spriteRenderer)
+                .Set("_animPlayer", animPlayer)
+                .Set("_shadow", shadow)
+                .Set("_characterDepth", depth);
+            var instance = unit.Add<CharacterInstance>();
+            var movement = unit.Add("CharacterMovement").Set("_view", view);
+            var attack = unit.Add("CharacterAttack").Set("_view", view).Set("_weaponPrefab", weaponPrefab.GetComponent<WeaponInstance>());
+            var statuses = unit.Add<CharacterStatuses>().Set("_characterInstance", instance);
+            var controller = unit.Add("CharacterInstanceController").Set("_trigger", unit.Add<Rentetor.Tools.Controls.CustomEventTrigger>());
+            instance.Set("_movementModule", movement)
+                .Set("_attackModule", attack)
+                .Set("_statusesModule", statuses)
+                .Set("_controller", controller)
+                .Set("_view", view)
+                .Set("_playerMoveConfig", Slot("CharacterMovementConfiguration", "moveConfiguration"))
+                .Set("_enemyMoveConfig", Slot("CharacterMovementConfiguration", "moveConfiguration"));
+
+            Addressables.Register("CharacterInstance", unit);
+            One<CharacterInstanceFactory>().Set("_characterInstancePrefab", new AssetReferenceGameObject("CharacterInstance"));
+            One("UnitsRangeCache").Set("_dummyPrefab", instance);
+        }
+
+        #endregion
+
+        #region Graph
+
+        /// <summary>
+        /// The map: the graph built from the rooms' tilemaps, its view and the camera.
+        /// </summary>
+        private void BuildGraph()
+        {
+            var roomPrefab = Scene.Object("TacticMapRoom", _prefabs);
+            var tacticMapRoom = roomPrefab.Add<TacticMapRoom>();
+            One<TacticMapFactory>().Set("_roomPrefab", tacticMapRoom);
+
+            var graphObject = Scene.Object("TilemapGraph", _sceneRoot);
+            var tilemapGraph = graphObject.Add<TilemapGraph>();
+            _mission.TilemapGraph = tilemapGraph;
+            BuildView(graphObject.transform);
+
+            var cameraRig = Scene.Object("TacticMapCamera", _sceneRoot);
+            var cameraObject = Scene.Object("Main Camera", cameraRig.transform);
+            cameraObject.tag = "MainCamera";
+            var camera = cameraObject.Add<Camera>();
+            var pixelPerfect = cameraObject.Add<PixelPerfectCamera>();
+            var tacticCamera = cameraRig.Add<Rentetor.ValleLia.TacticMap.Cameras.TacticMapCamera>()
+                .Set("_camera", camera)
+                .Set("_pixelPerfectCamera", pixelPerfect)
+                .Set("_target", cameraRig.transform)
+                .Set("_selector", _nodeSelector);
+            _mission.Camera = camera;
+
+            tilemapGraph.Set("_view", _view)
+                .Set("_grid", _mission.Grid)
+                .Set("_roomPrefab", tacticMapRoom)
+                .Set("_camera", tacticCamera);
+        }
+
+        /// <summary>
+        /// The map's feedback: a view with its painters (movement range, path, attack range and area), each drawing
+        /// pooled tile markers; and the node selector, which turns the pointer into the hovered node.
+        /// </summary>
+        private void BuildView(Transform parent)
+        {
+            var viewObject = Scene.Object("TacticMapView", parent);
+            _view = viewObject.Add("TacticMapView");
+
+            var feedbackPrefab = Scene.Object("TileFeedback", _prefabs);
+            var feedbackRenderer = feedbackPrefab.Add<SpriteRenderer>();
+            var sortingGroup = feedbackPrefab.Add<UnityEngine.Rendering.SortingGroup>();
+            var feedback = feedbackPrefab.Add("TileFeedback")
+                .Set("_renderer", feedbackRenderer)
+                .Set("_sortingGroup", sortingGroup)
+                .Set("_virtualBaseSorting", sortingGroup);
+
+            // Painters of one layer share a list of the nodes they claimed, so that two of them never draw on the same
+            // tile; each layer has its own list.
+            var excludes = new List<NodeListValue>();
+            Component Painter(string typeName, string layer)
+            {
+                var painterObject = Scene.Object(typeName, viewObject.transform);
+                var painter = painterObject.Add(typeName);
+                var pooler = painter.Get("_pooler");
+                pooler.Set("_prefab", feedback);
+                pooler.Set("_root", painterObject.transform);
+                var exclude = Slot<NodeListValue>(layer + "Exclude");
+                painter.Set("_exclude", exclude);
+                if (!excludes.Contains(exclude))
+                {
+                    excludes.Add(exclude);
+                }
+
+                return painter;
+            }
+
+            var surgeDrawer = Painter("MovementRangeSurgeView", "surge");
+            var movementRange = Painter("MovementRangeView", "range")
+                .Set("_surgeDrawer", surgeDrawer)
+                .Set("_playerMaterial", new Material { name = "Player range" })
+                .Set("_enemyMaterial", new Material { name = "Enemy range" })
+                .Set("_surgeMaterial", new Material { name = "Surge" })
+                .Set("_surgeSprites", new List<Sprite> { NewSprite("range"), NewSprite("range surge 1"), NewSprite("range surge 2"), NewSprite("range surge 3") });
+            _mission.RangePainters.Add(movementRange);
+            _mission.RangePainters.Add(surgeDrawer);
+            var path = Painter("PathView", "path");
+            var specialAction = Painter("SpecialActionRangeView", "specialAction");
+            specialAction.Get("_rangeView").Set("_sprite", NewSprite("action range"));
+            specialAction.Get("_validTargetView").Set("_sprite", NewSprite("action target"));
+            _mission.ActionPainters.Add(specialAction);
+            var attackRange = Painter("AttackRangeView", "attack");
+            attackRange.Get("_view").Set("_sprite", NewSprite("attack range"));
+            var aoe = Painter("AoeView", "attackArea");
+            aoe.Get("_view").Set("_sprite", NewSprite("attack area"));
+            _mission.AttackPainters.Add(attackRange);
+            _mission.AttackPainters.Add(aoe);
+            aoe.Set("_specialActionRange", specialAction);
+
+            _view.Set("_excludes", excludes)
+                .Set("_painters", new[] { movementRange })
+                .Set("_paths", new[] { path })
+                .Set("_attacks", new[] { attackRange, aoe })
+                .Set("_currentPathReference", Slot("PathContextReference", "currentPathReference"))
+                .Set("_specialAction", specialAction);
+
+            // Plays the weapons' projectiles and impacts.
+            var projectiles = Scene.Object("ProjectilePlayer", parent);
+            var projectilePlayer = projectiles.Add<ProjectilePlayer>();
+            var projectilePrefab = Scene.Object("Projectile", _prefabs);
+            var projectileRenderer = projectilePrefab.Add<SpriteRenderer>();
+            var projectilePooler = projectilePlayer.Get("_pooler");
+            projectilePooler.Set("_prefab", projectilePrefab.Add<ProjectileInstance>()
+                .Set("_renderer", projectileRenderer)
+                .Set("_animPlayer", projectilePrefab.Add<CharacterAnimPlayer>().Set("_renderer", projectileRenderer)));
+            projectilePooler.Set("_root", projectiles.transform);
+
+            var selectorObject = Scene.Object("NodeSelector", parent);
+            var cursor = Scene.Object("Cursor", selectorObject.transform);
+            var cursorRenderer = cursor.Add<SpriteRenderer>();
+            var cursorPlayer = cursor.Add<CharacterAnimPlayer>().Set("_renderer", cursorRenderer);
+            var superposition = selectorObject.Add<NodeSuperpositionView>();
+            _nodeSelector = selectorObject.Add<NodeSelector>()
+                .Set("_tilemapGraph", _mission.TilemapGraph)
+                .Set("_selector", cursorPlayer)
+                .Set("_superposition", superposition)
+                .Set("_elevation", selectorObject.Add<SpriteRenderer>())
+                .Set("_pointSelector", ActionRef("Point"))
+                .Set("_moveSelector", ActionRef("MoveSelector"));
+        }
+
+        #endregion
+
+        #region Rules
+
+        /// <summary>
+        /// The rules the flow runs: how paths and attacks are computed and applied.
+        /// </summary>
+        private void BuildRules()
+        {
+            var pathFactory = Slot<PathFactory>("pathFactory").Set("_graphComputers", new[]
+            {
+                One("BlockNodesOccupiedByAgentsGraphComputer"),
+                One("BlockNodesOccupiedByObstaclesGraphComputer"),
+                One("BlockEdgesClimbGraphComputer").Set("_verticalClimb", Slot<Characteristic>("maxVerticalClimb")),
+            });
+            pathFactory.Set("_pathComputers", new[]
+            {
+                One("InsertIntermediateNodesPathComputer"),
+                One("JumpPathComputer"),
+                One("StraightLinePathComputer"),
+            });
+            foreach (var slot in new[] { "bonusPathFactory", "aiPathFactory" })
+            {
+                Slot<PathFactory>(slot).Set("_graphComputers", pathFactory.Get("_graphComputers")).Set("_pathComputers", pathFactory.Get("_pathComputers"));
+            }
+
+            var attackFactory = Slot<AttackFactory>("attackFactory").Set("_computers", new[]
+            {
+                One("RangeComputer"),
+                One("AoeComputer"),
+                One("TargetsDataComputer"),
+                One("HitsComputer"),
+            });
+            Slot<AttackFactory>("aiAttackFactory").Set("_computers", attackFactory.Get("_computers"));
+            Slot<AttackFactory>("factory").Set("_computers", attackFactory.Get("_computers"));
+
+            // The enemies' behaviour, wherever the project points at its AI table.
+            var ai = Scene.Asset<NearestTargetAiTable>("Enemy AI")
+                .Set("_pathFactory", Slot<PathFactory>("aiPathFactory"))
+                .Set("_attackFactory", Slot<AttackFactory>("aiAttackFactory"));
+            _assets[DefaultAssets.Key(typeof(AbstractAiTable), "")] = ai;
+
+            // What follows a turn's start, a walk or an attack: the dead are cleared and the units' ranges computed again.
+            var recompute = One("RecomputeUnitsRangeCacheFlowPostProcessor");
+            var cleanCorpses = One("CleanCorpsesFlowPostProcessor");
+            Slot<FlowPostProcess>("turnStart").Set("_postProcessors", new[] { cleanCorpses, recompute });
+
+            ScriptableObject AfterAttack(ScriptableObject processor) => Scene.Asset("FlowAttackPostProcessor", "After attack " + processor.name).Set("_flowPostprocessor", processor);
+            ScriptableObject AfterPath(ScriptableObject processor) => Scene.Asset("FlowPathPostProcessor", "After path " + processor.name).Set("_flowPostprocessor", processor);
+            var afterAttack = Slot<AttackPostProcess>("afterAttack").Set("_postProcessors", new[] { AfterAttack(cleanCorpses), AfterAttack(recompute) });
+            var afterPath = Slot<PathPostProcess>("afterPath").Set("_postProcessors", new[] { AfterPath(cleanCorpses), AfterPath(recompute) });
+            Slot<AttackPostProcess>("postProcess").Set("_postProcessors", afterAttack.Get("_postProcessors"));
+            Slot<AttackPostProcess>("attackPostProcess").Set("_postProcessors", afterAttack.Get("_postProcessors"));
+            Slot<PathPostProcess>("postProcess").Set("_postProcessors", afterPath.Get("_postProcessors"));
+            Slot<PathPostProcess>("pathPostProcess").Set("_postProcessors", afterPath.Get("_postProcessors"));
+        }
+
+        #endregion
+
+        #region Flow
+
+        /// <summary>
+        /// The flow: its states (controllers), the activators that lead from one to the next and the transitions they
+        /// run on the way.
+        /// </summary>
+        private void BuildFlow()
+        {
+            _mission.Flow = Flow;
+            _mission.PlayerParty = PlayerParty;
+            _mission.EnemyParty = EnemyParty;
+            _mission.SelectedCharacter = SelectedCharacter;
+            _mission.Evaluator = One<MissionObjectiveEvaluator>();
+            _mission.HoveredNode = Slot<NodeReference>("hoveredNode");
+            _mission.PathReference = (PathContextReference)Slot("PathContextReference", "pathReference");
+            // The objective's text, read from the string tables.
+            UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives").AddEntry("KillAllEnemies", "Kill all the enemies");
+            var killAllEnemies = Scene.Asset("KillAllEnemiesObjectiveComputer", "KillAllEnemiesObjectiveComputer")
+                .Set("_localizedDescription", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "KillAllEnemies"));
+            _mission.Evaluator.Set("_computers", new[] { killAllEnemies });
+
+            var flowRoot = Scene.Object("Flow", _sceneRoot).transform;
+            var ui = Scene.Object("UI", _sceneRoot).transform;
+
+            // The states: the player's (idle, deployment, movement, attack), the check after each action, the enemy's
+            // turn and the end.
+            var idle = State("Idle", "IdleController", flowRoot, true);
+            idle.Set("_allowCharacterSelectOnClick", true);
+            var placeUnits = State("PlaceUnits", "PlacePlayerUnitsController", flowRoot, false);
+            var movement = State("Movement", "MovementController", flowRoot, false);
+            movement.Set("_allowCharacterSelectOnClick", true);
+            var attack = State("Attack", "AttackController", flowRoot, false);
+            attack.Set("_prepareGraph", new List<ScriptableObject>());
+            // After an action: the mission may be decided; this idle state reads a selection nobody makes, so it
+            // hands over at once.
+            var check = State("Check", "IdleController", flowRoot, false);
+            check.Set("_selectedCharacterInstance", Slot<CharacterInstanceReference>("actionCheck"));
+            var enemyTurn = State("EnemyTurn", "AiController", flowRoot, false);
+            var specialAction = State("SpecialAction", "SpecialActionController", flowRoot, false);
+            specialAction.Set("_attackController", attack)
+                .Set("_specialActionAttackController", specialAction.gameObject.Add("SpecialActionAttackController"))
+                .Set("_specialActionChainedAttacksController", specialAction.gameObject.Add("SpecialActionChainedAttacksController"))
+                .Set("_specialActionCharacterAndNodeController", specialAction.gameObject.Add("SpecialActionCharacterAndNodeController"));
+            var interact = State("Interact", "InteractController", flowRoot, false);
+            interact.Set("_canInteract", Slot("CanUseInteractible", "canInteract"));
+            idle.Set("_interaction", interact);
+            movement.Set("_interaction", interact);
+            var end = State("End", "CharacterSelectionController", flowRoot, false);
+
+            // The ways between them.
+            var activators = Scene.Object("Activators", flowRoot).transform;
+
+            var startButton = Scene.Object("StartButton", ui).Add<LButton>();
+            _mission.LButtons["start"] = startButton;
+            var endTurnButton = Scene.Object("EndTurnButton", ui).Add<Button>();
+            _mission.Buttons["endturn"] = endTurnButton;
+
+            var spriteTextObject = Scene.Object("Banner", ui);
+            var glyph = Scene.Object("Glyph", _prefabs).Add<Image>();
+            var banner = spriteTextObject.Add<SpriteText>().Set("_glyphPrefab", glyph);
+
+            var first = Activator(activators, "FirstPlayerTurnActivator", placeUnits, idle);
+            Transition(first, "ComputeMissionGraph").Set("_graph", _mission.TilemapGraph);
+            Transition(first, "SetupPlayerSpawnPointsTransition");
+
+            var startMission = Activator(activators, "StartMissionActivator", idle, placeUnits).Set("_button", startButton);
+            Transition(startMission, "SetupPlayerSpawnPointsTransition").Set("_clear", true);
+            Transition(startMission, "StartMission").Set("_graph", _mission.TilemapGraph);
+            Transition(startMission, "NewTurn");
+            TurnStart(startMission);
+
+            StateActivator EndMission(string name, bool victory)
+            {
+                var activator = Activator(activators, victory ? "VictoryActivator" : "DefeatActivator", end, idle, check, enemyTurn);
+                var text = (TransitionView)activator.gameObject.Add("SpriteTextTransition");
+                text.Set("_text", name).Set("_spriteText", banner);
+                Transition(activator, "EndMission").Set("_spriteText", text).Set("_isVictory", victory);
+                return activator;
+            }
+
+            EndMission("VICTORY", true);
+            EndMission("DEFEAT", false);
+
+            // Any change of the selection while moving or aiming goes back to idle first (no selection left: the player
+            // picks another unit there), so it is listed before the activators that follow a new selection.
+            Activator(activators, "SelectCharacterActivator", idle, movement, attack);
+            Activator(activators, "MovementActivator", movement, idle, movement, attack).Set("_undoMovementAction", ActionRef("Undo"));
+            Activator(activators, "AttackActivator", attack, idle, movement, attack).Set("_attackModeButtonAction", ActionRef("Attack"));
+
+            // The special action: chosen with its own input, aimed like an attack, then performed.
+            var toSpecialAction = Activator(activators, "SpecialActionsActivator", specialAction, idle, movement, attack)
+                .Set("_attackModeButtonAction", ActionRef("Special"));
+            Transition(toSpecialAction, "PrepareSpecialAction");
+            specialAction.Get<List<StateActivator>>("_activators").Insert(0, idle.Get<List<StateActivator>>("_activators").Find(a => a.name == "SelectCharacterActivator"));
+            var performSpecialAction = Activator(activators, "ExitMission", check, specialAction);
+            performSpecialAction.name = "PerformSpecialAction";
+            var performSpecialAttack = (TransitionView)performSpecialAction.gameObject.Add("PerformAttack");
+            Transition(performSpecialAction, "PerformSpecialAction")
+                .Set("_performAttack", performSpecialAttack)
+                .Set("_uiAnimation", BuildSpecialActionBanner(ui));
+            idle.Set("_deselectAction", ActionRef("Deselect"));
+
+            var endTurn = Activator(activators, "EndTurnActivator", enemyTurn, idle, movement, attack);
+            Transition(endTurn, "EndPartyTurn");
+            endTurnButton.onClick.AddListener(endTurn.RequestNextState);
+
+            var performMovement = Activator(activators, "ExitMission", check, movement);
+            performMovement.name = "PerformMovement";
+            Transition(performMovement, "PerformMovement");
+
+            // Interacting with a prop: the interaction, asked from idle or movement, enters its state; once the unit and
+            // the prop make a valid interaction, it is performed.
+            var toInteract = Activator(activators, "PublicStateActivator", interact, idle, movement);
+            toInteract.name = "Interact";
+            interact.Set("_interactActivator", toInteract);
+            var performInteraction = Activator(activators, "ExitMission", check, interact);
+            performInteraction.name = "PerformInteraction";
+            performInteraction.Set("_conditions", new List<ScriptableObject> { Scene.Asset("CanUseTargettingInteractible", "CanUseTargettingInteractible") });
+            Transition(performInteraction, "PerformUseInteractible");
+            Slot<Values.BoolValue>("consumeActionPoint").Set(true);
+            Activator(activators, "ExitMission", idle, interact).name = "LeaveInteraction";
+
+            var performAttack = Activator(activators, "ExitMission", check, attack);
+            performAttack.name = "PerformAttack";
+            Transition(performAttack, "PerformAttack");
+
+            Activator(activators, "ExitMission", idle, check).name = "BackToIdle";
+
+            var newTurn = Activator(activators, "EndPartyTurnActivator", idle, enemyTurn);
+            Transition(newTurn, "NewTurn");
+            TurnStart(newTurn);
+        }
+
+        /// <summary>
+        /// The banner shown while a special action plays: a canvas with the unit's portrait and the action's images.
+        /// </summary>
+        private Component BuildSpecialActionBanner(Transform ui)
+        {
+            var bannerObject = new GameObject("SpecialActionBanner", typeof(RectTransform));
+            bannerObject.transform.SetParent(ui, false);
+            bannerObject.Add<Canvas>();
+            Image Part(string name)
+            {
+                var part = new GameObject(name, typeof(RectTransform));
+                part.transform.SetParent(bannerObject.transform, false);
+                return part.Add<Image>();
+            }
+
+            // What the banner shows: the unit's portrait and background, the banner's frames, the weapon system's.
+            AssetReferenceAtlasedSprite Sprite(string key)
+            {
+                Addressables.Register(key, NewSprite(key));
+                return new AssetReferenceAtlasedSprite(key);
+            }
+
+            object Anim(params string[] frames)
+            {
+                var anim = System.Activator.CreateInstance(Scene.FindType("Rentetor.ValleLia.TacticMap.SaUiAnim"), true);
+                return anim.Set("spritesRef", frames.Select(Sprite).ToList());
+            }
+
+            var table = Slot("SpecialActionUiAnimationConfigTable", "configTable");
+            var tableType = table.GetType();
+            object Entry(string pairType, object key, object value)
+            {
+                var entry = System.Activator.CreateInstance(tableType.GetNestedType(pairType, System.Reflection.BindingFlags.NonPublic), true);
+                return entry.Set("_key", key).Set("_value", value);
+            }
+
+            var rifles = Slot<WeaponSystem>("rifles");
+            var systemHandle = new WeaponSystemHandle().Set("_id", rifles.UniqueId);
+            object Portrait(string key)
+            {
+                var offset = System.Activator.CreateInstance(tableType.GetNestedType("TransformationOffset")).Set("scale", Vector2.one);
+                return System.Activator.CreateInstance(tableType.GetNestedType("SpriteConfig"))
+                    .Set("spriteRef", Sprite(key))
+                    .Set("system", rifles)
+                    .Set("offset", offset);
+            }
+
+            table.Set("_bannerAnim", Anim("sa_banner_0", "sa_banner_1", "sa_banner_2"))
+                .Set("_portraits", new[] { Entry("CharacterPortrait", _ranger, Portrait("sa_portrait")) })
+                .Set("_backgrounds", new[] { Entry("CharacterPortrait", _ranger, Portrait("sa_background")) })
+                .Set("_weaponSystemAnims", new[] { Entry("WeaponSystemAnim", systemHandle, Anim("sa_weapon_0", "sa_weapon_1")) })
+                .Set("_portraitMaskAnim", new[] { Entry("WeaponSystemAnim", systemHandle, Anim("sa_mask_0", "sa_mask_1")) });
+
+            return bannerObject.Add("SpecialActionUiAnimation")
+                .Set("_banner", Part("Banner"))
+                .Set("_weapon", Part("Weapon"))
+                .Set("_portrait", Part("Portrait"))
+                .Set("_portraitMask", Part("PortraitMask"))
+                .Set("_additional", Part("Additional"))
+                .Set("_background", Part("Background"));
+        }
+
+        private void TurnStart(StateActivator activator)
+        {
+            Transition(activator, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("turnStart"));
+        }
+
+        private StateController State(string name, string typeName, Transform parent, bool enabled)
+        {
+            var gameObject = Scene.Object(name, parent);
+            var state = (StateController)gameObject.Add(typeName);
+            state.enabled = enabled;
+            if (Scene.FindType("BaseTacticMapController").IsInstanceOfType(state))
+            {
+                state.Set("_tilemapGraph", _mission.TilemapGraph)
+                    .Set("_view", _view)
+                    .Set("_nodeSelector", _nodeSelector)
+                    .Set("_camera", _mission.TilemapGraph.Camera)
+                    .Set("_submitAction", ActionRef("Submit"))
+                    .Set("_cancelAction", ActionRef("Cancel"));
+            }
+
+            _mission.States[name] = state;
+            return state;
+        }
+
+        /// <summary>
+        /// An activator, on its own object, listed by each state it leads out of.
+        /// </summary>
+        private StateActivator Activator(Transform parent, string typeName, StateController to, params StateController[] from)
+        {
+            var activator = (StateActivator)Scene.Object(typeName, parent).Add(typeName);
+            activator.Set("_nextState", to);
+            foreach (var state in from)
+            {
+                state.Get<List<StateActivator>>("_activators").Add(activator);
+            }
+
+            return activator;
+        }
+
+        private TransitionView Transition(StateActivator activator, string typeName)
+        {
+            var transition = (TransitionView)activator.gameObject.Add(typeName);
+            activator.Get<List<TransitionView>>("_transitions").Add(transition);
+            return transition;
+        }
+
+        #endregion
+    }
+}
