@@ -42,10 +42,12 @@ namespace TacticMap.Host
         public static string Help => string.Join(Environment.NewLine,
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
-            "  map                        the map: P player unit, E enemy, o prop, * shown movement range, + shown attack,",
-            "                             # shown special action range",
+            "  map                        the map: P player unit, E enemy, o prop, V empty vehicle, R prisoner,",
+            "                             * shown movement range, + shown attack, # shown special action range",
             "  point X Y                  moves the pointer over the cell",
-            "  click X Y                  points at the cell, then clicks (submit) there",
+            "  click X Y                  points at the cell, then clicks (submit) there; a click on a prop, a vehicle or",
+            "                             a prisoner next to the selected unit uses, enters or frees it, and a click on a",
+            "                             free cell next to the unit's vehicle leaves it there",
             "  submit | cancel            the submit (left click) and cancel (right click) inputs where the pointer is",
             "  action NAME                performs a named input action: attack (attack mode with the equipped",
             "                             weapon), special (the unit's special action), undo (the latest move),",
@@ -302,6 +304,12 @@ namespace TacticMap.Host
                 text.AppendLine($"Objective: {objectiveText}");
             }
 
+            var secondary = flow.Objectives?.SecondaryObjective;
+            if (secondary != null && _mission.Evaluator.TryFormat(secondary, null, out var secondaryText))
+            {
+                text.AppendLine($"Secondary objective: {secondaryText} ({flow.Objectives.SecondaryStatus})");
+            }
+
             void Units(string title, CharacterParty party)
             {
                 text.AppendLine(title);
@@ -316,6 +324,21 @@ namespace TacticMap.Host
             foreach (var prop in Props())
             {
                 text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y})");
+            }
+
+            foreach (var vehicle in _mission.Vehicles.GetValue)
+            {
+                var node = vehicle.CurrentNode;
+                var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(destroyed)";
+                var driver = vehicle.Occupant != null ? vehicle.Occupant.UniqueId : "empty";
+                text.AppendLine($"Vehicle: {vehicle.Sheet.DisplayName} at {cell} armor {vehicle.CurrentArmor}/{vehicle.MaxArmor} fuel {vehicle.CurrentFuel} MP {vehicle.MovementPoints}, {driver}");
+            }
+
+            foreach (var prisoner in _mission.Prisoners.GetValue)
+            {
+                var node = prisoner.CurrentNode;
+                var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(gone)";
+                text.AppendLine($"Prisoner: {prisoner.Sheet.UniqueId} at {cell} {(prisoner.Rescued ? "rescued" : "held")}");
             }
 
             var selected = _mission.SelectedCharacter.Object;
@@ -373,7 +396,8 @@ namespace TacticMap.Host
             var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
             var weapon = unit.EquippedWeapon != null && unit.EquippedWeapon.Sheet != null ? unit.EquippedWeapon.Sheet.DisplayName : "-";
             var life = unit.Alive ? $"HP {unit.HP}" : "dead";
-            return $"{unit.UniqueId,-20} at {cell,-12} {life,-7} MP {unit.MovementPoints} AP {unit.AttackPoints} weapon {weapon}";
+            var vehicle = unit.Vehicle != null ? $" in {unit.Vehicle.Sheet.DisplayName}" : "";
+            return $"{unit.UniqueId,-20} at {cell,-12} {life,-7} MP {unit.MovementPoints} AP {unit.AttackPoints} weapon {weapon}{vehicle}";
         }
 
         /// <summary>
@@ -427,7 +451,7 @@ namespace TacticMap.Host
 
         /// <summary>
         /// The map seen from above, x to the right and y up: '.' a cell, '*' a cell of the shown movement range, '+' a
-        /// cell of the shown attack, 'P'/'E' a player or enemy unit.
+        /// cell of the shown attack, 'P'/'E' a player or enemy unit, 'V' an empty vehicle, 'R' a prisoner to free.
         /// </summary>
         public string Map()
         {
@@ -445,6 +469,16 @@ namespace TacticMap.Host
             foreach (var prop in Props())
             {
                 marks[new Vector2Int(prop.Origin.Coordinates.x, prop.Origin.Coordinates.y)] = 'o';
+            }
+
+            foreach (var vehicle in _mission.Vehicles.GetValue.Where(v => v.CurrentNode != null))
+            {
+                marks[new Vector2Int(vehicle.CurrentNode.Coordinates.x, vehicle.CurrentNode.Coordinates.y)] = 'V';
+            }
+
+            foreach (var prisoner in _mission.Prisoners.GetValue.Where(p => p.CurrentNode != null && !p.Rescued))
+            {
+                marks[new Vector2Int(prisoner.CurrentNode.Coordinates.x, prisoner.CurrentNode.Coordinates.y)] = 'R';
             }
 
             foreach (var unit in _mission.PlayerParty.AllInstances.Concat(_mission.EnemyParty.AllInstances))

@@ -23,6 +23,10 @@ namespace TacticMap.Host
         public MissionObjectiveEvaluator Evaluator;
         public GameObject RoomPrefab;
 
+        /// <summary>The vehicles and the prisoners the map spawned.</summary>
+        public VehicleInstanceList Vehicles;
+        public PrisonerInstanceList Prisoners;
+
         /// <summary>The node under the pointer, as the node selector resolved it.</summary>
         public Rentetor.ValleLia.Pathfinding.NodeReference HoveredNode;
 

@@ -39,6 +39,12 @@ namespace TacticMap.Host
         /// <summary>The cell of the lever, a prop a unit next to it can pull.</summary>
         public static readonly Vector2Int LeverCell = new Vector2Int(2, 6);
 
+        /// <summary>The cell of the jeep, an empty vehicle a unit next to it can enter.</summary>
+        public static readonly Vector2Int VehicleCell = new Vector2Int(0, 7);
+
+        /// <summary>The cell of the prisoner a unit next to it can free.</summary>
+        public static readonly Vector2Int PrisonerCell = new Vector2Int(4, 7);
+
         private readonly Dictionary<string, ScriptableObject> _assets = new Dictionary<string, ScriptableObject>();
         private Transform _prefabs;
         private Transform _sceneRoot;
@@ -170,7 +176,9 @@ namespace TacticMap.Host
         private CharacterSheet _ranger, _gunner, _grunt;
         private WeaponSheet _rifle, _shotgun, _gruntRifle;
         private EnemySheet _gruntEnemy;
-        private SpecialActionProxy _rally;
+        private SpecialActionProxy _rally, _blast;
+        private Rentetor.ValleLia.Vehicles.VehicleSheet _jeep;
+        private PrisonerSheet _prisoner;
 
         private static void SetValues(ScriptableObject sheet, params (Characteristic characteristic, int value)[] values)
         {
@@ -228,6 +236,22 @@ namespace TacticMap.Host
             var level = new EnemySheet.Level().Set("_sheet", _grunt).Set("_weapons", new List<WeaponSheet> { _gruntRifle });
             _gruntEnemy.Set("_levels", new List<EnemySheet.Level> { level });
 
+            // The jeep: armour, its own movement and fuel, and a mounted gun its driver fires.
+            _jeep = Scene.Asset<Rentetor.ValleLia.Vehicles.VehicleSheet>("Jeep").Set("_prefix", "Jeep")
+                .Set("_iconRef", new AssetReferenceAtlasedSprite("jeep icon"));
+            Addressables.Register("jeep icon", NewSprite("jeep icon"));
+            _jeep.Weapons.Add(Weapon("Mounted Gun", 6, 1, 4));
+            SetValues(_jeep, (Slot<Characteristic>("armor"), 10), (Slot<Characteristic>("movementPoints"), 5), (movementAction, 1),
+                (Slot<Characteristic>("fuel"), 20), (Slot<Characteristic>("fuelMovementConsumption"), 1));
+
+            // The prisoner held in the yard, and the table of prisoners the mission asks to free.
+            _prisoner = Scene.Asset<PrisonerSheet>("Prisoner").Set("_animationPrefix", "Prisoner").Set("_tileKey", "prisoner tile");
+            var prisoners = Scene.Asset<PrisonerSheetsTable>("Prisoners").Set("_pows", new List<PrisonerSheet> { _prisoner });
+            One("PrisonerFactory").Set("_table", prisoners).Set("_defaultSheet", _prisoner);
+            var prisonerTile = Scene.Asset<MsTile>("Prisoner tile");
+            prisonerTile.sprite = NewSprite("prisoner tile");
+            Addressables.Register("prisoner tile", prisonerTile);
+
             var slots = One<Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints>();
             slots.Set("_slots", new List<Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints.Slot>
             {
@@ -235,9 +259,9 @@ namespace TacticMap.Host
                 new Rentetor.ValleLia.TacticMap.Weapons.WeaponSlotsConstraints.Slot().Set("_id", "secondary"),
             });
 
-            // The Ranger's special action, given by an ability: it targets an ally in line within two cells. The
-            // project holds the flow of special actions but none of their effects (the action types are subclasses it
-            // lacks), so this one spends the unit's action and does nothing else.
+            // The Ranger's special action, given by an ability: it targets an ally in line within two cells and spends
+            // the unit's action. Its effect comes from the special actions' post-process (BuildFlow): the Ranger's
+            // Enthusiasm gives it 3 more cells of movement once it has spent its own.
             _rally = Scene.Asset<SpecialActionProxy>("Rally")
                 .Set("_displayName", "Rally")
                 .Set("_type", ESpecialActionType.Players)
@@ -254,9 +278,19 @@ namespace TacticMap.Host
                 abilities = new List<Rentetor.ValleLia.Abilities.Ability>(),
             };
 
+            // The Gunner's special action: an attack with the equipped weapon, aimed and performed as a special action.
+            _blast = Scene.Asset<SpecialActionProxy>("Blast")
+                .Set("_displayName", "Blast")
+                .Set("_type", ESpecialActionType.Attack);
+            var blaster = Scene.Asset<Rentetor.ValleLia.Abilities.Ability>("Blaster");
+            One<AbilitySpecialActionsTable>().Get<System.Collections.IDictionary>("_entries")[blaster] = _blast;
+
             var rangerConfig = Config(_ranger, _rifle);
             rangerConfig.abilities.Add(leader);
-            PlayerParty.Set(new List<CharacterMissionConfig> { rangerConfig, Config(_gunner, _shotgun) });
+            rangerConfig.abilities.Add(Slot<Rentetor.ValleLia.Abilities.Ability>("enthusiasm"));
+            var gunnerConfig = Config(_gunner, _shotgun);
+            gunnerConfig.abilities.Add(blaster);
+            PlayerParty.Set(new List<CharacterMissionConfig> { rangerConfig, gunnerConfig });
             PlayerParty.Set("_team", Scene.Asset<Team>("Players"));
             EnemyParty.Set("_team", Scene.Asset<Team>("Enemies"));
         }
@@ -303,11 +337,18 @@ namespace TacticMap.Host
         private void RegisterPresentationAssets()
         {
             var unitAnimations = new[] { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
-            foreach (var prefix in new[] { "Ranger", "Gunner", "Grunt" })
+            foreach (var prefix in new[] { "Ranger", "Gunner", "Grunt", "Jeep" })
             {
                 RegisterAnimations(prefix, unitAnimations);
             }
 
+            // The jeep: empty, and with each unit inside (its prefix, then the unit's).
+            foreach (var suffix in new[] { "Empty", "Ranger", "Gunner" })
+            {
+                RegisterAnimations("Jeep" + suffix, unitAnimations);
+            }
+
+            RegisterAnimations("Prisoner", "idle", "liberation", "salute", "teleport");
             RegisterAnimations("selector", "A", "D");
             RegisterAnimations("fx");
 
@@ -351,15 +392,16 @@ namespace TacticMap.Host
             var tilemap = ground.Add<Tilemap>();
             ground.Add<TilemapRenderer>();
             ground.Add<RoomTilemap>();
-            // The pointer finds the map through this outline of the layer (the diamond its cells cover).
+            // The pointer finds the map through this outline of the layer: the diamond its cells cover, with a cell of
+            // margin so that what stands raised on an edge cell (a vehicle) is still pointed at.
             var outline = ground.Add<PolygonCollider2D>();
             outline.pathCount = 1;
             outline.SetPath(0, new List<Vector2>
             {
-                _mission.Grid.CellToLocal(new Vector3Int(0, 0, 0)),
-                _mission.Grid.CellToLocal(new Vector3Int(RoomSize, 0, 0)),
-                _mission.Grid.CellToLocal(new Vector3Int(RoomSize, RoomSize, 0)),
-                _mission.Grid.CellToLocal(new Vector3Int(0, RoomSize, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(-1, -1, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(RoomSize + 1, -1, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(RoomSize + 1, RoomSize + 1, 0)),
+                _mission.Grid.CellToLocal(new Vector3Int(-1, RoomSize + 1, 0)),
             });
 
             var floor = Scene.Asset<MsTile>("Floor");
@@ -394,6 +436,9 @@ namespace TacticMap.Host
                     p.overridenDirection = EDirection.Down;
                 });
             }
+
+            Spawn<VehicleSpawn>("VehicleSpawn", VehicleCell.x, VehicleCell.y, p => p.vehicle = _jeep);
+            Spawn<PrisonerSpawn>("PrisonerSpawn", PrisonerCell.x, PrisonerCell.y, p => p.sheet = _prisoner);
 
             Addressables.Register(RoomId, room);
             _mission.RoomPrefab = room;
@@ -441,6 +486,10 @@ namespace TacticMap.Host
             var objective = Scene.Asset<MissionObjective>("Kill all enemies").Set("_objectiveType", Slot<MissionObjectiveType>("killAllEnemies"));
             sheet.Set("_objectives", new List<MissionObjective> { objective });
 
+            // The secondary objective: free every prisoner of the mission's table (a count of 0 asks for all of them).
+            var freePrisoners = Scene.Asset<MissionObjective>("Free the prisoners").Set("_objectiveType", Slot<MissionObjectiveType>("freePrisoners"));
+            sheet.Set("_secondaryObjectives", new List<MissionObjective> { freePrisoners });
+
             Slot<MissionSheetReference>("selectedMission").SetObject(sheet);
             Slot<MissionSheetReference>("mission").SetObject(sheet);
         }
@@ -486,9 +535,56 @@ namespace TacticMap.Host
                 .Set("_playerMoveConfig", Slot("CharacterMovementConfiguration", "moveConfiguration"))
                 .Set("_enemyMoveConfig", Slot("CharacterMovementConfiguration", "moveConfiguration"));
 
+            BuildVehiclePrefab(weaponPrefab.GetComponent<WeaponInstance>());
+            BuildPrisonerPrefab();
+
             Addressables.Register("CharacterInstance", unit);
             One<CharacterInstanceFactory>().Set("_characterInstancePrefab", new AssetReferenceGameObject("CharacterInstance"));
             One("UnitsRangeCache").Set("_dummyPrefab", instance);
+        }
+
+        /// <summary>
+        /// The jeep's prefab, loaded by the vehicle factory for its sheet: a view, and its own movement and attack modules
+        /// that its driver uses.
+        /// </summary>
+        private void BuildVehiclePrefab(WeaponInstance weaponPrefab)
+        {
+            var jeep = Scene.Object("Jeep", _prefabs);
+            var renderers = Scene.Object("Renderers", jeep.transform);
+            var spriteRenderer = renderers.Add<SpriteRenderer>();
+            var view = jeep.Add<CharacterInstanceView>()
+                .Set("_renderersRoot", renderers.transform)
+                .Set("_sortingGroup", jeep.Add<UnityEngine.Rendering.SortingGroup>())
+                .Set("_spriteRenderer", spriteRenderer)
+                .Set("_animPlayer", renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer))
+                .Set("_characterDepth", jeep.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer }));
+            jeep.Add<VehicleInstance>()
+                .Set("_view", view)
+                .Set("_movementModule", jeep.Add("CharacterMovement").Set("_view", view))
+                .Set("_attackModule", jeep.Add("CharacterAttack").Set("_view", view).Set("_weaponPrefab", weaponPrefab));
+
+            Addressables.Register("Jeep prefab", jeep);
+            One("VehicleInstanceFactory").Get<System.Collections.IDictionary>("_entriesRef")[_jeep] = new AssetReferenceGameObject("Jeep prefab");
+        }
+
+        /// <summary>
+        /// The prisoner's prefab, loaded by the prisoner factory: a view that plays its animations.
+        /// </summary>
+        private void BuildPrisonerPrefab()
+        {
+            var prisoner = Scene.Object("Prisoner", _prefabs);
+            var renderers = Scene.Object("Renderers", prisoner.transform);
+            var spriteRenderer = renderers.Add<SpriteRenderer>();
+            var view = prisoner.Add<CharacterInstanceView>()
+                .Set("_renderersRoot", renderers.transform)
+                .Set("_sortingGroup", prisoner.Add<UnityEngine.Rendering.SortingGroup>())
+                .Set("_spriteRenderer", spriteRenderer)
+                .Set("_animPlayer", renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer))
+                .Set("_characterDepth", prisoner.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer }));
+            prisoner.Add<PrisonerInstance>().Set("_view", view);
+
+            Addressables.Register("Prisoner prefab", prisoner);
+            One("PrisonerFactory").Set("_prisonerPrefabRef", new AssetReferenceGameObject("Prisoner prefab"));
         }
 
         #endregion
@@ -631,6 +727,8 @@ namespace TacticMap.Host
             {
                 One("BlockNodesOccupiedByAgentsGraphComputer"),
                 One("BlockNodesOccupiedByObstaclesGraphComputer"),
+                One("BlockNodesOccupiedByVehiclesGraphComputer"),
+                One("BlockNodesOccupiedByPrisonersGraphComputer"),
                 One("BlockEdgesClimbGraphComputer").Set("_verticalClimb", Slot<Characteristic>("maxVerticalClimb")),
             });
             pathFactory.Set("_pathComputers", new[]
@@ -664,6 +762,9 @@ namespace TacticMap.Host
             var recompute = One("RecomputeUnitsRangeCacheFlowPostProcessor");
             var cleanCorpses = One("CleanCorpsesFlowPostProcessor");
             Slot<FlowPostProcess>("turnStart").Set("_postProcessors", new[] { cleanCorpses, recompute });
+            // After a special action, an interaction or an undone move: the same, as these change who stands where and
+            // what a unit can still do.
+            Slot<FlowPostProcess>("afterAction").Set("_postProcessors", new[] { cleanCorpses, recompute });
 
             ScriptableObject AfterAttack(ScriptableObject processor) => Scene.Asset("FlowAttackPostProcessor", "After attack " + processor.name).Set("_flowPostprocessor", processor);
             ScriptableObject AfterPath(ScriptableObject processor) => Scene.Asset("FlowPathPostProcessor", "After path " + processor.name).Set("_flowPostprocessor", processor);
@@ -690,13 +791,24 @@ namespace TacticMap.Host
             _mission.EnemyParty = EnemyParty;
             _mission.SelectedCharacter = SelectedCharacter;
             _mission.Evaluator = One<MissionObjectiveEvaluator>();
+            _mission.Vehicles = Slot<VehicleInstanceList>("vehicleList");
+            _mission.Prisoners = Slot<PrisonerInstanceList>("prisonerList");
             _mission.HoveredNode = Slot<NodeReference>("hoveredNode");
             _mission.PathReference = (PathContextReference)Slot("PathContextReference", "pathReference");
             // The objective's text, read from the string tables.
             UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives").AddEntry("KillAllEnemies", "Kill all the enemies");
             var killAllEnemies = Scene.Asset("KillAllEnemiesObjectiveComputer", "KillAllEnemiesObjectiveComputer")
                 .Set("_localizedDescription", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "KillAllEnemies"));
-            _mission.Evaluator.Set("_computers", new[] { killAllEnemies });
+            UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives").AddEntry("FreePrisoners", "Free the prisoners");
+            var count = Slot("LocalizeVariableDescription", "powsCountDescription").Set("_smartKey", "count");
+            var freePrisoners = Scene.Asset("FreePrisonersObjectiveComputer", "FreePrisonersObjectiveComputer")
+                .Set("_freePrisoners", Slot<MissionObjectiveType>("freePrisoners"))
+                .Set("_prisonerObjectif", One("PrisonerFactory").Get("_table"))
+                .Set("_powsCountDescription", count)
+                .Set("_localizedDescription", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "FreePrisoners"));
+            _mission.Evaluator.Set("_computers", new[] { killAllEnemies, freePrisoners });
+            // The narrator's reaction to a secondary objective completed: it has no lines here, so it says nothing.
+            _mission.Evaluator.Set("_secondaryObjectiveCompletedMargaretReaction", Scene.Asset("MargaretExtraCoinReaction", "No reaction"));
 
             var flowRoot = Scene.Object("Flow", _sceneRoot).transform;
             var ui = Scene.Object("UI", _sceneRoot).transform;
@@ -720,10 +832,23 @@ namespace TacticMap.Host
                 .Set("_specialActionAttackController", specialAction.gameObject.Add("SpecialActionAttackController"))
                 .Set("_specialActionChainedAttacksController", specialAction.gameObject.Add("SpecialActionChainedAttacksController"))
                 .Set("_specialActionCharacterAndNodeController", specialAction.gameObject.Add("SpecialActionCharacterAndNodeController"));
+            // The interactions, each a state of its own with the condition of its target: a prop, a vehicle to enter, a
+            // cell to leave the vehicle onto, a prisoner. Idle and movement hand a click to the first that accepts it.
             var interact = State("Interact", "InteractController", flowRoot, false);
             interact.Set("_canInteract", Slot("CanUseInteractible", "canInteract"));
-            idle.Set("_interaction", interact);
-            movement.Set("_interaction", interact);
+            var enterVehicle = State("EnterVehicle", "InteractController", flowRoot, false);
+            // A unit climbs into or out of a vehicle as high as it climbs anywhere.
+            enterVehicle.Set("_canInteract", Slot("CanEnterVehicle", "canEnterVehicle").Set("_verticalClimb", Slot<Characteristic>("maxVerticalClimb")));
+            var exitVehicle = State("ExitVehicle", "InteractController", flowRoot, false);
+            exitVehicle.Set("_canInteract", Slot("CanExitVehicle", "canExitVehicle").Set("_verticalClimb", Slot<Characteristic>("maxVerticalClimb")));
+            var rescuePrisoner = State("RescuePrisoner", "InteractController", flowRoot, false);
+            rescuePrisoner.Set("_canInteract", Slot("CanRescuePrisoner", "canRescuePrisoner"));
+            var interactions = (StateController)Scene.Object("Interactions", flowRoot).Add("InteractController");
+            interactions.enabled = false;
+            State(interactions);
+            interactions.Set("_subInteractions", new List<Component> { interact, enterVehicle, exitVehicle, rescuePrisoner });
+            idle.Set("_interaction", interactions);
+            movement.Set("_interaction", interactions);
             var end = State("End", "CharacterSelectionController", flowRoot, false);
 
             // The ways between them.
@@ -763,7 +888,8 @@ namespace TacticMap.Host
             // Any change of the selection while moving or aiming goes back to idle first (no selection left: the player
             // picks another unit there), so it is listed before the activators that follow a new selection.
             Activator(activators, "SelectCharacterActivator", idle, movement, attack);
-            Activator(activators, "MovementActivator", movement, idle, movement, attack).Set("_undoMovementAction", ActionRef("Undo"));
+            var toMovement = Activator(activators, "MovementActivator", movement, idle, movement, attack).Set("_undoMovementAction", ActionRef("Undo"));
+            Transition(toMovement, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("afterAction"));
             Activator(activators, "AttackActivator", attack, idle, movement, attack).Set("_attackModeButtonAction", ActionRef("Attack"));
 
             // The special action: chosen with its own input, aimed like an attack, then performed.
@@ -774,9 +900,14 @@ namespace TacticMap.Host
             var performSpecialAction = Activator(activators, "ExitMission", check, specialAction);
             performSpecialAction.name = "PerformSpecialAction";
             var performSpecialAttack = (TransitionView)performSpecialAction.gameObject.Add("PerformAttack");
+            // What follows any special action: the user's abilities that react to it (Enthusiasm: bonus movement).
+            var afterSpecialAction = Slot<SpecialActionPostProcess>("postProcess")
+                .Set("_postProcessors", new[] { One("EnthusiasmSaPostProcessor") });
             Transition(performSpecialAction, "PerformSpecialAction")
+                .Set("_postProcess", afterSpecialAction)
                 .Set("_performAttack", performSpecialAttack)
                 .Set("_uiAnimation", BuildSpecialActionBanner(ui));
+            Transition(performSpecialAction, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("afterAction"));
             idle.Set("_deselectAction", ActionRef("Deselect"));
 
             var endTurn = Activator(activators, "EndTurnActivator", enemyTurn, idle, movement, attack);
@@ -796,8 +927,28 @@ namespace TacticMap.Host
             performInteraction.name = "PerformInteraction";
             performInteraction.Set("_conditions", new List<ScriptableObject> { Scene.Asset("CanUseTargettingInteractible", "CanUseTargettingInteractible") });
             Transition(performInteraction, "PerformUseInteractible");
+            Transition(performInteraction, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("afterAction"));
             Slot<Values.BoolValue>("consumeActionPoint").Set(true);
             Activator(activators, "ExitMission", idle, interact).name = "LeaveInteraction";
+
+            // Entering the vehicle next to the unit, leaving it onto a free cell next to it, rescuing a prisoner next to
+            // the unit: asked and performed the same way.
+            void Interaction(StateController state, string conditionType, string slot, string performType)
+            {
+                var toState = Activator(activators, "PublicStateActivator", state, idle, movement);
+                toState.name = "To" + state.name;
+                state.Set("_interactActivator", toState);
+                var perform = Activator(activators, "ExitMission", check, state);
+                perform.name = performType;
+                perform.Set("_conditions", new List<ScriptableObject> { Slot(conditionType, slot) });
+                Transition(perform, performType);
+                Transition(perform, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("afterAction"));
+                Activator(activators, "ExitMission", idle, state).name = "Leave" + state.name;
+            }
+
+            Interaction(enterVehicle, "CanEnterVehicle", "canEnterVehicle", "PerformEnterVehicle");
+            Interaction(exitVehicle, "CanExitVehicle", "canExitVehicle", "PerformExitVehicle");
+            Interaction(rescuePrisoner, "CanRescuePrisoner", "canRescuePrisoner", "PerformRescuePrisoner");
 
             var performAttack = Activator(activators, "ExitMission", check, attack);
             performAttack.name = "PerformAttack";
@@ -882,6 +1033,14 @@ namespace TacticMap.Host
             var gameObject = Scene.Object(name, parent);
             var state = (StateController)gameObject.Add(typeName);
             state.enabled = enabled;
+            State(state);
+            _mission.States[name] = state;
+            return state;
+        }
+
+        /// <summary>A map controller's view, selector, camera and inputs.</summary>
+        private void State(Component state)
+        {
             if (Scene.FindType("BaseTacticMapController").IsInstanceOfType(state))
             {
                 state.Set("_tilemapGraph", _mission.TilemapGraph)
@@ -891,9 +1050,6 @@ namespace TacticMap.Host
                     .Set("_submitAction", ActionRef("Submit"))
                     .Set("_cancelAction", ActionRef("Cancel"));
             }
-
-            _mission.States[name] = state;
-            return state;
         }
 
         /// <summary>

@@ -92,6 +92,16 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 			// when the hovered node really moves.
 			bool targetHasChanged = target != _context.Object.targetNode;
 
+			switch (SpecialAction.Type)
+			{
+				case ESpecialActionType.Attack:
+					_specialActionAttackController.UpdateController(TacticMap, _view, SelectedCharacterInstance, target);
+					break;
+				case ESpecialActionType.ChainedAttacks:
+					_specialActionChainedAttacksController.UpdateController(TacticMap, _view, SelectedCharacterInstance, target);
+					break;
+			}
+
 			if (SetTarget(target))
 			{
 				_attackPreview.Clear();

@@ -262,17 +262,40 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Destroys a hierarchy as the engine does: every behaviour of it is disabled first (parents first), then every
+        /// awake script gets OnDestroy, and only then is the whole hierarchy gone.
+        /// </summary>
         private static void DestroyGameObject(GameObject gameObject)
         {
-            foreach (var child in gameObject.transform.Children.ToArray())
+            var hierarchy = new List<GameObject>();
+            Collect(gameObject, hierarchy);
+            var components = hierarchy.SelectMany(g => g.Components.ToArray()).Where(c => !c.Destroyed).ToArray();
+            foreach (var component in components)
             {
-                DestroyGameObject(child.gameObject);
+                Disable(component);
             }
-            foreach (var component in gameObject.Components.ToArray())
+            foreach (var component in components)
             {
-                DestroyComponent(component);
+                SendDestroy(component);
             }
-            gameObject.Destroyed = true;
+            foreach (var part in hierarchy)
+            {
+                foreach (var component in part.Components)
+                {
+                    component.Destroyed = true;
+                }
+                part.Destroyed = true;
+            }
+        }
+
+        private static void Collect(GameObject gameObject, List<GameObject> hierarchy)
+        {
+            hierarchy.Add(gameObject);
+            foreach (var child in gameObject.transform.Children)
+            {
+                Collect(child.gameObject, hierarchy);
+            }
         }
 
         private static void DestroyComponent(Component component)
@@ -281,6 +304,13 @@ namespace UnityEngine
             {
                 return;
             }
+            Disable(component);
+            SendDestroy(component);
+            component.Destroyed = true;
+        }
+
+        private static void Disable(Component component)
+        {
             if (component is Behaviour behaviour && behaviour.EnableCalled)
             {
                 behaviour.EnableCalled = false;
@@ -289,12 +319,15 @@ namespace UnityEngine
             if (component is MonoBehaviour mono)
             {
                 StopAllCoroutines(mono);
-                if (mono.Awoken)
-                {
-                    Send(mono, "OnDestroy");
-                }
             }
-            component.Destroyed = true;
+        }
+
+        private static void SendDestroy(Component component)
+        {
+            if (component is MonoBehaviour { Awoken: true } mono)
+            {
+                Send(mono, "OnDestroy");
+            }
         }
 
         #endregion

@@ -20,6 +20,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
+            EngineLoop.Register(this);
             var transformType = components.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
             AttachComponent((Component)Activator.CreateInstance(transformType, true));
             foreach (var type in components.Where(t => !typeof(Transform).IsAssignableFrom(t)))
