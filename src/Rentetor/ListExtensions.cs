@@ -163,17 +163,6 @@ namespace Rentetor
             }
         }
 
-        /// <summary>Replaces the list's content with the items when it differs; returns whether it changed.</summary>
-        public static bool ReplaceIfNotIdentical<T>(this List<T> list, IEnumerable<T> items)
-        {
-            if (list.Identical(items))
-            {
-                return false;
-            }
-            list.Synchronize(items);
-            return true;
-        }
-
         public static bool ContainsAny<T>(this IEnumerable<T> items, IEnumerable<T> candidates)
         {
             if (items == null || candidates == null)

@@ -56,10 +56,6 @@ namespace Rentetor.Rendering
         /// </summary>
         public float Intensity { get; private set; }
 
-        public IReadOnlyList<Vector4> Cells => _cells;
-
-        public IReadOnlyList<SOrthographicShadowVolume> Volumes => _volumes;
-
         /// <summary>
         /// Shows the given cells and volumes (copied), fading in over fadeDuration seconds.
         /// </summary>

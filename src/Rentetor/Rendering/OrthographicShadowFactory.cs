@@ -16,12 +16,6 @@ namespace Rentetor.Rendering
 
         public event Action OnValueChange;
 
-        public bool CasterView => _casterView;
-
-        public bool ReceiverView => _receiverView;
-
-        public bool OptimiseVolumes => _optimiseVolumes;
-
         public void ToggleCasterView()
         {
             _casterView = !_casterView;

@@ -159,8 +159,6 @@ namespace Rentetor.Tools
             }
         }
 
-        public static bool SafeContains<T>(this ICollection<T> collection, T item) => collection != null && collection.Contains(item);
-
         /// <summary>Inserts at the index, clamped into the list (a too large index appends).</summary>
         public static void SafeInsert<T>(this IList<T> list, int index, T item) =>
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), item);

@@ -34,14 +34,6 @@ namespace Rentetor.ValleLia.Abilities
             }
         }
 
-        public void Add(Abilities abilities)
-        {
-            if (abilities != null)
-            {
-                Add(abilities.Entries);
-            }
-        }
-
         public bool Contains(Ability ability) => Entries.Contains(ability);
 
         public void Fill(List<Ability> abilities)

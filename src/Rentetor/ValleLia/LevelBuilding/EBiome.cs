@@ -5,8 +5,6 @@ namespace Rentetor.ValleLia.LevelBuilding
     /// </summary>
     public enum EBiome
     {
-        Always = 0,
-        Desert = 1,
-        Jungle = 2,
+        Always,
     }
 }

@@ -5,14 +5,6 @@ namespace Rentetor.ValleLia.LevelBuilding
     /// </summary>
     public enum EModuleParameterType
     {
-        EInt = 0,
-        EString = 1,
-        EAnimation = 2,
-        ETileRef = 3,
-        EEnemySheet = 4,
-        EPatron = 5,
-        EWeapon = 6,
-        EDirection = 7,
-        ETilesList = 8,
+        EPatron,
     }
 }
