@@ -17,6 +17,5 @@ namespace Sirenix.Utilities
 
     public static class StringExtensions
     {
-        public static bool IsNullOrWhitespace(this string str) => string.IsNullOrWhiteSpace(str);
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine.AddressableAssets
             m_AssetGUID = guid ?? "";
         }
 
-        public string AssetGUID => m_AssetGUID;
-
         /// <summary>The catalogue key: the serialized guid.</summary>
         public virtual object RuntimeKey => m_AssetGUID;
 

@@ -35,8 +35,6 @@ namespace UnityEngine.InputSystem
 
         public bool enabled => _phase != InputActionPhase.Disabled;
 
-        public InputActionPhase phase => _phase;
-
         /// <summary>Whether the action was performed during the current frame.</summary>
         public bool triggered => IsCurrentInputFrame(_performedFrame);
 
@@ -47,24 +45,6 @@ namespace UnityEngine.InputSystem
                 _phase = InputActionPhase.Waiting;
             }
         }
-
-        /// <summary>Disables the action; one in progress is canceled first, and its value goes back to default.</summary>
-        public void Disable()
-        {
-            if (!enabled)
-            {
-                return;
-            }
-            if (_phase == InputActionPhase.Started || _phase == InputActionPhase.Performed)
-            {
-                Raise(InputActionPhase.Canceled, canceled);
-            }
-            _value = null;
-            _pressed = false;
-            _phase = InputActionPhase.Disabled;
-        }
-
-        public bool IsPressed() => enabled && _pressed;
 
         /// <summary>Started or performed, and not yet canceled.</summary>
         public bool inProgress => _phase == InputActionPhase.Started || _phase == InputActionPhase.Performed;
@@ -173,16 +153,6 @@ namespace UnityEngine.InputSystem
             }
 
             public InputAction action { get; }
-
-            public InputActionPhase phase => _phase;
-
-            public bool started => _phase == InputActionPhase.Started;
-
-            public bool performed => _phase == InputActionPhase.Performed;
-
-            public bool canceled => _phase == InputActionPhase.Canceled;
-
-            public TValue ReadValue<TValue>() where TValue : struct => action != null ? action.ReadValue<TValue>() : default;
         }
     }
 }

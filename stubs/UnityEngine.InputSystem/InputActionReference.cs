@@ -9,20 +9,6 @@ namespace UnityEngine.InputSystem
         /// <summary>The action referenced; a reference made in the editor gets a fresh action named after it.</summary>
         public InputAction action => _action ??= new InputAction(m_ActionName);
 
-        public void Set(InputAction action)
-        {
-            _action = action;
-            m_ActionName = action?.name;
-        }
-
-        public static InputActionReference Create(InputAction action)
-        {
-            var reference = CreateInstance<InputActionReference>();
-            reference.Set(action);
-            reference.name = action?.name ?? "";
-            return reference;
-        }
-
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
     }
 }

@@ -78,8 +78,6 @@ namespace UnityEngine.Localization
         /// <summary>Arguments for the smart string's index placeholders ({0}) and members ({Name} of the first one).</summary>
         public IList<object> Arguments { get; set; }
 
-        public int Count => m_LocalVariables.Count;
-
         public IVariable this[string name]
         {
             get => TryGetValue(name, out var variable) ? variable : throw new KeyNotFoundException(name);
@@ -98,8 +96,6 @@ namespace UnityEngine.Localization
         }
 
         public string GetLocalizedString() => GetLocalizedString(Arguments);
-
-        public string GetLocalizedString(params object[] arguments) => GetLocalizedString((IList<object>)arguments);
 
         public string GetLocalizedString(IList<object> arguments) =>
             IsEmpty ? "" : LocalizationSettings.StringDatabase.GetLocalizedString(m_TableReference, m_TableEntryReference, arguments, this);
@@ -148,15 +144,6 @@ namespace UnityEngine.Localization
             var pair = m_LocalVariables.Find(p => p.name == name);
             value = pair?.variable;
             return pair != null;
-        }
-
-        public void Clear()
-        {
-            foreach (var pair in m_LocalVariables)
-            {
-                Watch(pair.variable, false);
-            }
-            m_LocalVariables.Clear();
         }
 
         /// <summary>As a variable of another string, this string gives its text.</summary>

@@ -13,12 +13,6 @@ namespace UnityEngine.Playables
         /// <summary>The object bound to key (a track), or null.</summary>
         public Object GetGenericBinding(Object key) => m_SceneBindings.Find(b => b.key == key)?.value;
 
-        public void SetGenericBinding(Object key, Object value)
-        {
-            m_SceneBindings.RemoveAll(b => b.key == key);
-            m_SceneBindings.Add(new Binding { key = key, value = value });
-        }
-
         public void SetReferenceValue(PropertyName id, Object value)
         {
             m_ExposedReferences.RemoveAll(r => r.id == id);

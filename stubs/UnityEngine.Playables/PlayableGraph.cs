@@ -9,27 +9,7 @@ namespace UnityEngine.Playables
     {
         private GraphData _data;
 
-        public static PlayableGraph Create() => new PlayableGraph { _data = new GraphData() };
-
-        public bool IsValid() => _data is not null && !_data.Destroyed;
-
         public IExposedPropertyTable GetResolver() => _data?.Resolver;
-
-        public void SetResolver(IExposedPropertyTable resolver) => _data.Resolver = resolver;
-
-        public void Destroy()
-        {
-            if (!IsValid())
-            {
-                return;
-            }
-            _data.Destroyed = true;
-            foreach (var playable in _data.Playables)
-            {
-                playable.Behaviour.OnPlayableDestroy(playable);
-            }
-            _data.Playables.Clear();
-        }
 
         internal void Add(Playable playable) => _data.Playables.Add(playable);
 

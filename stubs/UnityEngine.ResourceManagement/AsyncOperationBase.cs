@@ -51,22 +51,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
         }
 
-        /// <summary>Calls back when the operation completes, or at once when it is done already.</summary>
-        internal void AddCompleted(Delegate key, Action<AsyncOperationBase> call)
-        {
-            if (IsDone)
-            {
-                call(this);
-                return;
-            }
-            _completed.Add((key, call));
-        }
-
-        internal void RemoveCompleted(Delegate key)
-        {
-            _completed.RemoveAll(c => c.key == key);
-        }
-
         internal void Complete()
         {
             if (Status != AsyncOperationStatus.None || Released)

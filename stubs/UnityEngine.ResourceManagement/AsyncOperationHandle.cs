@@ -18,21 +18,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         /// <summary>Whether the operation is done; a default or released handle counts as done, as in the engine.</summary>
         public bool IsDone => !IsValid() || Operation.IsDone;
 
-        public object Result
-        {
-            get
-            {
-                var operation = ValidOperation;
-                return operation.IsDone ? operation.Result : null;
-            }
-        }
-
-        public AsyncOperationStatus Status => ValidOperation.IsDone ? Operation.Status : AsyncOperationStatus.None;
-
         public bool IsValid() => Operation != null && !Operation.Released;
-
-        internal AsyncOperationBase ValidOperation =>
-            IsValid() ? Operation : throw new Exception("Attempting to use an invalid operation handle");
 
         object IEnumerator.Current => null;
 
@@ -48,12 +34,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(AsyncOperationBase operation)
         {
             Operation = operation;
-        }
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add => ValidOperation.AddCompleted(value, op => value(new AsyncOperationHandle<TObject>(op)));
-            remove => ValidOperation.RemoveCompleted(value);
         }
 
         internal AsyncOperationBase Operation { get; }

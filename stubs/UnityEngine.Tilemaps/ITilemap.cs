@@ -10,9 +10,5 @@ namespace UnityEngine.Tilemaps
         {
             _tilemap = tilemap;
         }
-
-        public TileBase GetTile(Vector3Int position) => _tilemap.GetTile(position);
-
-        public T GetTile<T>(Vector3Int position) where T : TileBase => _tilemap.GetTile<T>(position);
     }
 }

@@ -27,12 +27,6 @@ namespace UnityEngine.Tilemaps
             set => m_Transform = value;
         }
 
-        public TileFlags flags
-        {
-            get => m_Flags;
-            set => m_Flags = value;
-        }
-
         public override void GetTileData(Vector3Int position, ITilemap tilemap, ref TileData tileData)
         {
             tileData.sprite = m_Sprite;

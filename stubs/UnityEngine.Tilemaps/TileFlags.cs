@@ -10,6 +10,5 @@ namespace UnityEngine.Tilemaps
         None = 0,
         LockColor = 1 << 0,
         LockTransform = 1 << 1,
-        LockAll = LockColor | LockTransform,
     }
 }

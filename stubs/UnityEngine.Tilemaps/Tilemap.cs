@@ -81,9 +81,6 @@ namespace UnityEngine.Tilemaps
             }
         }
 
-        public Matrix4x4 GetTransformMatrix(Vector3Int position) =>
-            _cells.TryGetValue(position, out var cell) ? cell.transform : Matrix4x4.identity;
-
         /// <summary>Transforms the cell's tile, unless the cell's transform is locked (TileFlags.LockTransform).</summary>
         public void SetTransformMatrix(Vector3Int position, Matrix4x4 transform)
         {

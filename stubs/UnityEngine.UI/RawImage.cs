@@ -5,12 +5,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Texture m_Texture;
 
-        public Texture texture
-        {
-            get => m_Texture;
-            set => m_Texture = value;
-        }
-
         /// <summary>Sizes the element to the texture's size in pixels; without a texture nothing changes.</summary>
         public void SetNativeSize()
         {

@@ -20,9 +20,6 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
-        public bool Contains(Vector3 point) =>
-            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
-
         public void Encapsulate(Vector3 point)
         {
             var newMin = Vector3.Min(min, point);
@@ -48,10 +45,6 @@ namespace UnityEngine
             : this(new Vector3Int(xMin, yMin, zMin), new Vector3Int(sizeX, sizeY, sizeZ))
         {
         }
-
-        public int x { get => position.x; set => position.x = value; }
-        public int y { get => position.y; set => position.y = value; }
-        public int z { get => position.z; set => position.z = value; }
         public int xMin { get => position.x; set { var oldMax = xMax; position.x = value; size.x = oldMax - value; } }
         public int yMin { get => position.y; set { var oldMax = yMax; position.y = value; size.y = oldMax - value; } }
         public int zMin => position.z;
@@ -60,7 +53,6 @@ namespace UnityEngine
         public int zMax => position.z + size.z;
         public Vector3Int min { get => position; set { var oldMax = max; position = value; size = oldMax - value; } }
         public Vector3Int max { get => position + size; set => size = value - position; }
-        public Vector3 center => new Vector3(position.x + size.x / 2f, position.y + size.y / 2f, position.z + size.z / 2f);
 
         public IEnumerable<Vector3Int> allPositionsWithin
         {
@@ -84,9 +76,6 @@ namespace UnityEngine
             position = minPosition;
             size = maxPosition - minPosition;
         }
-
-        public bool Contains(Vector3Int p) =>
-            p.x >= xMin && p.y >= yMin && p.z >= zMin && p.x < xMax && p.y < yMax && p.z < zMax;
 
         public static bool operator ==(BoundsInt a, BoundsInt b) => a.Equals(b);
         public static bool operator !=(BoundsInt a, BoundsInt b) => !a.Equals(b);

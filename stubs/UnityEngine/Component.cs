@@ -10,23 +10,11 @@ namespace UnityEngine
 
         public Transform transform => gameObject?.transform;
 
-        public string tag
-        {
-            get => gameObject.tag;
-            set => gameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 
@@ -34,10 +22,6 @@ namespace UnityEngine
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) =>
             gameObject.GetComponentsInChildren(includeInactive, results);
-
-        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(false, results);
-
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
 

@@ -12,18 +12,6 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error", message, null);
         public static void LogError(object message, Object context) => Write("Error", message, context);
         public static void LogException(Exception exception) => Write("Exception", exception, null);
-        public static void LogException(Exception exception, Object context) => Write("Exception", exception, context);
-        public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args), null);
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args), null);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args), null);
-
-        public static void Assert(bool condition, object message = null)
-        {
-            if (!condition)
-            {
-                Write("Assert", message ?? "Assertion failed", null);
-            }
-        }
 
         private static void Write(string level, object message, Object context)
         {

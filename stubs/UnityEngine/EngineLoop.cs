@@ -49,16 +49,6 @@ namespace UnityEngine
             Live.RemoveAll(o => o.Destroyed);
         }
 
-        /// <summary>Runs frames until the condition holds or the frame budget is spent; returns whether it holds.</summary>
-        public static bool RunUntil(Func<bool> condition, int maxFrames = 10000, float deltaTime = 1f / 60f)
-        {
-            for (var i = 0; i < maxFrames && !condition(); i++)
-            {
-                RunFrame(deltaTime);
-            }
-            return condition();
-        }
-
         /// <summary>Destroys every object and coroutine at once and rewinds the clock (a fresh scene).</summary>
         public static void Reset()
         {
@@ -350,14 +340,6 @@ namespace UnityEngine
         internal static void StopCoroutine(Coroutine coroutine)
         {
             if (coroutine is not null)
-            {
-                Finish(coroutine);
-            }
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var coroutine in Coroutines.Where(c => c.Owner == owner && ReferenceEquals(c.Routine, routine)).ToArray())
             {
                 Finish(coroutine);
             }

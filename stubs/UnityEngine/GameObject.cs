@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public GameObject gameObject => this;
-
         public int layer { get; set; }
 
         public string tag { get; set; } = "Untagged";
@@ -99,12 +97,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => Components.Where(c => !c.Destroyed).OfType<T>().ToArray();
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -134,8 +126,6 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, results);
             }
         }
-
-        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {

@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public Vector3 cellSize => LayoutCellSize;
 
-        public CellLayout cellLayout => LayoutCellLayout;
-
         internal abstract Vector3 LayoutCellSize { get; }
 
         internal abstract CellLayout LayoutCellLayout { get; }

@@ -20,8 +20,6 @@ namespace UnityEngine
             return index;
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Count ? Names[layer] : "";
-
         public static int GetMask(params string[] layerNames)
         {
             var mask = 0;

@@ -44,13 +44,7 @@ namespace UnityEngine
         /// <summary>Stores a copy of values, so later changes to the caller's array do not reach the material.</summary>
         public void SetVectorArray(string name, Vector4[] values) => Set(Shader.PropertyToID(name), values.Clone());
 
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
         public float GetFloat(int nameID) => Get(nameID) is float value ? value : 0f;
-
-        public int GetInt(string name) => (int)GetFloat(name);
-
-        public Vector4 GetVector(string name) => Get(Shader.PropertyToID(name)) is Vector4 value ? value : Vector4.zero;
 
         public void EnableKeyword(string keyword)
         {
@@ -61,8 +55,6 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         private void Set(int id, object value)
         {

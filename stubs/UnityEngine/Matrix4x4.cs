@@ -18,7 +18,5 @@ namespace UnityEngine
         public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
 
         public bool isIdentity => translation == Vector3.zero && rotation == Quaternion.identity && scale == Vector3.one;
-
-        public Vector3 MultiplyPoint(Vector3 point) => translation + rotation * Vector3.Scale(scale, point);
     }
 }

@@ -19,11 +19,5 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(routine);
-
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => EngineLoop.StopAllCoroutines(this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

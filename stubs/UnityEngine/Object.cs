@@ -41,14 +41,6 @@ namespace UnityEngine
             EngineLoop.ScheduleDestroy(obj, Time.time + t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is not null)
-            {
-                EngineLoop.DestroyNow(obj);
-            }
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             // There is only one scene: nothing is unloaded.
@@ -73,24 +65,12 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
             Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Cloner.Clone(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Clone(original, parent, true, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Instantiate((Object)original, parent, worldPositionStays);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
 
         private static bool IsNull(Object o) => o is null || o.Destroyed;
 
@@ -114,7 +94,5 @@ namespace UnityEngine
         public override int GetHashCode() => _instanceId;
 
         public override string ToString() => $"{name} ({GetType().FullName})";
-
-        internal static IEqualityComparer<object> IdentityComparer => ReferenceEqualityComparer.Instance;
     }
 }

@@ -27,14 +27,9 @@ namespace UnityEngine
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) =>
             new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
-        public float x { get => _x; set => _x = value; }
-        public float y { get => _y; set => _y = value; }
         public float width { get => _width; set => _width = value; }
-        public float height { get => _height; set => _height = value; }
         public Vector2 position { get => new Vector2(_x, _y); set { _x = value.x; _y = value.y; } }
         public Vector2 size { get => new Vector2(_width, _height); set { _width = value.x; _height = value.y; } }
-        public Vector2 center => new Vector2(_x + _width / 2f, _y + _height / 2f);
         public Vector2 min => new Vector2(xMin, yMin);
         public Vector2 max => new Vector2(xMax, yMax);
 
@@ -67,9 +62,6 @@ namespace UnityEngine
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
         public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
-
-        public bool Overlaps(Rect other) =>
-            other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);

@@ -44,15 +44,5 @@ namespace UnityEngine
             physicsShape.AddRange(m_PhysicsShapes[shapeIdx]);
             return physicsShape.Count;
         }
-
-        /// <summary>Replaces the sprite's physics shapes, each an outline in the sprite's local units.</summary>
-        public void OverridePhysicsShape(IList<Vector2[]> physicsShapes)
-        {
-            m_PhysicsShapes.Clear();
-            foreach (var shape in physicsShapes)
-            {
-                m_PhysicsShapes.Add((Vector2[])shape.Clone());
-            }
-        }
     }
 }

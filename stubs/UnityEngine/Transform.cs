@@ -55,9 +55,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => _parent is null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
@@ -72,8 +69,6 @@ namespace UnityEngine
                 scale.z == 0f ? 0f : local.z / scale.z);
         }
 
-        public void Translate(Vector3 translation) => position += translation;
-
         public Transform parent
         {
             get => _parent;
@@ -81,10 +76,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent is null ? this : _parent.root;
-
-        public int childCount => Children.Count;
-
-        public Transform GetChild(int index) => Children[index];
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -116,32 +107,6 @@ namespace UnityEngine
             _parent = null;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t is not null; t = t._parent)
-            {
-                if (ReferenceEquals(t, parent))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public Transform Find(string n)
-        {
-            foreach (var child in Children)
-            {
-                if (child.name == n)
-                {
-                    return child;
-                }
-            }
-            return null;
-        }
-
-        public int GetSiblingIndex() => _parent is null ? 0 : _parent.Children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (_parent is null)
@@ -151,8 +116,6 @@ namespace UnityEngine
             _parent.Children.Remove(this);
             _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 

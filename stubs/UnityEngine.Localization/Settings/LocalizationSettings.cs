@@ -32,10 +32,6 @@ namespace UnityEngine.Localization.Settings
         public StringTable GetTable(TableReference tableReference) =>
             _tables.TryGetValue(tableReference.TableCollectionName, out var table) ? table : null;
 
-        /// <summary>The entry's text formatted with the arguments; a missing entry gives its key.</summary>
-        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, IList<object> arguments = null) =>
-            GetLocalizedString(tableReference, tableEntryReference, arguments, null);
-
         internal string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, IList<object> arguments,
             IVariableGroup localVariables)
         {

@@ -7,7 +7,5 @@ namespace UnityEngine.Localization.SmartFormat
     public static class Smart
     {
         public static SmartFormatter Default => LocalizationSettings.StringDatabase.SmartFormatter;
-
-        public static string Format(string format, params object[] args) => Default.Format(format, args);
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine.Localization.Tables
 
         public string GetKey(long id) => GetEntry(id)?.Key;
 
-        public long GetId(string key) => GetEntry(key)?.Id ?? 0;
-
         /// <summary>The entry for the key, added with the next id when it is new.</summary>
         internal SharedTableEntry GetOrAddEntry(string key)
         {

@@ -13,8 +13,6 @@ namespace UnityEngine.Localization.Tables
             SharedData = new SharedTableData(tableCollectionName);
         }
 
-        public string TableCollectionName => SharedData.TableCollectionName;
-
         public SharedTableData SharedData { get; }
 
         /// <summary>Host: sets the text of a key (a smart string: {name} placeholders read the string's variables).</summary>
@@ -59,10 +57,6 @@ namespace UnityEngine.Localization.Tables
         {
             _shared = shared;
         }
-
-        public string Key => _shared.Key;
-
-        public long KeyId => _shared.Id;
 
         public string Value { get; set; }
     }

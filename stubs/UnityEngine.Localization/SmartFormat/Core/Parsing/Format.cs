@@ -21,37 +21,6 @@ namespace UnityEngine.Localization.SmartFormat.Core.Parsing
 
         internal bool HasPlaceholders => Items.Exists(i => i is Placeholder);
 
-        /// <summary>Splits the format at a character outside any placeholder, as choices separated by '|'.</summary>
-        public IList<Format> Split(char separator)
-        {
-            var parts = new List<Format>();
-            var depth = 0;
-            var start = 0;
-            for (var i = 0; i < _text.Length; i++)
-            {
-                var c = _text[i];
-                if (c == '\\')
-                {
-                    i++;
-                }
-                else if (c == '{')
-                {
-                    depth++;
-                }
-                else if (c == '}' && depth > 0)
-                {
-                    depth--;
-                }
-                else if (c == separator && depth == 0)
-                {
-                    parts.Add(Parse(_text.Substring(start, i - start)));
-                    start = i + 1;
-                }
-            }
-            parts.Add(Parse(_text.Substring(start)));
-            return parts;
-        }
-
         public override string ToString() => _text;
 
         internal static Format Parse(string text)
