@@ -2,7 +2,7 @@
 // first selector names a local variable of the string, an argument by index ({0}) or a member of the first argument;
 // the next ones read variable groups, dictionaries, lists and members (property, field, parameterless method). The
 // value is then written by the formatter the placeholder names, else by the first unnamed one that accepts it, else
-// as text: the nested format read from the value when it has placeholders, else the value's own text with the nested
+// by the conditional options ("{flag:yes|no}"), else as text: the nested format read from the value when it has placeholders, else the value's own text with the nested
 // format as its .NET format ({0:N2}). A placeholder that cannot be read
 // stays in the text as written.
 using System;
@@ -68,7 +68,10 @@ namespace UnityEngine.Localization.SmartFormat
             var value = current;
             for (var i = 0; i < placeholder.Selectors.Length; i++)
             {
-                if (!TrySelect(value, placeholder.Selectors[i], i == 0, context, out value))
+                // A nested placeholder that its value cannot answer reads the outer scope, the first argument.
+                if (!TrySelect(value, placeholder.Selectors[i], i == 0, context, out value)
+                    && !(i == 0 && context.Args is { Count: > 0 } && !ReferenceEquals(current, context.Args[0])
+                         && TrySelect(context.Args[0], placeholder.Selectors[i], true, context, out value)))
                 {
                     output.Append(placeholder.RawText);
                     return;
@@ -107,7 +110,52 @@ namespace UnityEngine.Localization.SmartFormat
                     }
                 }
             }
-            WriteDefault(output, value, placeholder.FormatText, context);
+            if (!TryWriteConditional(output, value, placeholder.FormatText, context))
+            {
+                WriteDefault(output, value, placeholder.FormatText, context);
+            }
+        }
+
+        /// <summary>
+        /// The conditional formatter the engine's formatter has by default: "{flag:yes|no}" writes the first option for
+        /// true, a non-empty string or any other object, and the second for false, null or an empty string.
+        /// </summary>
+        private bool TryWriteConditional(StringBuilder output, object value, string formatText, Context context)
+        {
+            var options = SplitOptions(formatText ?? "");
+            if (options.Count != 2 || value is IConvertible and not (bool or string))
+            {
+                return false;
+            }
+            var chosen = value is bool flag ? flag : value is string text ? text.Length > 0 : value != null;
+            Write(output, Core.Parsing.Format.Parse(options[chosen ? 0 : 1]), value, context);
+            return true;
+        }
+
+        /// <summary>Splits a format on the '|' that are not inside a nested placeholder.</summary>
+        private static List<string> SplitOptions(string formatText)
+        {
+            var options = new List<string>();
+            var depth = 0;
+            var start = 0;
+            for (var i = 0; i < formatText.Length; i++)
+            {
+                switch (formatText[i])
+                {
+                    case '{':
+                        depth++;
+                        break;
+                    case '}':
+                        depth--;
+                        break;
+                    case '|' when depth == 0:
+                        options.Add(formatText.Substring(start, i - start));
+                        start = i + 1;
+                        break;
+                }
+            }
+            options.Add(formatText.Substring(start));
+            return options;
         }
 
         private void WriteDefault(StringBuilder output, object value, string formatText, Context context)
