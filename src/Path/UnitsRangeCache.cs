@@ -709,7 +709,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
         {
             // A vehicle path is queried for its occupant, either the real one or the seated dummy.
             // Paths are always kept in the range and never freed here.
-            PathContext path = _pathFactory.GetPath(TacticMap, vehicle.Occupant, node);
+            PathContext path = _pathFactory.CreatePath(TacticMap, vehicle.Occupant, node);
             bool canWalk = vehicle.CanWalk(path);
             range.computedValidPaths[node] = canWalk;
             range.testedNodes[node] = node.Blocked;

@@ -55,6 +55,16 @@ namespace TacticMap.Tests
         /// <summary>Deploys the Ranger on (1,1) and the Gunner on (1,3), then starts the mission.</summary>
         public Game Deploy() => Do("click 1 1", "click 1 3", "start");
 
+        /// <summary>
+        /// Deploys, walks the Gunner to (1,6), by the jeep (0,7) and two cells from the prisoner (4,7), and ends the turn:
+        /// turn 2 starts with the Gunner there.
+        /// </summary>
+        public Game GunnerToTheYard() => Deploy().Do("click 1 3", "click 1 6", "endturn");
+
+        public VehicleInstance Jeep => Mission.Vehicles.GetValue.Single();
+
+        public PrisonerInstance Prisoner => Mission.Prisoners.GetValue.Single();
+
         public CharacterInstance Player(string sheet) => Mission.PlayerParty.AllInstances.Single(u => u.Sheet.name == sheet);
 
         public CharacterInstance EnemyAt(int x, int y) => Mission.EnemyParty.AllInstances.Single(u => Cell(u) == new Vector2Int(x, y));
@@ -118,6 +128,7 @@ namespace TacticMap.Tests
 
         public HashSet<Vector2Int> ShownRange => Cells(Driver.ShownRange());
         public HashSet<Vector2Int> ShownAttack => Cells(Driver.ShownAttack());
+        public HashSet<Vector2Int> ShownAction => Cells(Driver.ShownAction());
 
         private static HashSet<Vector2Int> Cells(IEnumerable<Vector3Int> cells) => new HashSet<Vector2Int>(cells.Select(c => new Vector2Int(c.x, c.y)));
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Flow;
@@ -196,6 +197,98 @@ namespace TacticMap.Tests
             Assert.False(game.Flow.TacticMap.TryFindPropModule(lever, out Interactible _));
             Assert.True(game.Flow.TacticMap.TryFindPropModule(lever, out Obstacle obstacle));
             Assert.Equal("Lever (pulled)", obstacle.GetProp().Tile.name);
+            Assert.Equal("Idle", game.State);
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void RangerRalliesAnAllyInLineThenWalksTheThreeCellsItsEnthusiasmGives()
+        {
+            using var game = new Game();
+            game.Deploy();
+            var ranger = game.Player("Ranger");
+            // Its one move spent (1 point left), the Ranger selected again does not enter movement.
+            game.Do("click 1 1", "click 2 3", "action deselect", "click 2 3");
+            Assert.Equal(1, ranger.MovementPoints);
+            Assert.Equal("Idle", game.State);
+
+            game.Do("action special");
+            Assert.Equal("SpecialAction", game.State);
+            var cross = new[] { (0, 3), (1, 3), (3, 3), (4, 3), (2, 1), (2, 2), (2, 4), (2, 5) }.Select(c => new Vector2Int(c.Item1, c.Item2));
+            Assert.Equal(new HashSet<Vector2Int>(cross), game.ShownAction);
+            game.Do("click 1 3");
+
+            Assert.Equal(0, ranger.AttackPoints);
+            Assert.Equal("Idle", game.State);
+            game.Do("action deselect", "click 2 3", "click 4 4");
+            Assert.Equal(new Vector2Int(4, 4), Game.Cell(ranger));
+            game.Do("action deselect", "click 4 4");
+            Assert.Equal("Idle", game.State);
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void GunnersBlastIsAShotgunAttackAimedAsASpecialAction()
+        {
+            using var game = new Game();
+            game.Deploy();
+            var gunner = game.Player("Gunner");
+            var grunt = game.EnemyAt(5, 2);
+            game.Do("click 1 3", "click 3 2", "action special");
+            Assert.Equal("SpecialAction", game.State);
+            Assert.Contains(new Vector2Int(5, 2), game.ShownAttack);
+
+            game.Do("click 5 2");
+
+            Assert.False(grunt.Alive);
+            Assert.Equal(0, gunner.AttackPoints);
+            Assert.Equal("Idle", game.State);
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void UnitEntersTheJeepNextToItLeavesItAndDrivesItOnTheJeepsOwnPoints()
+        {
+            using var game = new Game();
+            game.GunnerToTheYard();
+            var gunner = game.Player("Gunner");
+            var jeep = game.Jeep;
+
+            game.Do("click 1 6", "click 1 7", "click 0 7");
+            Assert.Same(jeep, gunner.Vehicle);
+            Assert.Same(gunner, jeep.Occupant);
+            Assert.Equal(MissionBuilder.VehicleCell, Game.Cell(gunner));
+
+            game.Do("click 1 7");
+            Assert.Null(gunner.Vehicle);
+            Assert.Null(jeep.Occupant);
+            Assert.Equal(new Vector2Int(1, 7), Game.Cell(gunner));
+
+            // The Gunner has spent its move (2 points left): the jeep drives 3 cells on its own points, and burns fuel.
+            game.Do("click 0 7", "action deselect", "click 0 7", "click 0 4");
+            Assert.Same(gunner, jeep.Occupant);
+            Assert.Equal(new Vector2Int(0, 4), Game.Cell(gunner));
+            Assert.Equal(new Vector3Int(0, 4, 0), jeep.CurrentNode.Coordinates);
+            Assert.Equal(5 - 3, jeep.MovementPoints);
+            Assert.Equal(20 - 1, jeep.CurrentFuel);
+            Assert.Empty(game.Faults);
+            // The range cache kept a path of its own for each cell the jeep can reach, the one the drive walked.
+            Assert.DoesNotContain("Cached Path does not match cached CanWalk", game.Log);
+        }
+
+        [Fact]
+        public void UnitNextToThePrisonerFreesItAndCompletesTheSecondaryObjective()
+        {
+            using var game = new Game();
+            game.GunnerToTheYard();
+            Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.SecondaryStatus);
+
+            game.Do("click 1 6", "click 3 7", "click 4 7");
+
+            Assert.True(game.Prisoner.Rescued);
+            Assert.DoesNotContain(MissionBuilder.PrisonerCell, game.Taken());
+            Assert.Equal(EObjectiveStatus.Completed, game.Flow.Objectives.SecondaryStatus);
+            Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.MainStatus);
             Assert.Equal("Idle", game.State);
             Assert.Empty(game.Faults);
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap;
+using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Props;
 using TacticMap.Host;
 using UnityEngine;
@@ -275,6 +276,64 @@ namespace TacticMap.Tests
             Assert.Equal(2, Game.Distance(Game.Cell(game.Player("Gunner")).Value, MissionBuilder.LeverCell));
             Assert.True(game.Flow.TacticMap.TryFindPropModule(lever, out Interactible _));
             Assert.NotEqual("Interact", game.State);
+        }
+
+        #endregion
+
+        #region Special actions
+
+        [Fact]
+        public void UnitThatHasSpentItsActionCannotUseItsSpecialAction()
+        {
+            using var game = new Game();
+            game.Deploy();
+            var ranger = game.Player("Ranger");
+            game.Do("click 1 1", "click 1 2", "action attack", "click 5 2");
+            Assert.Equal(0, ranger.AttackPoints);
+
+            game.Do("action special", "click 1 3");
+
+            Assert.NotEqual("SpecialAction", game.State);
+            Assert.Empty(game.ShownAction);
+            Assert.False(ranger.HasBonusMovement);
+        }
+
+        #endregion
+
+        #region Vehicles and prisoners
+
+        /// <summary>The jeep is a diagonal neighbour of (1,6); the prisoner two cells along the line of (2,7).</summary>
+        [Theory]
+        [InlineData("click 0 7")]
+        [InlineData("click 2 7|click 4 7")]
+        public void UnitCannotEnterAVehicleOrFreeAPrisonerThatIsNotNextToIt(string commands)
+        {
+            using var game = new Game();
+            game.GunnerToTheYard();
+            var gunner = game.Player("Gunner");
+
+            game.Do("click 1 6").Do(commands.Split('|'));
+
+            Assert.Null(gunner.Vehicle);
+            Assert.Null(game.Jeep.Occupant);
+            Assert.False(game.Prisoner.Rescued);
+            Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.SecondaryStatus);
+        }
+
+        [Fact]
+        public void UnitCannotLeaveAVehicleItHasDrivenThisTurn()
+        {
+            using var game = new Game();
+            game.GunnerToTheYard();
+            var gunner = game.Player("Gunner");
+            game.Do("click 1 6", "click 1 7", "click 0 7", "action deselect", "click 0 7", "click 0 5");
+            Assert.Equal(new Vector2Int(0, 5), Game.Cell(gunner));
+
+            game.Do("click 1 5");
+
+            Assert.Same(game.Jeep, gunner.Vehicle);
+            Assert.Equal(new Vector2Int(0, 5), Game.Cell(gunner));
+            Assert.Equal("Idle", game.State);
         }
 
         #endregion
