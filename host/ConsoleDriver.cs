@@ -42,7 +42,7 @@ namespace TacticMap.Host
         public static string Help => string.Join(Environment.NewLine,
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
-            "  map                        the map: P player unit, E enemy, o prop, V empty vehicle, R prisoner,",
+            "  map                        the map: P player unit, E enemy, o prop, V empty vehicle, R prisoner, = exit square,",
             "                             * shown movement range, + shown attack, # shown special action range",
             "  point X Y                  moves the pointer over the cell",
             "  click X Y                  points at the cell, then clicks (submit) there; a click on a prop, a vehicle or",
@@ -166,7 +166,7 @@ namespace TacticMap.Host
         public void Point(Vector2Int cell)
         {
             var graph = _mission.Flow.TacticMap;
-            var node = graph != null ? graph.GetNodeAt2DCoordinates(cell) : null;
+            var node = graph != null ? NodeAt(graph, cell) : null;
             if (node == null)
             {
                 _output.WriteLine($"No cell {cell.x} {cell.y} on the map.");
@@ -319,6 +319,18 @@ namespace TacticMap.Host
                 }
             }
 
+            var rooms = _mission.TilemapGraph.RevealedRooms;
+            var exits = ExitSquares();
+            if (rooms.Count > 1 || exits.Count > 0)
+            {
+                text.AppendLine($"Rooms: {string.Join(", ", rooms.Select(r => r.Id))}");
+            }
+
+            if (exits.Count > 0)
+            {
+                text.AppendLine($"Exit squares: {string.Join(" ", exits.Select(c => $"({c.x},{c.y})"))} ('map' marks them =)");
+            }
+
             Units("Player units:", _mission.PlayerParty);
             Units("Enemy units:", _mission.EnemyParty);
             foreach (var prop in Props())
@@ -414,8 +426,32 @@ namespace TacticMap.Host
                 return Enumerable.Empty<Prop>();
             }
 
-            var props = (IEnumerable<Prop>)graph.GetType().GetProperty("Props", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(graph);
+            var props = Internal<IEnumerable<Prop>>(graph, "Props");
             return props.Where(p => p.Active && p.Tile != null && p.Tile.HasProps).OrderBy(p => p.Origin.Coordinates.x).ThenBy(p => p.Origin.Coordinates.y).ToList();
+        }
+
+        /// <summary>
+        /// The map's node on the cell, null when the cell is not on the map. The nodes of a room not revealed yet (made
+        /// to preview it) share the cells' lookup, so only the graph's own count.
+        /// </summary>
+        private static Node NodeAt(TacticMapGraph graph, Vector2Int cell)
+        {
+            var nodes = new List<Node>();
+            graph.FillNodesAt2dCoordinates(cell, nodes);
+            return nodes.FirstOrDefault();
+        }
+
+        /// <summary>A property the scripts keep to themselves, read as they hold it.</summary>
+        private static T Internal<T>(object target, string property) =>
+            (T)target.GetType().GetProperty(property, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        /// <summary>The cells of the map's exit squares, where a unit leaves its room for the next one.</summary>
+        private List<Vector2Int> ExitSquares()
+        {
+            var graph = _mission.Flow.TacticMap;
+            return graph == null
+                ? new List<Vector2Int>()
+                : Internal<List<Node>>(graph, "ExitZone").Select(n => new Vector2Int(n.Coordinates.x, n.Coordinates.y)).ToList();
         }
 
         /// <summary>The cells the attack painters mark: the weapon's reach and the area the aimed attack hits.</summary>
@@ -451,7 +487,8 @@ namespace TacticMap.Host
 
         /// <summary>
         /// The map seen from above, x to the right and y up: '.' a cell, '*' a cell of the shown movement range, '+' a
-        /// cell of the shown attack, 'P'/'E' a player or enemy unit, 'V' an empty vehicle, 'R' a prisoner to free.
+        /// cell of the shown attack, 'P'/'E' a player or enemy unit, 'V' an empty vehicle, 'R' a prisoner to free, '=' an
+        /// exit square. It spans the rooms joined so far.
         /// </summary>
         public string Map()
         {
@@ -492,13 +529,18 @@ namespace TacticMap.Host
                 }
             }
 
-            for (int y = MissionBuilder.RoomSize - 1; y >= 0; y--)
+            var exits = new HashSet<Vector2Int>(ExitSquares());
+            // The map's extent: the rooms joined so far (a room revealed later lies beyond the first).
+            var nodes = Internal<IEnumerable<Node>>(graph, "Nodes").ToList();
+            var width = Math.Max(MissionBuilder.RoomSize, nodes.Max(n => n.Coordinates.x) + 1);
+            var height = Math.Max(MissionBuilder.RoomSize, nodes.Max(n => n.Coordinates.y) + 1);
+            for (int y = height - 1; y >= 0; y--)
             {
                 text.Append($"{y} ");
-                for (int x = 0; x < MissionBuilder.RoomSize; x++)
+                for (int x = 0; x < width; x++)
                 {
                     var cell = new Vector2Int(x, y);
-                    char c = graph.GetNodeAt2DCoordinates(cell) == null ? ' ' : marks.TryGetValue(cell, out var mark) ? mark : action.Contains(cell) ? '#' : attack.Contains(cell) ? '+' : range.Contains(cell) ? '*' : '.';
+                    char c = NodeAt(graph, cell) == null ? ' ' : marks.TryGetValue(cell, out var mark) ? mark : action.Contains(cell) ? '#' : attack.Contains(cell) ? '+' : range.Contains(cell) ? '*' : exits.Contains(cell) ? '=' : '.';
                     text.Append(c).Append(' ');
                 }
 
@@ -506,9 +548,9 @@ namespace TacticMap.Host
             }
 
             text.Append("  ");
-            for (int x = 0; x < MissionBuilder.RoomSize; x++)
+            for (int x = 0; x < width; x++)
             {
-                text.Append(x).Append(' ');
+                text.Append(x % 10).Append(' ');
             }
 
             text.AppendLine();

@@ -45,15 +45,36 @@ namespace TacticMap.Host
         /// <summary>The cell of the prisoner a unit next to it can free.</summary>
         public static readonly Vector2Int PrisonerCell = new Vector2Int(4, 7);
 
+        /// <summary>
+        /// The two-room mission: the yard's exit squares (on its side towards the next room) and the room behind them,
+        /// with the cells of its enemies in that room's own cells.
+        /// </summary>
+        public const string NextRoomId = "room_depot";
+        public const EDirection ExitDirection = EDirection.Up;
+        public static readonly Vector2Int[] ExitCells = { new Vector2Int(7, 2), new Vector2Int(7, 3) };
+        public static readonly Vector2Int[] NextRoomEnemyCells = { new Vector2Int(4, 3) };
+
+        private readonly bool _withNextRoom;
+
         private readonly Dictionary<string, ScriptableObject> _assets = new Dictionary<string, ScriptableObject>();
         private Transform _prefabs;
         private Transform _sceneRoot;
         private Mission _mission;
         private Component _view;
         private NodeSelector _nodeSelector;
+        private MsTile _floor;
 
         /// <summary>The default assets the build made for the slots it left empty.</summary>
         public List<string> DefaultAssetsMade { get; private set; }
+
+        /// <summary>
+        /// The one-room mission (kill every enemy), or, with a next room, the two-room mission: the yard is left through
+        /// its exit squares, which reveals the depot and its enemies; the rooms' own objectives decide it.
+        /// </summary>
+        public MissionBuilder(bool withNextRoom = false)
+        {
+            _withNextRoom = withNextRoom;
+        }
 
         public Mission Build()
         {
@@ -65,6 +86,11 @@ namespace TacticMap.Host
             BuildData();
             RegisterPresentationAssets();
             BuildRoomPrefab();
+            if (_withNextRoom)
+            {
+                BuildNextRoomPrefab();
+            }
+
             BuildMissionSheet();
             BuildUnits();
             BuildGraph();
@@ -379,17 +405,16 @@ namespace TacticMap.Host
         private Vector3 CellCenter(int x, int y) => _mission.Grid.GetCellCenterWorld(new Vector3Int(x, y, 0));
 
         /// <summary>
-        /// The room prefab, loaded by its id: a ground layer of floor tiles, the player's deployment spots and the
-        /// enemies' spawn points.
+        /// A room prefab, loaded by its id: a ground layer of floor tiles, RoomSize cells a side, and the room's objective.
         /// </summary>
-        private void BuildRoomPrefab()
+        private GameObject NewRoom(string id, ERoomOjective objective, out Tilemap tilemap)
         {
-            var room = Scene.Object(RoomId, _prefabs);
+            var room = Scene.Object(id, _prefabs);
             room.Add<RoomReveal>();
-            room.Add<Room>();
+            room.Add<Room>().Set("_objective", objective);
 
             var ground = Scene.Object("Ground", room.transform);
-            var tilemap = ground.Add<Tilemap>();
+            tilemap = ground.Add<Tilemap>();
             ground.Add<TilemapRenderer>();
             ground.Add<RoomTilemap>();
             // The pointer finds the map through this outline of the layer: the diamond its cells cover, with a cell of
@@ -404,44 +429,84 @@ namespace TacticMap.Host
                 _mission.Grid.CellToLocal(new Vector3Int(-1, RoomSize + 1, 0)),
             });
 
-            var floor = Scene.Asset<MsTile>("Floor");
-            floor.sprite = NewSprite("floor");
+            if (_floor == null)
+            {
+                _floor = Scene.Asset<MsTile>("Floor");
+                _floor.sprite = NewSprite("floor");
+            }
+
             for (int x = 0; x < RoomSize; x++)
             {
                 for (int y = 0; y < RoomSize; y++)
                 {
-                    tilemap.SetTile(new Vector3Int(x, y, 0), floor);
+                    tilemap.SetTile(new Vector3Int(x, y, 0), _floor);
                 }
             }
 
-            tilemap.SetTile(new Vector3Int(LeverCell.x, LeverCell.y, 0), BuildLever());
+            Addressables.Register(id, room);
+            return room;
+        }
 
-            void Spawn<T>(string name, int x, int y, Action<T> setup) where T : SpawnPoint
-            {
-                var point = Scene.Object(name, room.transform).Add<T>();
-                point.transform.position = CellCenter(x, y);
-                setup(point);
-            }
+        /// <summary>A spawn point (or an exit square) of the room on one of its cells.</summary>
+        private T Spawn<T>(GameObject room, string name, Vector2Int cell) where T : Component
+        {
+            var point = Scene.Object(name, room.transform).Add<T>();
+            point.transform.position = CellCenter(cell.x, cell.y);
+            return point;
+        }
+
+        private void EnemySpawn(GameObject room, Vector2Int cell)
+        {
+            var point = Spawn<EnemySpawnPoint>(room, $"EnemySpawn {cell.x},{cell.y}", cell);
+            point.enemySheet = _gruntEnemy;
+            point.overridenDirection = EDirection.Down;
+        }
+
+        /// <summary>
+        /// The yard, where the mission starts: the player's deployment spots, the enemies' spawn points, a lever, a jeep
+        /// and a prisoner. In the two-room mission it is left through its exit squares (a unit standing on one completes
+        /// it), and its enemies need not all be dead.
+        /// </summary>
+        private void BuildRoomPrefab()
+        {
+            var room = NewRoom(RoomId, _withNextRoom ? ERoomOjective.PlayerExit : ERoomOjective.NormalCombat, out var tilemap);
+            tilemap.SetTile(new Vector3Int(LeverCell.x, LeverCell.y, 0), BuildLever());
 
             foreach (var cell in PlayerSpawnCells)
             {
-                Spawn<PlayerSpawn>($"PlayerSpawn {cell.x},{cell.y}", cell.x, cell.y, p => p.overridenDirection = EDirection.Up);
+                Spawn<PlayerSpawn>(room, $"PlayerSpawn {cell.x},{cell.y}", cell).overridenDirection = EDirection.Up;
             }
 
             foreach (var cell in EnemySpawnCells)
             {
-                Spawn<EnemySpawnPoint>($"EnemySpawn {cell.x},{cell.y}", cell.x, cell.y, p =>
-                {
-                    p.enemySheet = _gruntEnemy;
-                    p.overridenDirection = EDirection.Down;
-                });
+                EnemySpawn(room, cell);
             }
 
-            Spawn<VehicleSpawn>("VehicleSpawn", VehicleCell.x, VehicleCell.y, p => p.vehicle = _jeep);
-            Spawn<PrisonerSpawn>("PrisonerSpawn", PrisonerCell.x, PrisonerCell.y, p => p.sheet = _prisoner);
+            Spawn<VehicleSpawn>(room, "VehicleSpawn", VehicleCell).vehicle = _jeep;
+            Spawn<PrisonerSpawn>(room, "PrisonerSpawn", PrisonerCell).sheet = _prisoner;
+            if (_withNextRoom)
+            {
+                foreach (var cell in ExitCells)
+                {
+                    Spawn<ExitZoneNode>(room, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
+                }
+            }
 
-            Addressables.Register(RoomId, room);
             _mission.RoomPrefab = room;
+        }
+
+        /// <summary>
+        /// The depot, the room behind the yard's exit: its enemies spawn when it is revealed, and it is complete once no
+        /// enemy is left. The camera looks at its centre when it is revealed.
+        /// </summary>
+        private void BuildNextRoomPrefab()
+        {
+            var room = NewRoom(NextRoomId, ERoomOjective.NormalCombat, out _);
+            Spawn<FocusPoint>(room, "FocusPoint", new Vector2Int(RoomSize / 2, RoomSize / 2));
+            foreach (var cell in NextRoomEnemyCells)
+            {
+                EnemySpawn(room, cell);
+            }
         }
 
         /// <summary>
@@ -474,17 +539,27 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The mission: one room, and killing every enemy as its main objective.
+        /// The mission: one room, and killing every enemy as its main objective; or the yard, then the depot through
+        /// the yard's exit, with no main objective, so that the rooms' objectives decide it (the mission is won once
+        /// the last room is complete).
         /// </summary>
         private void BuildMissionSheet()
         {
-            var sheet = Scene.Asset<MissionSheet>("Mission Yard");
+            var sheet = Scene.Asset<MissionSheet>(_withNextRoom ? "Mission Yard and Depot" : "Mission Yard");
             var pool = new MissionRoomPool().Set("_id", "yard").Set("_roomIds", new List<string> { RoomId });
-            sheet.Set("_pools", new List<MissionRoomPool> { pool });
+            var pools = new List<MissionRoomPool> { pool };
+            if (_withNextRoom)
+            {
+                var transition = new MissionRoomPool.Transition { direction = ExitDirection, nextPoolId = "depot" };
+                pool.Set("_transitions", new List<MissionRoomPool.Transition> { transition });
+                pools.Add(new MissionRoomPool().Set("_id", "depot").Set("_roomIds", new List<string> { NextRoomId }));
+            }
+
+            sheet.Set("_pools", pools);
             sheet.Set("_direction", EDirection.Down);
 
             var objective = Scene.Asset<MissionObjective>("Kill all enemies").Set("_objectiveType", Slot<MissionObjectiveType>("killAllEnemies"));
-            sheet.Set("_objectives", new List<MissionObjective> { objective });
+            sheet.Set("_objectives", _withNextRoom ? new List<MissionObjective>() : new List<MissionObjective> { objective });
 
             // The secondary objective: free every prisoner of the mission's table (a count of 0 asks for all of them).
             var freePrisoners = Scene.Asset<MissionObjective>("Free the prisoners").Set("_objectiveType", Slot<MissionObjectiveType>("freePrisoners"));

@@ -19,7 +19,8 @@ namespace TacticMap.Tests
         private readonly TextWriter _error = Console.Error;
         private readonly StringWriter _log = new StringWriter();
 
-        public Game()
+        /// <param name="withNextRoom">The two-room mission: the yard, then the room behind its exit.</param>
+        public Game(bool withNextRoom = false)
         {
             // What the previous scene logs while it is torn down is not this game's.
             Console.SetOut(TextWriter.Null);
@@ -27,7 +28,7 @@ namespace TacticMap.Tests
             EngineLoop.Reset();
             Console.SetOut(_log);
             Console.SetError(_log);
-            Mission = new MissionBuilder().Build();
+            Mission = new MissionBuilder(withNextRoom).Build();
             Driver = new ConsoleDriver(Mission, _log);
             Driver.Settle();
         }
@@ -116,7 +117,7 @@ namespace TacticMap.Tests
 
                 for (int x = 0; 2 * x < parts[1].Length; x++)
                 {
-                    if (!" .*+#".Contains(parts[1][2 * x]))
+                    if (!" .*+#=".Contains(parts[1][2 * x]))
                     {
                         taken.Add(new Vector2Int(x, y));
                     }

@@ -292,5 +292,43 @@ namespace TacticMap.Tests
             Assert.Equal("Idle", game.State);
             Assert.Empty(game.Faults);
         }
+
+        [Fact]
+        public void UnitOnTheExitSquareRevealsTheNextRoomWhoseCellsJoinTheMapAndAreWalkedOn()
+        {
+            using var game = new Game(withNextRoom: true);
+            game.Deploy().Do("click 1 1", "click 4 1", "click 1 3", "click 4 3", "endturn");
+            var map = game.Flow.TacticMap;
+            var beyond = new Vector2Int(MissionBuilder.RoomSize, 1);
+            Assert.Null(map.GetNodeByCoordinates(new Vector3Int(beyond.x, beyond.y, 0)));
+            Assert.Single(game.Flow.TilemapGraph.RevealedRooms);
+
+            // The Gunner walks onto an exit square: the yard is complete, the room behind its exit is revealed.
+            game.Do("action deselect", "click 4 3", "click 7 3");
+
+            Assert.Equal(new[] { MissionBuilder.RoomId, MissionBuilder.NextRoomId }, game.Flow.TilemapGraph.RevealedRooms.Select(r => r.Id));
+            for (int x = MissionBuilder.RoomSize; x < 2 * MissionBuilder.RoomSize; x++)
+            {
+                for (int y = 0; y < MissionBuilder.RoomSize; y++)
+                {
+                    Assert.NotNull(map.GetNodeByCoordinates(new Vector3Int(x, y, 0)));
+                }
+            }
+
+            var enemy = MissionBuilder.NextRoomEnemyCells[0] + new Vector2Int(MissionBuilder.RoomSize, 0);
+            Assert.True(game.EnemyAt(enemy.x, enemy.y).Alive);
+            Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.MainStatus);
+
+            // The Ranger, which has not moved this turn, walks across the rooms' border into the new room.
+            game.Do("action deselect", "click 4 1");
+            Assert.Contains(beyond, game.ShownRange);
+            game.Do("point 8 1");
+            var walked = game.Walk(game.Player("Ranger"));
+
+            Assert.Equal(new Vector2Int(7, 1), walked[walked.Count - 2]);
+            Assert.Equal(beyond, walked.Last());
+            Assert.Equal("Idle", game.State);
+            Assert.Empty(game.Faults);
+        }
     }
 }
