@@ -582,21 +582,11 @@ namespace TacticMap.Host
             weaponPrefab.Add<WeaponInstance>();
 
             var unit = Scene.Object("CharacterInstance", _prefabs);
-            var renderers = Scene.Object("Renderers", unit.transform);
-            var spriteRenderer = renderers.Add<SpriteRenderer>();
-            var animPlayer = renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer);
+            var view = AddCharacterView(unit);
             var shadowObject = Scene.Object("Shadow", unit.transform);
-            var shadow = shadowObject.Add("CharacterShadow").Set("_renderer", shadowObject.Add<SpriteRenderer>());
-            var depth = unit.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer });
+            view.Set("_shadow", shadowObject.Add("CharacterShadow").Set("_renderer", shadowObject.Add<SpriteRenderer>()));
             Slot("CharacterMovementConfiguration", "moveConfiguration").Set("_moveSpeed", 4f);
 
-            var view = unit.Add<CharacterInstanceView>()
-                .Set("_renderersRoot", renderers.transform)
-                .Set("_sortingGroup", unit.Add<UnityEngine.Rendering.SortingGroup>())
-                .Set("_spriteRenderer", spriteRenderer)
-                .Set("_animPlayer", animPlayer)
-                .Set("_shadow", shadow)
-                .Set("_characterDepth", depth);
             var instance = unit.Add<CharacterInstance>();
             var movement = unit.Add("CharacterMovement").Set("_view", view);
             var attack = unit.Add("CharacterAttack").Set("_view", view).Set("_weaponPrefab", weaponPrefab.GetComponent<WeaponInstance>());
@@ -625,14 +615,7 @@ namespace TacticMap.Host
         private void BuildVehiclePrefab(WeaponInstance weaponPrefab)
         {
             var jeep = Scene.Object("Jeep", _prefabs);
-            var renderers = Scene.Object("Renderers", jeep.transform);
-            var spriteRenderer = renderers.Add<SpriteRenderer>();
-            var view = jeep.Add<CharacterInstanceView>()
-                .Set("_renderersRoot", renderers.transform)
-                .Set("_sortingGroup", jeep.Add<UnityEngine.Rendering.SortingGroup>())
-                .Set("_spriteRenderer", spriteRenderer)
-                .Set("_animPlayer", renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer))
-                .Set("_characterDepth", jeep.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer }));
+            var view = AddCharacterView(jeep);
             jeep.Add<VehicleInstance>()
                 .Set("_view", view)
                 .Set("_movementModule", jeep.Add("CharacterMovement").Set("_view", view))
@@ -648,15 +631,7 @@ namespace TacticMap.Host
         private void BuildPrisonerPrefab()
         {
             var prisoner = Scene.Object("Prisoner", _prefabs);
-            var renderers = Scene.Object("Renderers", prisoner.transform);
-            var spriteRenderer = renderers.Add<SpriteRenderer>();
-            var view = prisoner.Add<CharacterInstanceView>()
-                .Set("_renderersRoot", renderers.transform)
-                .Set("_sortingGroup", prisoner.Add<UnityEngine.Rendering.SortingGroup>())
-                .Set("_spriteRenderer", spriteRenderer)
-                .Set("_animPlayer", renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer))
-                .Set("_characterDepth", prisoner.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer }));
-            prisoner.Add<PrisonerInstance>().Set("_view", view);
+            prisoner.Add<PrisonerInstance>().Set("_view", AddCharacterView(prisoner));
 
             Addressables.Register("Prisoner prefab", prisoner);
             One("PrisonerFactory").Set("_prisonerPrefabRef", new AssetReferenceGameObject("Prisoner prefab"));
@@ -696,6 +671,22 @@ namespace TacticMap.Host
                 .Set("_grid", _mission.Grid)
                 .Set("_roomPrefab", tacticMapRoom)
                 .Set("_camera", tacticCamera);
+        }
+
+        /// <summary>
+        /// A character's view on a prefab: its sprite renderer under a "Renderers" child, played by an animation player,
+        /// sorted as a group and given its depth.
+        /// </summary>
+        private static CharacterInstanceView AddCharacterView(GameObject owner)
+        {
+            var renderers = Scene.Object("Renderers", owner.transform);
+            var spriteRenderer = renderers.Add<SpriteRenderer>();
+            return owner.Add<CharacterInstanceView>()
+                .Set("_renderersRoot", renderers.transform)
+                .Set("_sortingGroup", owner.Add<UnityEngine.Rendering.SortingGroup>())
+                .Set("_spriteRenderer", spriteRenderer)
+                .Set("_animPlayer", renderers.Add<CharacterAnimPlayer>().Set("_renderer", spriteRenderer))
+                .Set("_characterDepth", owner.Add<Rentetor.Rendering.CharacterDepth>().Set("_renderers", new List<SpriteRenderer> { spriteRenderer }));
         }
 
         /// <summary>
