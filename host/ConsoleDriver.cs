@@ -15,7 +15,7 @@ namespace TacticMap.Host
     /// Turns the host's commands into the input the scripts read (the pointer over a cell, the named input actions, the
     /// buttons of the interface), runs frames, and reports the state the game reaches.
     /// </summary>
-    public class ConsoleDriver
+    public partial class ConsoleDriver
     {
         /// <summary>Frames run after an input so the scripts see it, then as long as the flow is still busy.</summary>
         private const int InputFrames = 3;
@@ -55,6 +55,8 @@ namespace TacticMap.Host
             "  start                      clicks the start button once the squad is deployed",
             "  endturn                    clicks the end-turn button",
             "  wait [N]                   runs N frames (default: until the game waits for the player)",
+            "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
+            "  uiclick NAME               clicks the interface's button of that name",
             "  help | quit");
 
         public void Execute(string line)
@@ -122,6 +124,19 @@ namespace TacticMap.Host
                     break;
                 case "endturn":
                     ClickButton("endturn");
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "ui":
+                    _output.Write(Ui());
+                    break;
+                case "uiclick":
+                    if (words.Length < 2)
+                    {
+                        _output.WriteLine("uiclick needs a button's name (see 'ui')");
+                        break;
+                    }
+                    UiClick(words[1]);
                     Settle();
                     _output.Write(Report());
                     break;

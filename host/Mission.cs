@@ -23,6 +23,9 @@ namespace TacticMap.Host
         public MissionObjectiveEvaluator Evaluator;
         public GameObject RoomPrefab;
 
+        /// <summary>The root of the interface: the canvas objects the `ui` command walks.</summary>
+        public Transform Ui;
+
         /// <summary>The vehicles and the prisoners the map spawned.</summary>
         public VehicleInstanceList Vehicles;
         public PrisonerInstanceList Prisoners;

@@ -27,7 +27,7 @@ namespace TacticMap.Host
     /// inactive root. Slots left empty get the project's default asset (DefaultAssets): a slot name is one shared
     /// asset, so the builder wires by hand only the scene objects and the assets that carry data.
     /// </summary>
-    public class MissionBuilder
+    public partial class MissionBuilder
     {
         public const string RoomId = "room_yard";
         public const int RoomSize = 8;
@@ -878,6 +878,7 @@ namespace TacticMap.Host
 
             var flowRoot = Scene.Object("Flow", _sceneRoot).transform;
             var ui = Scene.Object("UI", _sceneRoot).transform;
+            _mission.Ui = ui;
 
             // The states: the player's (idle, deployment, movement, attack), the check after each action, the enemy's
             // turn and the end.
