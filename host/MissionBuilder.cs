@@ -54,6 +54,7 @@ namespace TacticMap.Host
         public static readonly Vector2Int[] ExitCells = { new Vector2Int(7, 2), new Vector2Int(7, 3) };
         public static readonly Vector2Int[] NextRoomEnemyCells = { new Vector2Int(4, 3) };
 
+        private readonly string[] _options;
         private readonly bool _withNextRoom;
 
         private readonly Dictionary<string, ScriptableObject> _assets = new Dictionary<string, ScriptableObject>();
@@ -68,13 +69,18 @@ namespace TacticMap.Host
         public List<string> DefaultAssetsMade { get; private set; }
 
         /// <summary>
-        /// The one-room mission (kill every enemy), or, with a next room, the two-room mission: the yard is left through
-        /// its exit squares, which reveals the depot and its enemies; the rooms' own objectives decide it.
+        /// The one-room mission (kill every enemy), or the mission of the options: with --next-room, the two-room
+        /// mission, where the yard is left through its exit squares, which reveals the depot and its enemies; the rooms'
+        /// own objectives decide it.
         /// </summary>
-        public MissionBuilder(bool withNextRoom = false)
+        public MissionBuilder(params string[] options)
         {
-            _withNextRoom = withNextRoom;
+            _options = options;
+            _withNextRoom = Has("--next-room");
         }
+
+        /// <summary>Whether the mission was asked with the option.</summary>
+        private bool Has(string option) => Array.IndexOf(_options, option) >= 0;
 
         public Mission Build()
         {

@@ -7,7 +7,7 @@ namespace TacticMap.Host
     /// <summary>
     /// The start: builds the mission, lets the game run to its first decision, then reads commands, one a line, from
     /// the file given as argument or from the standard input, and prints what the game logs and the state it reaches.
-    /// With --next-room, the mission is the two-room one (the yard, then the room behind its exit).
+    /// The options (--next-room...) choose the mission (MissionBuilder).
     /// </summary>
     public static class Program
     {
@@ -15,9 +15,9 @@ namespace TacticMap.Host
         {
             Console.SetOut(new ConsoleLog(Console.Out));
             Console.SetError(new ConsoleLog(Console.Error));
-            var withNextRoom = Array.IndexOf(args, "--next-room") >= 0;
-            args = Array.FindAll(args, a => a != "--next-room");
-            var builder = new MissionBuilder(withNextRoom);
+            var options = Array.FindAll(args, a => a.StartsWith("--"));
+            args = Array.FindAll(args, a => !a.StartsWith("--"));
+            var builder = new MissionBuilder(options);
             var mission = builder.Build();
             if (Environment.GetEnvironmentVariable("HOST_DEFAULTS") != null)
             {

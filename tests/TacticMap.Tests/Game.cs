@@ -19,8 +19,8 @@ namespace TacticMap.Tests
         private readonly TextWriter _error = Console.Error;
         private readonly StringWriter _log = new StringWriter();
 
-        /// <param name="withNextRoom">The two-room mission: the yard, then the room behind its exit.</param>
-        public Game(bool withNextRoom = false)
+        /// <param name="options">The host's mission options (--next-room: the yard, then the room behind its exit).</param>
+        public Game(params string[] options)
         {
             // What the previous scene logs while it is torn down is not this game's.
             Console.SetOut(TextWriter.Null);
@@ -28,7 +28,7 @@ namespace TacticMap.Tests
             EngineLoop.Reset();
             Console.SetOut(_log);
             Console.SetError(_log);
-            Mission = new MissionBuilder(withNextRoom).Build();
+            Mission = new MissionBuilder(options).Build();
             Driver = new ConsoleDriver(Mission, _log);
             Driver.Settle();
         }

@@ -296,7 +296,7 @@ namespace TacticMap.Tests
         [Fact]
         public void UnitOnTheExitSquareRevealsTheNextRoomWhoseCellsJoinTheMapAndAreWalkedOn()
         {
-            using var game = new Game(withNextRoom: true);
+            using var game = new Game("--next-room");
             game.Deploy().Do("click 1 1", "click 4 1", "click 1 3", "click 4 3", "endturn");
             var map = game.Flow.TacticMap;
             var beyond = new Vector2Int(MissionBuilder.RoomSize, 1);
