@@ -19,6 +19,7 @@ namespace UnityEngine.InputSystem
         private object _value;
         private bool _pressed;
         private int _pressedFrame = -1;
+        private int _releasedFrame = -1;
         private int _performedFrame = -1;
         private InputActionPhase _phase = InputActionPhase.Disabled;
 
@@ -51,6 +52,8 @@ namespace UnityEngine.InputSystem
 
         public bool WasPressedThisFrame() => IsCurrentInputFrame(_pressedFrame);
 
+        public bool WasReleasedThisFrame() => IsCurrentInputFrame(_releasedFrame);
+
         /// <summary>The current value; a button reads 1 while pressed, 0 otherwise; a value of another type reads default.</summary>
         public TValue ReadValue<TValue>() where TValue : struct => _value is TValue value ? value : default;
 
@@ -81,6 +84,7 @@ namespace UnityEngine.InputSystem
             }
             _pressed = false;
             _value = 0f;
+            _releasedFrame = InputFrame;
             Raise(InputActionPhase.Canceled, canceled);
             _phase = InputActionPhase.Waiting;
         }

@@ -9,6 +9,14 @@ namespace UnityEngine.InputSystem
         /// <summary>The action referenced; a reference made in the editor gets a fresh action named after it.</summary>
         public InputAction action => _action ??= new InputAction(m_ActionName);
 
+        /// <summary>A reference to an action that exists already.</summary>
+        public static InputActionReference Create(InputAction action)
+        {
+            var reference = CreateInstance<InputActionReference>();
+            reference._action = action;
+            return reference;
+        }
+
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
     }
 }

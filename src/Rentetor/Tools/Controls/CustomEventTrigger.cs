@@ -5,11 +5,12 @@ using UnityEngine.EventSystems;
 namespace Rentetor.Tools.Controls
 {
     /// <summary>
-    /// Receives the pointer events of its object (enter, exit, down, up, click) and passes each,
-    /// with its kind, to the listeners.
+    /// Receives the pointer events of its object (enter, exit, down, up, click), which the event
+    /// system sends it, and passes each, with its kind, to the listeners.
     /// </summary>
     [AddComponentMenu("Rentetor/Controls/CustomEventTrigger")]
-    public class CustomEventTrigger : MonoBehaviour
+    public class CustomEventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
+        IPointerUpHandler, IPointerClickHandler
     {
         private readonly List<IEventTriggerListener> _listeners = new List<IEventTriggerListener>();
 

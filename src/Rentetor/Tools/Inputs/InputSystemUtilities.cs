@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -10,23 +11,33 @@ namespace Rentetor.Tools.Inputs
     public static class InputSystemUtilities
     {
         private static readonly RaycastHit2D[] Hits = new RaycastHit2D[16];
+        private static readonly List<RaycastResult> EventSystemHits = new List<RaycastResult>();
 
         /// <summary>
-        /// Whether the game window has the focus, so that pointer input is meant for it. The engine
-        /// stand-in has no window that could lose it.
+        /// Whether the game window has the focus, so that pointer input is meant for it.
         /// </summary>
         public static bool IsApplicationFocused()
         {
-            return Application.isPlaying;
+            return Application.isFocused;
         }
 
         /// <summary>
-        /// Whether the pointer is over a UI element, which then takes the pointer's input. The UI
-        /// stand-ins take no pointer raycasts, so the pointer is never over one.
+        /// Whether the pointer is over a UI element, which then takes the pointer's input: the
+        /// object the event system finds on top under the pointer is on the UI layer.
         /// </summary>
         public static bool IsPointerOnUI()
         {
-            return false;
+            EventSystem eventSystem = EventSystem.current;
+            Pointer pointer = Pointer.current;
+            if (eventSystem == null || pointer == null)
+            {
+                return false;
+            }
+            var eventData = new PointerEventData(eventSystem) { position = pointer.position.ReadValue() };
+            eventSystem.RaycastAll(eventData, EventSystemHits);
+            bool onUI = EventSystemHits.Count > 0 && EventSystemHits[0].gameObject.layer == LayerMask.NameToLayer("UI");
+            EventSystemHits.Clear();
+            return onUI;
         }
 
         /// <summary>

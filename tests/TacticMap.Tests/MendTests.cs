@@ -1,0 +1,29 @@
+using Rentetor.ValleLia.TacticMap;
+using Xunit;
+
+namespace TacticMap.Tests
+{
+    /// <summary>
+    /// Jobs that rest on the mends of step 16, played through the host.
+    /// </summary>
+    public class MendTests
+    {
+        [Fact]
+        public void PointingAtAUnitShowsItsHoverOverlayUntilThePointerLeavesIt()
+        {
+            using var game = new Game();
+            game.Deploy();
+            var grunt = game.EnemyAt(5, 2);
+            var controller = grunt.GetComponent<CharacterInstanceController>();
+            Assert.NotSame(grunt, game.Mission.SelectedCharacter.Object);
+            Assert.False(controller.ShowGUI);
+
+            game.Do("point 5 2");
+            Assert.True(controller.ShowGUI);
+
+            game.Do("point 3 6");
+            Assert.False(controller.ShowGUI);
+            Assert.Empty(game.Faults);
+        }
+    }
+}
