@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Rentetor.ValleLia.LevelBuilding
 {
     /// <summary>
-    /// How a room appears: its layers drop into place from above, then the units put in it drop
-    /// onto their spots, the vehicles and the boss after them. Listeners hear every room reveal
+    /// How a room appears: its layers come into place the way the room is entered, then the units
+    /// put in it drop onto their spots from above, the vehicles and the boss after them. Listeners hear every room reveal
     /// and every reveal of units, whichever room it is (UseWaterFx tells whether the last revealed
     /// room has the water effect).
     /// </summary>
@@ -69,7 +69,8 @@ namespace Rentetor.ValleLia.LevelBuilding
         }
 
         /// <summary>
-        /// Shows the room; with dropTilemaps and not instant, its layers then drop into place.
+        /// Shows the room; with dropTilemaps and not instant, its layers then come into place along
+        /// the direction it is entered in (ArrivalStep).
         /// </summary>
         public IEnumerator Reveal(Room room, EDirection direction, bool dropTilemaps, bool instant)
         {
@@ -88,7 +89,7 @@ namespace Rentetor.ValleLia.LevelBuilding
                 layers.Add(tilemap.gameObject);
             }
 
-            yield return Drop(layers, _tilemapsDropDuration);
+            yield return Drop(layers, _tilemapsDropDuration, ArrivalStep(room, direction));
         }
 
         public IEnumerator RevealCharacters()
@@ -116,7 +117,7 @@ namespace Rentetor.ValleLia.LevelBuilding
         public IEnumerator RevealVehicle(GameObject vehicle, IEnumerator onTouchGround)
         {
             AddVehicle(vehicle);
-            yield return Drop(new List<GameObject> { vehicle }, _unitsDropDuration);
+            yield return Drop(new List<GameObject> { vehicle }, _unitsDropDuration, Vector3.down);
             if (onTouchGround != null)
             {
                 yield return onTouchGround;
@@ -132,14 +133,31 @@ namespace Rentetor.ValleLia.LevelBuilding
             }
 
             _onRevealUnits?.Invoke();
-            yield return Drop(units, _unitsDropDuration);
+            yield return Drop(units, _unitsDropDuration, Vector3.down);
         }
 
         /// <summary>
-        /// Moves every object from _dropHeight above its place down to it over the duration; each
-        /// ends exactly on its place.
+        /// The way a room's layers move into place: the world step of the direction the room is
+        /// entered in on its grid, so that Down, the first room's, drops them from above on the
+        /// right; straight down with no direction.
         /// </summary>
-        private IEnumerator Drop(List<GameObject> objects, float duration)
+        private static Vector3 ArrivalStep(Room room, EDirection direction)
+        {
+            Vector3Int offset = TilemapGraphComputer.GetCoordinatesOffset(direction);
+            if (offset == Vector3Int.zero || room.AllTilemaps.Count == 0)
+            {
+                return Vector3.down;
+            }
+
+            var tilemap = room.AllTilemaps[0].Tilemap;
+            return (tilemap.CellToWorld(offset) - tilemap.CellToWorld(Vector3Int.zero)).normalized;
+        }
+
+        /// <summary>
+        /// Moves every object from _dropHeight back against the step to its place over the
+        /// duration; each ends exactly on its place.
+        /// </summary>
+        private IEnumerator Drop(List<GameObject> objects, float duration, Vector3 step)
         {
             var targets = new List<Vector3>(objects.Count);
             foreach (var item in objects)
@@ -154,7 +172,7 @@ namespace Rentetor.ValleLia.LevelBuilding
                 {
                     if (objects[i] != null)
                     {
-                        objects[i].transform.position = targets[i] + Vector3.up * height;
+                        objects[i].transform.position = targets[i] - step * height;
                     }
                 }
 
