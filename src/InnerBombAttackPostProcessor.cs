@@ -71,7 +71,7 @@ namespace Rentetor.ValleLia.TacticMap
                 }
 
                 // The status is added again as untimed once triggered.
-                attack.Attacker.AddStatus(_innerBomb, toggle: false);
+                attack.Attacker.AddStatus(_innerBomb, toggle: true);
                 if (!_feedback.IsNullOrWhitespace())
                 {
                     yield return CharacterFeedback.FeedbackStatus(_feedback, attack.Attacker, _innerBomb);

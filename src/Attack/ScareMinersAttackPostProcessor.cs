@@ -11,7 +11,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
     [CreateAssetMenu(fileName = "ScareMinersAttackPostProcessor", menuName = "ValleLia/TacticMap/AttackPostProcess/ScareMinersAttackPostProcessor")]
     internal class ScareMinersAttackPostProcessor : AttackPostProcessor
     {
-        [SerializeField] private Abilities.Ability _mummy;
+        [SerializeField] private Status _mummy;
 
         [SerializeField] string _toAfraidAnim = "normalToAfraid"; 
         [SerializeField] string _lookAroundAfraidAnim = "lookaroundAfraid";
@@ -22,7 +22,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             postProcess = null;
 
             // Only a living attacker with the mummy status frightens miners.
-            if (!attack.Attacker.Alive || !attack.HasAbility(_mummy)) return false;
+            if (!attack.Attacker.Alive || !attack.AttackerHasStatus(_mummy)) return false;
 
             // The pooled list is handed to the coroutine when a miner is found, and freed here
             // otherwise.

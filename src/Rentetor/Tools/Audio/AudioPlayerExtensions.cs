@@ -49,16 +49,7 @@ namespace Rentetor.Tools.Audio
         /// </summary>
         public static IDisposable SafeLock(this AudioPlayer player)
         {
-            return player != null ? player.Lock() : NoLock.Instance;
-        }
-
-        private sealed class NoLock : IDisposable
-        {
-            public static readonly NoLock Instance = new NoLock();
-
-            public void Dispose()
-            {
-            }
+            return player != null ? player.Lock() : DisposableDummy.Instance;
         }
     }
 }

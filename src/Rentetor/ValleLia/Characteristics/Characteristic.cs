@@ -1,4 +1,3 @@
-using System;
 using Rentetor.Tools.GUI;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ namespace Rentetor.ValleLia.Characteristics
     /// range, ...). The asset itself holds no value; it is the key.
     /// </summary>
     [CreateAssetMenu(fileName = "Characteristic", menuName = "ValleLia/Characteristics/Characteristic")]
-    public class Characteristic : RentetorScriptableObject, IUniqueId, IUpdateable, IUpdateable<Action>
+    public class Characteristic : RentetorScriptableObject, IUniqueId
     {
         /// <summary>
         /// The asset name is the id, so renaming an asset changes its id.
@@ -21,12 +20,5 @@ namespace Rentetor.ValleLia.Characteristics
         /// Keeps text before the first dot, e.g. "Damage.v2" shows "Damage".
         /// </summary>
         public override string ToString() => name.Split('.')[0];
-
-        /// <summary>
-        /// Empty: a characteristic never changes, so it never reports updates.
-        /// </summary>
-        public void RegisterUpdateCallback(Action callback, bool toggle)
-        {
-        }
     }
 }
