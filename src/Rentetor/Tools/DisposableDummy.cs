@@ -2,17 +2,9 @@ using System;
 
 namespace Rentetor.Tools
 {
-    /// <summary>A scope that does nothing, for a method returning a scope when there is nothing to undo.</summary>
-    public sealed class DisposableDummy : IDisposable
+    /// <summary>The scope that does nothing (SDisposableDummy), as a shared instance for a method returning a scope.</summary>
+    public static class DisposableDummy
     {
-        public static readonly DisposableDummy Instance = new DisposableDummy();
-
-        private DisposableDummy()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
+        public static readonly IDisposable Instance = default(SDisposableDummy);
     }
 }
