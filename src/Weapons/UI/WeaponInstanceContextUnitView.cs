@@ -11,8 +11,8 @@ namespace Rentetor.ValleLia.TacticMap.Weapons.UI
         protected override void SetUp(WeaponInstanceContext context)
         {
             if (_view.IsNull()) return;
-            // Assumes the context is not null, unlike the weapon view.
-            _view.SetInstance(context.unit);
+            // A null context clears the view, as for the weapon view.
+            _view.SetInstance(context?.unit);
         }
     }
 }
