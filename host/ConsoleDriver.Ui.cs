@@ -17,7 +17,7 @@ namespace TacticMap.Host
     /// </summary>
     public partial class ConsoleDriver
     {
-        private static readonly Regex Tags = new Regex("</?link[^>]*>");
+        private static readonly Regex Tags = new Regex("</?(link|style)[^>]*>");
 
         /// <summary>
         /// Each active object of the UI that shows something, indented under its parents: its text, its image's sprite,
@@ -72,7 +72,8 @@ namespace TacticMap.Host
             var label = gameObject.GetComponent<TMP_Text>();
             if (label != null && label.enabled)
             {
-                shown.Add($"\"{Tags.Replace(label.text ?? "", "")}\"");
+                // A text of several lines is kept on the object's line, its breaks written \n.
+                shown.Add($"\"{Tags.Replace(label.text ?? "", "").Replace("\n", "\\n")}\"");
             }
 
             var image = gameObject.GetComponent<Image>();
@@ -101,10 +102,15 @@ namespace TacticMap.Host
 
             if (transform is RectTransform rect)
             {
-                // A bar fills its parent from the left edge; a world-space item is anchored at its viewport point.
+                // A bar fills its parent from the left edge (a segment of it, from further right); a world-space item is
+                // anchored at its viewport point.
                 if (rect.anchorMin == Vector2.zero && rect.anchorMax.y == 1f && rect.anchorMax.x < 1f)
                 {
                     shown.Add($"fill {rect.anchorMax.x:0.##}");
+                }
+                else if (rect.anchorMin.y == 0f && rect.anchorMax.y == 1f && rect.anchorMin.x > 0f && rect.anchorMin.x < rect.anchorMax.x)
+                {
+                    shown.Add($"fill {rect.anchorMin.x:0.##}-{rect.anchorMax.x:0.##}");
                 }
                 else if (rect.anchorMin == rect.anchorMax && rect.anchorMin != new Vector2(0.5f, 0.5f))
                 {

@@ -57,6 +57,7 @@ namespace TacticMap.Host
             "  wait [N]                   runs N frames (default: until the game waits for the player)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
+            "  squad N                    clicks the N-th unit of the squad bar (from 1), which selects it",
             "  help | quit");
 
         public void Execute(string line)
@@ -137,6 +138,16 @@ namespace TacticMap.Host
                         break;
                     }
                     UiClick(words[1]);
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "squad":
+                    if (words.Length < 2 || !int.TryParse(words[1], out var squadNumber))
+                    {
+                        _output.WriteLine("squad needs the unit's place in the squad bar: squad N");
+                        break;
+                    }
+                    Squad(squadNumber);
                     Settle();
                     _output.Write(Report());
                     break;
