@@ -103,11 +103,13 @@ namespace TacticMap.Host
             BuildRules();
             BuildFlow();
             BuildEventSystem();
+            BuildPanels();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
             defaults.Fill(new[] { _prefabs, _sceneRoot });
             DefaultAssetsMade = defaults.Made;
+            ClearUnboundSlots();
 
             _sceneRoot.gameObject.SetActive(true);
             return _mission;
