@@ -42,8 +42,9 @@ namespace TacticMap.Host
         public static string Help => string.Join(Environment.NewLine,
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
-            "  map                        the map: P player unit, E enemy, o prop, V empty vehicle, R prisoner, = exit square,",
-            "                             * shown movement range, + shown attack, # shown special action range",
+            "  map                        the map: P player unit, E enemy, B boss, o prop, V empty vehicle, R prisoner,",
+            "                             = exit square, ! cell an announced hit strikes, * shown movement range,",
+            "                             + shown attack, # shown special action range",
             "  point X Y                  moves the pointer over the cell",
             "  click X Y                  points at the cell, then clicks (submit) there; a click on a prop, a vehicle or",
             "                             a prisoner next to the selected unit uses, enters or frees it, and a click on a",
@@ -348,6 +349,7 @@ namespace TacticMap.Host
 
             Units("Player units:", _mission.PlayerParty);
             Units("Enemy units:", _mission.EnemyParty);
+            ReportBoss(text);
             foreach (var prop in Props())
             {
                 text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y})");
@@ -544,6 +546,7 @@ namespace TacticMap.Host
                 }
             }
 
+            MarkBoss(marks);
             var exits = new HashSet<Vector2Int>(ExitSquares());
             // The map's extent: the rooms joined so far (a room revealed later lies beyond the first).
             var nodes = Internal<IEnumerable<Node>>(graph, "Nodes").ToList();

@@ -102,6 +102,7 @@ namespace TacticMap.Host
             BuildGraph();
             BuildRules();
             BuildFlow();
+            if (Has("--boss")) BuildBoss();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
