@@ -230,7 +230,11 @@ namespace Rentetor.ValleLia.TacticMap.Flow.Bosses
             }
 
             Debug.Log($"{boss.name} fires its death ray towards {boss.CurrentDirection}", boss);
-            attack.SetIsDummy(true);
+            // A ray that strikes nobody is still fired, as a dummy attack.
+            if (attack.TargetsContext.GetTargetsCount(TargetsContext.ETargetFilter.ActualOnly) == 0)
+            {
+                attack.SetIsDummy(true);
+            }
             yield return PerformAttack(boss, attack);
             StaticPooler.Free(attack);
             boss.ClearWeapon();
