@@ -10,7 +10,6 @@ using Rentetor.ValleLia.Weapons;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Tilemaps;
-using UnityEngine.UI;
 
 namespace TacticMap.Host
 {
@@ -176,7 +175,7 @@ namespace TacticMap.Host
 
             Addressables.Register("Aeshi Nero prefab", boss);
             // The props that fire a weapon (the cannon) do it through a dummy unit of their own.
-            One("Rentetor.ValleLia.TacticMap.Props.PropModuleConfigTable")
+            One("PropModuleConfigTable")
                 .Set("_dummyCharacter", AddDummy(Scene.Object("DummyCharacter", _prefabs), weaponPrefab))
                 .Set("_dummyWeaponRef", new AssetReferenceGameObject("Boss weapon"));
             One<BossInstanceFactory>().Get<System.Collections.IDictionary>("_entries")[_boss] = new AssetReferenceGameObject("Aeshi Nero prefab");
