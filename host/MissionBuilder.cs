@@ -104,6 +104,10 @@ namespace TacticMap.Host
             BuildFlow();
             BuildEventSystem();
             BuildPanels();
+            if (Has("--boss"))
+            {
+                BuildBoss();
+            }
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
