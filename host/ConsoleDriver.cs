@@ -57,6 +57,9 @@ namespace TacticMap.Host
             "  wait [N]                   runs N frames (default: until the game waits for the player)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
+            "  zoom in|out                one notch of the camera's zoom (pixels per unit)",
+            "  pan DX DY                  holds the camera's move stick at (DX, DY) for a second",
+            "  camera                     the camera rig's position, where it is heading, the pixels per unit",
             "  help | quit");
 
         public void Execute(string line)
@@ -140,6 +143,11 @@ namespace TacticMap.Host
                     Settle();
                     _output.Write(Report());
                     break;
+                case "zoom":
+                case "pan":
+                case "camera":
+                    CameraCommand(command, words);
+                    break;
                 case "wait":
                     if (words.Length > 1 && int.TryParse(words[1], out var frames))
                     {
@@ -148,6 +156,7 @@ namespace TacticMap.Host
                     else
                     {
                         Settle();
+                        SettleCamera();
                     }
                     _output.Write(Report());
                     break;
@@ -268,6 +277,7 @@ namespace TacticMap.Host
             {
                 Aim();
                 EngineLoop.RunFrame();
+                WatchBanners();
             }
         }
 
@@ -282,6 +292,7 @@ namespace TacticMap.Host
             {
                 Aim();
                 EngineLoop.RunFrame();
+                WatchBanners();
                 var current = CurrentStateName();
                 stable = current != null && current == last && PlayerStates.Contains(current) ? stable + 1 : 0;
                 last = current;

@@ -102,11 +102,13 @@ namespace TacticMap.Host
             BuildGraph();
             BuildRules();
             BuildFlow();
+            BuildOverlays();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
             defaults.Fill(new[] { _prefabs, _sceneRoot });
             DefaultAssetsMade = defaults.Made;
+            ClearOverlayItemReferences();
 
             _sceneRoot.gameObject.SetActive(true);
             return _mission;

@@ -90,8 +90,8 @@ namespace Rentetor.ValleLia.TacticMap.Cameras
             int index = _validPpus.IndexOf(currentPPU);
             // Zoom in steps up the list and zoom out steps down.
             int indexNext = zoomIn ? index + 1 : index - 1;
-            // Past either end SafeGet decides the result.
-            return _validPpus.SafeGet(indexNext);
+            // Past either end the zoom stays at that end.
+            return _validPpus.SafeGet(Mathf.Clamp(indexNext, 0, _validPpus.Length - 1));
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow.Activators
         {
             // Must use the same arguments as PerformUndo, or the button could be enabled while the
             // undo fails.
-            return base.AdditionalCheckForCanBeActivated() && _flow.TilemapGraph.Graph.IsLatestActionCancellable(_playerParty, _flow.UnselectableSheets);
+            return base.AdditionalCheckForCanBeActivated() && _flow.TacticMap != null && _flow.TilemapGraph.Graph.IsLatestActionCancellable(_playerParty, _flow.UnselectableSheets);
         }
 
         protected override void AfterActivation(bool success)
