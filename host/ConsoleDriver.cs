@@ -23,7 +23,7 @@ namespace TacticMap.Host
         private const int StableFrames = 10;
 
         /// <summary>The states where the game waits for the player.</summary>
-        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "End" };
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "ExitVehicle", "End" };
 
         private readonly Mission _mission;
         private readonly System.IO.TextWriter _output;
@@ -54,7 +54,7 @@ namespace TacticMap.Host
             "                             deselect, cancel, submit",
             "  start                      clicks the start button once the squad is deployed",
             "  endturn                    clicks the end-turn button",
-            "  wait [N]                   runs N frames (default: until the game waits for the player)",
+            "  wait [N]                   runs N frames (default: until the game waits for the player and the camera rests)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
             "  zoom in|out                one notch of the camera's zoom (pixels per unit)",

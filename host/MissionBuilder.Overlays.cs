@@ -355,7 +355,8 @@ namespace TacticMap.Host
                 return button.gameObject.Add<LButton>();
             }
 
-            // The undo: the move is taken back as it leaves the state, then the units' ranges are computed again.
+            // The undo: the move is taken back as it leaves the state, then the units' ranges are computed again; the
+            // flow rests in idle, as after any action (a unit selected then may be picked again or act).
             var undo = Activator(activators, "UndoActionActivator", idle, idle, movement, attack)
                 .Set("_button", Button("UndoButton", out _));
             Transition(undo, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("afterAction"));
