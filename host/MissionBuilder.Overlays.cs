@@ -20,8 +20,8 @@ namespace TacticMap.Host
     /// </summary>
     public partial class MissionBuilder
     {
-        public const string PlayerTurnText = "PLAYER TURN";
-        public const string EnemyTurnText = "ENEMY TURN";
+        private const string PlayerTurnText = "PLAYER TURN";
+        private const string EnemyTurnText = "ENEMY TURN";
 
         /// <summary>The camera's zoom steps in pixels per unit, from zoomed out to zoomed in; the default is 68.</summary>
         public static readonly int[] CameraPpus = { 34, 51, 68, 85, 102 };
@@ -107,7 +107,7 @@ namespace TacticMap.Host
         }
 
         /// <summary>A list of the given controller type under the UI, showing the list asset, with its item prefab.</summary>
-        private Component OverlayList(Transform ui, string name, string controllerType, string listField, ScriptableObject list, Component itemPrefab)
+        private static void OverlayList(Transform ui, string name, string controllerType, string listField, ScriptableObject list, Component itemPrefab)
         {
             var controller = OverlayRect(name, ui).gameObject.Add(controllerType);
             if (listField != null)
@@ -116,7 +116,6 @@ namespace TacticMap.Host
             }
 
             OverlayPooler(controller, "_pooler", itemPrefab);
-            return controller;
         }
 
         #endregion
