@@ -23,7 +23,7 @@ namespace TacticMap.Host
         private const int StableFrames = 10;
 
         /// <summary>The states where the game waits for the player.</summary>
-        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "End" };
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "ExitVehicle", "End" };
 
         private readonly Mission _mission;
         private readonly System.IO.TextWriter _output;
@@ -55,10 +55,13 @@ namespace TacticMap.Host
             "                             deselect, cancel, submit",
             "  start                      clicks the start button once the squad is deployed",
             "  endturn                    clicks the end-turn button",
-            "  wait [N]                   runs N frames (default: until the game waits for the player)",
+            "  wait [N]                   runs N frames (default: until the game waits for the player and the camera rests)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
             "  squad N                    clicks the N-th unit of the squad bar (from 1), which selects it",
+            "  zoom in|out                one notch of the camera's zoom (pixels per unit)",
+            "  pan DX DY                  holds the camera's move stick at (DX, DY) for a second",
+            "  camera                     the camera rig's position, where it is heading, the pixels per unit",
             "  help | quit");
 
         public void Execute(string line)
@@ -152,6 +155,11 @@ namespace TacticMap.Host
                     Settle();
                     _output.Write(Report());
                     break;
+                case "zoom":
+                case "pan":
+                case "camera":
+                    CameraCommand(command, words);
+                    break;
                 case "wait":
                     if (words.Length > 1 && int.TryParse(words[1], out var frames))
                     {
@@ -160,6 +168,7 @@ namespace TacticMap.Host
                     else
                     {
                         Settle();
+                        SettleCamera();
                     }
                     _output.Write(Report());
                     break;
@@ -280,6 +289,7 @@ namespace TacticMap.Host
             {
                 Aim();
                 EngineLoop.RunFrame();
+                WatchBanners();
             }
         }
 
@@ -294,6 +304,7 @@ namespace TacticMap.Host
             {
                 Aim();
                 EngineLoop.RunFrame();
+                WatchBanners();
                 var current = CurrentStateName();
                 stable = current != null && current == last && PlayerStates.Contains(current) ? stable + 1 : 0;
                 last = current;

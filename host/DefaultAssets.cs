@@ -159,11 +159,11 @@ namespace TacticMap.Host
 
         /// <summary>
         /// The key of the asset a slot holds: the type alone for the project's single assets (the flow manager, the
-        /// factories, the rules...), else the type and the slot's name.
+        /// factories, the rules...), else the type (with its type arguments) and the slot's name.
         /// </summary>
         public static string Key(Type type, string slotName)
         {
-            return IsSingle(type) ? type.FullName : type.Name + " " + SlotName(slotName);
+            return IsSingle(type) ? type.FullName : (type.IsGenericType ? type.ToString() : type.Name) + " " + SlotName(slotName);
         }
 
         /// <summary>

@@ -108,12 +108,14 @@ namespace TacticMap.Host
             {
                 BuildBoss();
             }
+            BuildOverlays();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
             defaults.Fill(new[] { _prefabs, _sceneRoot });
             DefaultAssetsMade = defaults.Made;
             ClearUnboundSlots();
+            ClearOverlayItemReferences();
 
             _sceneRoot.gameObject.SetActive(true);
             return _mission;

@@ -23,11 +23,11 @@ namespace TacticMap.Tests
             Assert.Equal(MissionBuilder.BossHealth - 4, boss.HealthPoints);
             Assert.Contains("HP: \"20\"", game.Driver.Ui());
 
-            var squadHealth = game.Mission.PlayerParty.AllInstances.Sum(u => u.HP);
+            // On its turn the boss fires its missiles (all its weight on them) at the Ranger, in line with it.
+            Restore(game, new AeshiNeroData { biteWeight = 0f, missilesWeight = 1f });
             game.Do("endturn");
-            var data = Table(game).Save(game.Flow.TacticMap, boss).aeshiNero;
-            Assert.NotEqual(AeshiNeroBossTable.NoWeapon, data.chosenWeapon);
-            Assert.True(data.chargingLaser || game.Mission.PlayerParty.AllInstances.Sum(u => u.HP) < squadHealth);
+            Assert.Equal(AeshiNeroBossTable.Missiles, Table(game).Save(game.Flow.TacticMap, boss).aeshiNero.chosenWeapon);
+            Assert.Equal(10 - 2, game.Player("Ranger").HP);
 
             // The cannon, fired by the Gunner next to it, hits the boss up its column; two shots and the Gunner's
             // blast finish it.
