@@ -42,7 +42,8 @@ namespace TacticMap.Host
         public static string Help => string.Join(Environment.NewLine,
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
-            "  map                        the map: P player unit, E enemy, o prop, V empty vehicle, R prisoner, = exit square,",
+            "  map                        the map: P player unit, E enemy, o prop (C crate, M mine, F flame, Q quicksand),",
+            "                             V empty vehicle, R prisoner, = exit square,",
             "                             * shown movement range, + shown attack, # shown special action range",
             "  point X Y                  moves the pointer over the cell",
             "  click X Y                  points at the cell, then clicks (submit) there; a click on a prop, a vehicle or",
@@ -350,7 +351,7 @@ namespace TacticMap.Host
             Units("Enemy units:", _mission.EnemyParty);
             foreach (var prop in Props())
             {
-                text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y})");
+                text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y}){PropState(prop)}");
             }
 
             foreach (var vehicle in _mission.Vehicles.GetValue)
@@ -393,6 +394,8 @@ namespace TacticMap.Host
                 text.AppendLine($"Attack shown: {attack.Count} cells ('map' marks them +)");
             }
 
+            text.Append(AttackPreview());
+
             var action = ShownAction();
             if (action.Count > 0)
             {
@@ -424,7 +427,7 @@ namespace TacticMap.Host
             var weapon = unit.EquippedWeapon != null && unit.EquippedWeapon.Sheet != null ? unit.EquippedWeapon.Sheet.DisplayName : "-";
             var life = unit.Alive ? $"HP {unit.HP}" : "dead";
             var vehicle = unit.Vehicle != null ? $" in {unit.Vehicle.Sheet.DisplayName}" : "";
-            return $"{unit.UniqueId,-20} at {cell,-12} {life,-7} MP {unit.MovementPoints} AP {unit.AttackPoints} weapon {weapon}{vehicle}";
+            return $"{unit.UniqueId,-20} at {cell,-12} {life,-7} MP {unit.MovementPoints} AP {unit.AttackPoints} weapon {weapon}{vehicle}{Effects(unit)}";
         }
 
         /// <summary>
@@ -442,7 +445,7 @@ namespace TacticMap.Host
             }
 
             var props = Internal<IEnumerable<Prop>>(graph, "Props");
-            return props.Where(p => p.Active && p.Tile != null && p.Tile.HasProps).OrderBy(p => p.Origin.Coordinates.x).ThenBy(p => p.Origin.Coordinates.y).ToList();
+            return props.Where(p => p.Active && p.Tile != null && (p.Tile.HasProps || IsTerrainAlteration(p))).OrderBy(p => p.Origin.Coordinates.x).ThenBy(p => p.Origin.Coordinates.y).ToList();
         }
 
         /// <summary>
@@ -520,7 +523,7 @@ namespace TacticMap.Host
             var marks = new Dictionary<Vector2Int, char>();
             foreach (var prop in Props())
             {
-                marks[new Vector2Int(prop.Origin.Coordinates.x, prop.Origin.Coordinates.y)] = 'o';
+                marks[new Vector2Int(prop.Origin.Coordinates.x, prop.Origin.Coordinates.y)] = PropMark(prop);
             }
 
             foreach (var vehicle in _mission.Vehicles.GetValue.Where(v => v.CurrentNode != null))

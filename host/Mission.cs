@@ -30,6 +30,9 @@ namespace TacticMap.Host
         public VehicleInstanceList Vehicles;
         public PrisonerInstanceList Prisoners;
 
+        /// <summary>The damage the aimed attack would deal, as the attack preview holds it.</summary>
+        public AttackDamagePreview AttackPreview;
+
         /// <summary>The node under the pointer, as the node selector resolved it.</summary>
         public Rentetor.ValleLia.Pathfinding.NodeReference HoveredNode;
 

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rentetor.ValleLia.TacticMap;
+using Rentetor.ValleLia.TacticMap.Props;
+
+namespace TacticMap.Host
+{
+    /// <summary>
+    /// What `state` and `map` tell of props, statuses, adrenaline and the aimed attack's preview.
+    /// </summary>
+    public partial class ConsoleDriver
+    {
+        /// <summary>The unit's adrenaline and its statuses, with the turns left of a timed one.</summary>
+        private static string Effects(CharacterInstance unit)
+        {
+            var text = $" ADR {unit.Adrenaline}";
+            var statuses = new Dictionary<Status, int>();
+            unit.Statuses?.FillStatuses(statuses);
+            if (statuses.Count > 0)
+            {
+                text += " statuses: " + string.Join(", ", statuses.Select(s => s.Value < 0 ? s.Key.DisplayName : $"{s.Key.DisplayName} ({s.Value} turn{(s.Value == 1 ? "" : "s")} left)"));
+            }
+
+            return text;
+        }
+
+        /// <summary>
+        /// The map's mark of a prop, by what it does: C a destructible (the crate), M a land mine, F a flame, Q quicksand
+        /// or goo, o any other prop.
+        /// </summary>
+        private static char PropMark(Prop prop) =>
+            prop.HasModule<Destructible>() ? 'C'
+            : prop.HasModule<LandMine>() ? 'M'
+            : prop.HasModule<Flame>() || prop.HasModule<HolyFire>() ? 'F'
+            : prop.HasModule<Quicksand>() ? 'Q'
+            : 'o';
+
+        /// <summary>A prop laid on the ground in play (a flame, goo), whose tile makes no prop of its own.</summary>
+        private static bool IsTerrainAlteration(Prop prop) => prop.TryGetModuleGeneric(out ITerrainAlteration _);
+
+        /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left), as they tell it.</summary>
+        private static string PropState(Prop prop)
+        {
+            var parts = prop.Label().Split('\n').Where(l => l.StartsWith("Cover") || l.Contains("Destructible") || l.StartsWith("Flame") || l.StartsWith("Quicksand"));
+            var text = string.Join(", ", parts);
+            return text.Length > 0 ? $" ({text})" : "";
+        }
+
+        /// <summary>
+        /// The aimed attack's preview: each unit or destructible it would hit, the damage, what cover takes off and
+        /// whether it dies.
+        /// </summary>
+        private string AttackPreview()
+        {
+            var preview = _mission.AttackPreview;
+            var text = new StringBuilder();
+            if (preview == null || preview.CurrentAttack == null || _mission.Flow.TacticMap == null)
+            {
+                return "";
+            }
+
+            void Line(string name, SEntity entity)
+            {
+                if (preview.IsTarget(entity) && (preview.TryGetDamage(entity, out var hit) || hit.isTarget))
+                {
+                    var cover = hit.damageReductionCover > 0 ? $" (cover -{hit.damageReductionCover})" : "";
+                    text.AppendLine($"Preview: {name} takes {hit.damage}{cover}{(hit.willDie ? ", dies" : "")}");
+                }
+            }
+
+            foreach (var unit in _mission.PlayerParty.AllInstances.Concat(_mission.EnemyParty.AllInstances).Where(u => u.Alive))
+            {
+                Line(unit.UniqueId, new SEntity(unit));
+            }
+
+            foreach (var prop in Props())
+            {
+                if (prop.TryGetModule(out Destructible destructible) && destructible.CurrentHP > 0)
+                {
+                    Line($"{prop.Tile.name} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y})", new SEntity(destructible));
+                }
+            }
+
+            return text.ToString();
+        }
+    }
+}
