@@ -109,6 +109,7 @@ namespace TacticMap.Host
                 BuildBoss();
             }
             BuildOverlays();
+            BuildProps();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
