@@ -346,6 +346,8 @@ namespace TacticMap.Host
                 text.AppendLine($"Exit squares: {string.Join(" ", exits.Select(c => $"({c.x},{c.y})"))} ('map' marks them =)");
             }
 
+            RoomRules(text);
+
             Units("Player units:", _mission.PlayerParty);
             Units("Enemy units:", _mission.EnemyParty);
             foreach (var prop in Props())
@@ -365,7 +367,7 @@ namespace TacticMap.Host
             {
                 var node = prisoner.CurrentNode;
                 var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(gone)";
-                text.AppendLine($"Prisoner: {prisoner.Sheet.UniqueId} at {cell} {(prisoner.Rescued ? "rescued" : "held")}");
+                text.AppendLine($"Prisoner: {prisoner.Sheet.UniqueId} at {cell} {(prisoner.Rescued ? "rescued" : prisoner.Alive ? "held" : "killed")}");
             }
 
             var selected = _mission.SelectedCharacter.Object;

@@ -36,6 +36,7 @@ namespace TacticMap.Host
             { "bossReference", "boss" },
             { "currentAttack", "attack" },
             { "characterParty", "playerParty" },
+            { "enemyReinforcementsContext", "enemyReinforcements" },
         };
 
         public DefaultAssets(Dictionary<string, ScriptableObject> assets)
@@ -229,9 +230,10 @@ namespace TacticMap.Host
             return false;
         }
 
+        /// <summary>A slot to fill; a reinforcements config stays empty, as a room or mission without one has none.</summary>
         private static bool IsFillable(Type type) =>
             typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
-            && type.Assembly != typeof(Object).Assembly;
+            && type.Assembly != typeof(Object).Assembly && type != typeof(Rentetor.ValleLia.LevelBuilding.EnemyReinforcementsConfig);
 
         private static bool IsSerializableClass(Type type) =>
             type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly == typeof(Rentetor.ValleLia.TacticMap.TilemapGraph).Assembly;

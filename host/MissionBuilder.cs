@@ -76,7 +76,7 @@ namespace TacticMap.Host
         public MissionBuilder(params string[] options)
         {
             _options = options;
-            _withNextRoom = Has("--next-room");
+            _withNextRoom = Has("--next-room") || Has("--timed-room");
         }
 
         /// <summary>Whether the mission was asked with the option.</summary>
@@ -102,6 +102,7 @@ namespace TacticMap.Host
             BuildGraph();
             BuildRules();
             BuildFlow();
+            BuildRoomRules();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
