@@ -155,10 +155,15 @@ namespace TacticMap.Tests
             using var game = new Game("--exit");
             game.Deploy();
 
-            for (int turn = 0; turn <= MissionBuilder.ExitTurns && game.State != "End"; turn++)
+            for (int turn = 1; turn <= MissionBuilder.ExitTurns; turn++)
             {
                 game.Do("endturn");
+                Assert.Equal("Idle", game.State);
             }
+
+            // The turn past the last: the enemies' phase ends on the objective failed.
+            Assert.Equal(MissionBuilder.ExitTurns + 1, game.Flow.Turns);
+            game.Do("endturn");
 
             Assert.Equal("End", game.State);
             Assert.Contains(game.Mission.PlayerParty.AllInstances, unit => unit.Alive);
