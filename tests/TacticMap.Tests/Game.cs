@@ -26,6 +26,11 @@ namespace TacticMap.Tests
             Console.SetOut(TextWriter.Null);
             Console.SetError(TextWriter.Null);
             EngineLoop.Reset();
+            // The nodes' lookups are static and outlive a scene (those of a next room's preview stay registered): a game
+            // starts with them empty, as the program does.
+            Rentetor.ValleLia.Pathfinding.Node.NodesAtCoordinate.Clear();
+            Rentetor.ValleLia.Pathfinding.Node.NodesAtBaseCoordinate.Clear();
+            Rentetor.ValleLia.Pathfinding.Node.NodesAt2DCoordinate.Clear();
             Console.SetOut(_log);
             Console.SetError(_log);
             Mission = new MissionBuilder(options).Build();
