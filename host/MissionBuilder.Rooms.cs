@@ -36,8 +36,6 @@ namespace TacticMap.Host
         public const int ExitTurns = 3;
         public const int UnitsToBring = 1;
 
-        private bool WithTimedRoom => Has("--timed-room");
-
         /// <summary>The steps and views of the rooms' rules, then the mission the options ask for.</summary>
         private void BuildRoomRules()
         {
@@ -71,7 +69,7 @@ namespace TacticMap.Host
                 BuildReinforcements();
             }
 
-            if (WithTimedRoom)
+            if (Has("--timed-room"))
             {
                 BuildTimedRoom();
             }
@@ -134,8 +132,7 @@ namespace TacticMap.Host
             // The camera looks at the yard's centre as it tilts and drops.
             Spawn<FocusPoint>(_mission.RoomPrefab, "FocusPoint", new Vector2Int(RoomSize / 2, RoomSize / 2));
 
-            var objectives = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Rooms");
-            objectives.AddEntry("TurnsLeft", "{turnsLeft} turn(s) before the room drops");
+            UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Rooms").AddEntry("TurnsLeft", "{turnsLeft} turn(s) before the room drops");
             Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft");
             var drop = One("DropLimitedDurationRoomsFlowPostProcessor")
                 .Set("_feedback", new Rentetor.Tools.Localization.LocalizedStringHandler("Rooms", "TurnsLeft"));
