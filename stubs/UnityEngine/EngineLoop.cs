@@ -1,5 +1,5 @@
 // The host-facing part of the engine stand-in: it holds the live objects, sends the scripts' messages and runs one frame
-// at a time (Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then the destroys that are due).
+// at a time (Start, Update, coroutines, LateUpdate, the GUI pass, end-of-frame coroutines, then the destroys that are due).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs one frame: the clock moves by deltaTime, then Start (once, before the first Update), Update, the
-        /// coroutines that are due, LateUpdate, the end-of-frame coroutines and the destroys that are due.
+        /// coroutines that are due, LateUpdate, OnGUI (one GUI pass), the end-of-frame coroutines and the destroys that
+        /// are due.
         /// </summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
@@ -44,6 +45,9 @@ namespace UnityEngine
             SendToRunning(behaviours, "Update");
             ResumeCoroutines(false);
             SendToRunning(behaviours, "LateUpdate");
+            GUIEvents.BeginPass();
+            SendToRunning(behaviours, "OnGUI");
+            GUIEvents.EndPass();
             ResumeCoroutines(true);
             DestroyDue();
             Live.RemoveAll(o => o.Destroyed);

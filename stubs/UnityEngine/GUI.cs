@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.GUI, the engine's immediate-mode debug GUI with explicit positions: nothing is drawn and no
-// control is ever used, so a button returns false. The tint (color) is held.
+// Stand-in for UnityEngine.GUI, the engine's immediate-mode debug GUI with explicit positions: nothing is drawn; each
+// control is recorded in the frame's GUI pass, and a button answers true once when the host clicked its label
+// (GUIEvents). The tint (color) is held.
 namespace UnityEngine
 {
     public static class GUI
@@ -11,8 +12,9 @@ namespace UnityEngine
 
         public static void Box(Rect position, GUIContent content)
         {
+            GUIEvents.Draw("box", content?.text, null, position);
         }
 
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => GUIEvents.Draw("button", text, null, position);
     }
 }
