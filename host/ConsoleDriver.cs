@@ -23,7 +23,7 @@ namespace TacticMap.Host
         private const int StableFrames = 10;
 
         /// <summary>The states where the game waits for the player.</summary>
-        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "End" };
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "StrategicAsset", "End" };
 
         private readonly Mission _mission;
         private readonly System.IO.TextWriter _output;
@@ -57,6 +57,8 @@ namespace TacticMap.Host
             "  wait [N]                   runs N frames (default: until the game waits for the player)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
+            "  gui [LABEL [#N]]           the controls the debug GUI drew (admin window, debug labels); with a label,",
+            "                             clicks the control with it (the N-th of those with it)",
             "  help | quit");
 
         public void Execute(string line)
@@ -139,6 +141,9 @@ namespace TacticMap.Host
                     UiClick(words[1]);
                     Settle();
                     _output.Write(Report());
+                    break;
+                case "gui":
+                    Gui(line);
                     break;
                 case "wait":
                     if (words.Length > 1 && int.TryParse(words[1], out var frames))
@@ -403,8 +408,9 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The main objective's status while the mission goes on; once the flow has reached its end, the outcome the
-        /// mission's evaluator gives (victory, or defeat when the squad is lost).
+        /// The main objective's status while the mission goes on; once the flow has reached its end, the outcome: a
+        /// victory when the mission's evaluator gives one, else a defeat (the squad is lost, or the defeat activator was
+        /// asked directly, as the admin window's cheat does).
         /// </summary>
         public string MissionStatus()
         {
@@ -414,7 +420,12 @@ namespace TacticMap.Host
                 return "not started";
             }
 
-            return CurrentStateName() == "End" ? _mission.Evaluator.GetMissionStatus().ToString() : objectives.MainStatus.ToString();
+            if (CurrentStateName() == "End")
+            {
+                return _mission.Evaluator.GetMissionStatus() == Rentetor.ValleLia.TacticMap.Flow.EMissionStatus.Victory ? "Victory" : "Defeat";
+            }
+
+            return objectives.MainStatus.ToString();
         }
 
         private static string Describe(CharacterInstance unit)

@@ -102,10 +102,12 @@ namespace TacticMap.Host
             BuildGraph();
             BuildRules();
             BuildFlow();
+            BuildGuide();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
             defaults.Fill(new[] { _prefabs, _sceneRoot });
+            LeaveGuideSlotsEmpty();
             DefaultAssetsMade = defaults.Made;
 
             _sceneRoot.gameObject.SetActive(true);
