@@ -23,7 +23,7 @@ namespace TacticMap.Host
         private const int StableFrames = 10;
 
         /// <summary>The states where the game waits for the player.</summary>
-        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "ExitVehicle", "End" };
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "ExitVehicle", "StrategicAsset", "End" };
 
         private readonly Mission _mission;
         private readonly System.IO.TextWriter _output;
@@ -62,6 +62,8 @@ namespace TacticMap.Host
             "  zoom in|out                one notch of the camera's zoom (pixels per unit)",
             "  pan DX DY                  holds the camera's move stick at (DX, DY) for a second",
             "  camera                     the camera rig's position, where it is heading, the pixels per unit",
+            "  gui [LABEL [#N]]           the controls the debug GUI drew (admin window, debug labels); with a label,",
+            "                             clicks the control with it (the N-th of those with it)",
             "  help | quit");
 
         public void Execute(string line)
@@ -159,6 +161,9 @@ namespace TacticMap.Host
                 case "pan":
                 case "camera":
                     CameraCommand(command, words);
+                    break;
+                case "gui":
+                    Gui(line);
                     break;
                 case "wait":
                     if (words.Length > 1 && int.TryParse(words[1], out var frames))
@@ -431,8 +436,9 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The main objective's status while the mission goes on; once the flow has reached its end, the outcome the
-        /// mission's evaluator gives (victory, or defeat when the squad is lost).
+        /// The main objective's status while the mission goes on; once the flow has reached its end, the outcome: a
+        /// victory when the mission's evaluator gives one, else a defeat (the squad is lost, or the defeat activator was
+        /// asked directly, as the admin window's cheat does).
         /// </summary>
         public string MissionStatus()
         {
@@ -442,7 +448,12 @@ namespace TacticMap.Host
                 return "not started";
             }
 
-            return CurrentStateName() == "End" ? _mission.Evaluator.GetMissionStatus().ToString() : objectives.MainStatus.ToString();
+            if (CurrentStateName() == "End")
+            {
+                return _mission.Evaluator.GetMissionStatus() == Rentetor.ValleLia.TacticMap.Flow.EMissionStatus.Victory ? "Victory" : "Defeat";
+            }
+
+            return objectives.MainStatus.ToString();
         }
 
         private static string Describe(CharacterInstance unit)

@@ -111,10 +111,12 @@ namespace TacticMap.Host
             }
             BuildOverlays();
             BuildProps();
+            BuildGuide();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
             defaults.Fill(new[] { _prefabs, _sceneRoot });
+            LeaveGuideSlotsEmpty();
             DefaultAssetsMade = defaults.Made;
             ClearUnboundSlots();
             ClearOverlayItemReferences();
