@@ -54,6 +54,7 @@ namespace TacticMap.Host
             "                             deselect, cancel, submit",
             "  start                      clicks the start button once the squad is deployed",
             "  endturn                    clicks the end-turn button",
+            "  rewind                     clicks the rewind button: the turn goes back to its start, while rewinds are left",
             "  wait [N]                   runs N frames (default: until the game waits for the player)",
             "  ui                         what the interface shows: texts, images, buttons, bars, items, banners",
             "  uiclick NAME               clicks the interface's button of that name",
@@ -124,6 +125,11 @@ namespace TacticMap.Host
                     break;
                 case "endturn":
                     ClickButton("endturn");
+                    Settle();
+                    _output.Write(Report());
+                    break;
+                case "rewind":
+                    ClickButton("rewind");
                     Settle();
                     _output.Write(Report());
                     break;

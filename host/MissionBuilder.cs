@@ -102,6 +102,7 @@ namespace TacticMap.Host
             BuildGraph();
             BuildRules();
             BuildFlow();
+            BuildRewind();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);

@@ -6,15 +6,16 @@ using UnityEngine;
 namespace Rentetor.ValleLia.TacticMap.Flow
 {
     /// <summary>
-    /// Spends one rewind in the tracked data and does nothing else.
+    /// Puts the mission back as the player turn started, then spends one rewind in the tracked data.
     /// </summary>
     internal class RewindTransition : TransitionView
     {
         [SerializeField] private UnitsTrackedData _trackedData;
+        [SerializeField] private TurnStartSaveFlowPostProcessor _turnStartSave;
         protected override IEnumerator GetRun()
         {
+            yield return _turnStartSave.Restore();
             _trackedData.UseRewind();
-            yield break;
         }
     }
 }

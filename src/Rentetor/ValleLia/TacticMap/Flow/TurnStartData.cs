@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.ValleLia.Missions;
+using Rentetor.ValleLia.TacticMap.Characters;
+using Rentetor.ValleLia.TacticMap.EnemyReinforcements;
+
+namespace Rentetor.ValleLia.TacticMap.Flow
+{
+    /// <summary>
+    /// The mission as a player turn started: the rooms revealed, the turn, the units (assists apart), the enemies
+    /// (enemies[i] and enemyUnits[i] describe the same unit), vehicles, props, prisoners, boss, reinforcements and
+    /// tracked data.
+    /// </summary>
+    [Serializable]
+    public class TurnStartData
+    {
+        public List<MissionPathEntry> rooms = new List<MissionPathEntry>();
+        public int turn;
+        public List<CharacterInstanceData> units = new List<CharacterInstanceData>();
+        public List<CharacterInstanceData> assists = new List<CharacterInstanceData>();
+        public List<EnemyInstanceData> enemies = new List<EnemyInstanceData>();
+        public List<CharacterInstanceData> enemyUnits = new List<CharacterInstanceData>();
+        public List<VehicleInstanceData> vehicles = new List<VehicleInstanceData>();
+        public List<PropData> props = new List<PropData>();
+        public List<PrisonerData> prisoners = new List<PrisonerData>();
+        public BossData boss;
+        public EnemyReinforcementsData reinforcements;
+        public ExtraUnitsData trackedData;
+        public AbilityUsesCountData abilityUses;
+    }
+}
