@@ -774,7 +774,7 @@ namespace Rentetor.ValleLia.TacticMap
             {
                 // These filters read the effective module, which is the vehicle's while riding;
                 // every other filter reads this unit's own weapons.
-                case EWeaponInstanceFilter.AllSelf:
+                case EWeaponInstanceFilter.All:
                 case EWeaponInstanceFilter.Equipped:
                 case EWeaponInstanceFilter.Removed:
                     GetAttackModule(self: false).FillWeapons(weapons, filter);
