@@ -112,6 +112,7 @@ namespace TacticMap.Host
             BuildOverlays();
             BuildProps();
             BuildGuide();
+            BuildRewind();
 
             WireSceneSingletons();
             var defaults = new DefaultAssets(_assets);
