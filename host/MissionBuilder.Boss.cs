@@ -256,20 +256,6 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// A dummy unit on the object, with the modules of a unit, that a boss or a prop arms with its weapon to fire it.
-        /// </summary>
-        private static DummyCharacterInstance AddDummy(GameObject dummy, WeaponInstance weaponPrefab)
-        {
-            var view = AddCharacterView(dummy);
-            var instance = dummy.Add<DummyCharacterInstance>();
-            instance.Set("_movementModule", dummy.Add("CharacterMovement").Set("_view", view))
-                .Set("_attackModule", dummy.Add("CharacterAttack").Set("_view", view).Set("_weaponPrefab", weaponPrefab))
-                .Set("_statusesModule", dummy.Add<CharacterStatuses>().Set("_characterInstance", instance))
-                .Set("_view", view);
-            return instance;
-        }
-
-        /// <summary>
         /// The mission's objective: the boss's death; its text read from the string tables.
         /// </summary>
         private void BuildBossObjective()

@@ -267,13 +267,8 @@ namespace TacticMap.Host
 
             // The user of a strategic asset: a unit of the scene that no party holds.
             var dummyObject = Scene.Object("StrategicAssetDummy", _sceneRoot);
-            var view = AddCharacterView(dummyObject);
-            var dummy = dummyObject.Add<DummyCharacterInstance>();
-            dummy.Set("_movementModule", dummyObject.Add("CharacterMovement").Set("_view", view))
-                .Set("_attackModule", dummyObject.Add("CharacterAttack").Set("_view", view))
-                .Set("_statusesModule", dummyObject.Add<CharacterStatuses>().Set("_characterInstance", dummy))
-                .Set("_controller", dummyObject.Add("CharacterInstanceController").Set("_trigger", dummyObject.Add<Rentetor.Tools.Controls.CustomEventTrigger>()))
-                .Set("_view", view);
+            var dummy = AddDummy(dummyObject);
+            dummy.Set("_controller", dummyObject.Add("CharacterInstanceController").Set("_trigger", dummyObject.Add<Rentetor.Tools.Controls.CustomEventTrigger>()));
 
             var state = State("StrategicAsset", "StrategicAssetController", flowRoot, false);
             state.Set("_selectedStrategicAsset", selected);

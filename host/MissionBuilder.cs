@@ -694,6 +694,21 @@ namespace TacticMap.Host
         }
 
         /// <summary>
+        /// A dummy unit on the object, with the modules of a unit: what a boss or a prop arms with its weapon to fire it,
+        /// and the user of a strategic asset.
+        /// </summary>
+        private static DummyCharacterInstance AddDummy(GameObject dummy, WeaponInstance weaponPrefab = null)
+        {
+            var view = AddCharacterView(dummy);
+            var instance = dummy.Add<DummyCharacterInstance>();
+            instance.Set("_movementModule", dummy.Add("CharacterMovement").Set("_view", view))
+                .Set("_attackModule", dummy.Add("CharacterAttack").Set("_view", view).Set("_weaponPrefab", weaponPrefab))
+                .Set("_statusesModule", dummy.Add<CharacterStatuses>().Set("_characterInstance", instance))
+                .Set("_view", view);
+            return instance;
+        }
+
+        /// <summary>
         /// A character's view on a prefab: its sprite renderer under a "Renderers" child, played by an animation player,
         /// sorted as a group and given its depth.
         /// </summary>
