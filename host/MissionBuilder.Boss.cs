@@ -29,7 +29,7 @@ namespace TacticMap.Host
         public const int BossHealth = 24;
 
         /// <summary>The seed of the engine's random in the boss mission.</summary>
-        public const int BossSeed = 5;
+        public const int BossSeed = 4;
 
         private BossSheet _boss;
         private BossModuleSheet _bossHead;
