@@ -8,8 +8,8 @@ namespace Rentetor.ValleLia.Characters
 {
     /// <summary>
     /// Names one animation (Id) of an animations table that the subclass names (GetTableId). The
-    /// table is loaded with LoadTable and released with ReleaseTable; until it is loaded the
-    /// handle gives no animation.
+    /// table is loaded with LoadTable (or at once, when an animation is asked before it is) and
+    /// released with ReleaseTable.
     /// </summary>
     [Serializable]
     public abstract class AnimHandle
@@ -69,8 +69,7 @@ namespace Rentetor.ValleLia.Characters
         }
 
         /// <summary>
-        /// The animation's first facing, null before the table is loaded or when it lacks the
-        /// animation.
+        /// The animation's first facing, null when the table lacks the animation.
         /// </summary>
         public virtual OrientedMsAnimation GetOrientedAnim()
         {
@@ -85,11 +84,7 @@ namespace Rentetor.ValleLia.Characters
 
         protected MsAnimation GetAnim()
         {
-            if (!_tableLoadOperation.IsValid() || !_tableLoadOperation.IsDone)
-            {
-                return null;
-            }
-            CharacterAnimationsTable table = _tableLoadOperation.Result;
+            CharacterAnimationsTable table = LoadTable().WaitForCompletion();
             return table == null ? null : table.GetAnim(_id);
         }
     }
