@@ -27,22 +27,30 @@ namespace TacticMap.Host
 
         /// <summary>
         /// The map's mark of a prop, by what it does: C a destructible (the crate), M a land mine, F a flame, Q quicksand
-        /// or goo, o any other prop.
+        /// or goo, T a trampoline, o any other prop.
         /// </summary>
         private static char PropMark(Prop prop) =>
-            prop.HasModule<Destructible>() ? 'C'
+            prop.HasModule<Trampoline>() ? 'T'
+            : prop.HasModule<Destructible>() ? 'C'
             : prop.HasModule<LandMine>() ? 'M'
             : prop.HasModule<Flame>() || prop.HasModule<HolyFire>() ? 'F'
             : prop.HasModule<Quicksand>() ? 'Q'
             : 'o';
 
-        /// <summary>A prop laid on the ground in play (a flame, goo), whose tile makes no prop of its own.</summary>
-        private static bool IsTerrainAlteration(Prop prop) => prop.TryGetModuleGeneric(out ITerrainAlteration _);
+        /// <summary>A prop put down in play (a flame, goo, a trampoline), whose tile makes no prop of its own.</summary>
+        private static bool IsTerrainAlteration(Prop prop) =>
+            prop.TryGetModuleGeneric(out ITerrainAlteration _) || prop.HasModule<Trampoline>();
 
         /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left), as they tell it.</summary>
         private static string PropState(Prop prop)
         {
             var parts = prop.Label().Split('\n').Where(l => l.StartsWith("Cover") || l.Contains("Destructible") || l.StartsWith("Flame") || l.StartsWith("Quicksand"));
+            if (prop.TryGetModule(out Trampoline trampoline))
+            {
+                var left = trampoline.Data.maxUses - trampoline.Data.usesCount;
+                parts = parts.Append($"Trampoline: {left} use{(left == 1 ? "" : "s")} left");
+            }
+
             var text = string.Join(", ", parts);
             return text.Length > 0 ? $" ({text})" : "";
         }

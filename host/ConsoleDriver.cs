@@ -23,7 +23,7 @@ namespace TacticMap.Host
         private const int StableFrames = 10;
 
         /// <summary>The states where the game waits for the player.</summary>
-        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "ExitVehicle", "End" };
+        private static readonly HashSet<string> PlayerStates = new HashSet<string> { "Idle", "PlaceUnits", "Movement", "Attack", "SpecialAction", "Interact", "InteractTarget", "ExitVehicle", "End" };
 
         private readonly Mission _mission;
         private readonly System.IO.TextWriter _output;
@@ -43,8 +43,9 @@ namespace TacticMap.Host
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
             "  map                        the map: P player unit, E enemy, B boss, o prop (C crate, M mine, F flame,",
-            "                             Q quicksand), V empty vehicle, R prisoner, = exit square, ! cell an announced",
-            "                             hit strikes, * shown movement range, + shown attack, # shown special action range",
+            "                             Q quicksand, T trampoline), V empty vehicle, R prisoner, = exit square, ! cell an",
+            "                             announced hit strikes, * shown movement range, + shown attack, # shown special",
+            "                             action range",
             "  point X Y                  moves the pointer over the cell",
             "  click X Y                  points at the cell, then clicks (submit) there; a click on a prop, a vehicle or",
             "                             a prisoner next to the selected unit uses, enters or frees it, and a click on a",

@@ -193,6 +193,28 @@ namespace TacticMap.Tests
             Assert.Empty(game.Faults);
         }
 
+        [Fact]
+        public void TrampolineJumpsTheUnitOntoThePickedCellAndRefusesACellOutOfItsTargets()
+        {
+            using var game = PropsMission();
+            var ranger = game.Player("Ranger");
+            Assert.Equal('T', MapMark(game, MissionBuilder.TrampolineCell));
+            game.Do("click 1 1", "click 0 1", "click 0 2");
+            Assert.Equal("Interact", game.State);
+
+            // The Grunt's cell is no free cell: no landing there, the trampoline stays picked.
+            game.Do("click 5 2");
+            Assert.Equal("Interact", game.State);
+
+            game.Do("click 0 5", "click 0 5");
+
+            Assert.Equal(new Vector2Int(0, 5), Game.Cell(ranger));
+            Assert.Equal("Idle", game.State);
+            Assert.False(game.Flow.TacticMap.TryFindPropModule(NodeAt(game, MissionBuilder.TrampolineCell), out Trampoline _));
+            Assert.NotEqual('T', MapMark(game, MissionBuilder.TrampolineCell));
+            Assert.Empty(game.Faults);
+        }
+
         #endregion
 
         #region Rules
