@@ -16,7 +16,6 @@ using Rentetor.ValleLia.TacticMap.Flow;
 using Rentetor.ValleLia.TacticMap.Narration;
 using Rentetor.ValleLia.TacticMap.UI;
 using Rentetor.ValleLia.Weapons;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;
@@ -75,22 +74,6 @@ namespace TacticMap.Host
         {
             LocalizationSettings.StringDatabase.AddTable(table).AddEntry(key, text);
             return new LocalizedStringHandler(table, key);
-        }
-
-        /// <summary>A UI object with a rect, under the parent.</summary>
-        private static GameObject UiObject(string name, Transform parent, bool active = true)
-        {
-            var gameObject = new GameObject(name, typeof(RectTransform));
-            gameObject.transform.SetParent(parent, false);
-            gameObject.SetActive(active);
-            return gameObject;
-        }
-
-        private static TMP_Text UiText(string name, Transform parent, string text = null)
-        {
-            var label = UiObject(name, parent).Add<TextMeshProUGUI>();
-            label.text = text;
-            return label;
         }
 
         #region Crate
@@ -320,15 +303,13 @@ namespace TacticMap.Host
         /// </summary>
         private void BuildAdminInterface(Transform flowRoot)
         {
-            StateActivator EndActivator(string name) => Child(flowRoot, "Activators").GetComponentsInChildren<StateActivator>(true).First(a => a.name == name);
-
             var statuses = Slot<Rentetor.ValleLia.TacticMap.Statuses.StatusList>("allStatus");
             statuses.Set(new List<Status> { Scene.Asset<Status>("Shielded") });
             Scene.Object("AdminInterface", _sceneRoot).Add<TacticMapAdminInterface>()
                 .Set("_title", "Admin")
                 .Set("_toggleAction", ActionRef("Admin"))
-                .Set("_victoryActivator", EndActivator("VictoryActivator"))
-                .Set("_defeatActivator", EndActivator("DefeatActivator"))
+                .Set("_victoryActivator", FlowActivator("VictoryActivator"))
+                .Set("_defeatActivator", FlowActivator("DefeatActivator"))
                 .Set("_victoryAction", ActionRef("Victory"))
                 .Set("_defeatAction", ActionRef("Defeat"))
                 .Set("_adrenalineShotAction", ActionRef("AdrenalineShot"))

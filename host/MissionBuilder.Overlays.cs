@@ -62,21 +62,11 @@ namespace TacticMap.Host
 
         #region Elements
 
-        private static RectTransform OverlayRect(string name, Transform parent)
-        {
-            var gameObject = new GameObject(name, typeof(RectTransform));
-            gameObject.transform.SetParent(parent, false);
-            return (RectTransform)gameObject.transform;
-        }
-
-        private static TextMeshProUGUI OverlayText(string name, Transform parent) => OverlayRect(name, parent).gameObject.Add<TextMeshProUGUI>();
-
-        /// <summary>A flag the walker shows as "bool true|false".</summary>
-        private static BoolTarget OverlayFlag(string name, Transform parent) => OverlayRect(name, parent).gameObject.Add<BoolTarget>();
+        private static RectTransform OverlayRect(string name, Transform parent) => (RectTransform)UiObject(name, parent).transform;
 
         private static IntTarget OverlayNumber(string name, Transform parent)
         {
-            var text = OverlayText(name, parent);
+            var text = UiText(name, parent);
             return text.gameObject.Add<IntTarget>().Set("_text", text);
         }
 
@@ -133,10 +123,10 @@ namespace TacticMap.Host
             var lever = _mission.RoomPrefab.GetComponentsInChildren<UnityEngine.Tilemaps.Tilemap>(true)[0].GetTile<Rentetor.ValleLia.LevelBuilding.MsTile>(new Vector3Int(LeverCell.x, LeverCell.y, 0));
             icons.Get<System.Collections.IDictionary>("_entries")[lever] = lever.sprite;
             rect.gameObject.Add("PropSpriteView").Set("_table", icons).Set("_target", OverlaySprite("Icon", rect));
-            rect.gameObject.Add("IsHoveredPropView").Set("_target", OverlayFlag("Hovered", rect));
+            rect.gameObject.Add("IsHoveredPropView").Set("_target", Flag("Hovered", rect));
             rect.gameObject.Add("CanUseInteractibleView")
                 .Set("_canUseInteractible", Slot("CanUseInteractible", "canInteract"))
-                .Set("_canUseInteractibleTarget", OverlayFlag("CanUse", rect));
+                .Set("_canUseInteractibleTarget", Flag("CanUse", rect));
             OverlayList(ui, "PropOverlays", "PropUIController", "_availableProps", Slot<PropList>("propList"), item);
         }
 
@@ -146,16 +136,13 @@ namespace TacticMap.Host
         {
             var rect = OverlayItem("VehicleOverlay", "VehicleInstanceUI", "VehicleInstanceUIControllerItem", out var item);
             rect.gameObject.Add("VehicleTargetTransformView").Set("_target", rect);
-            rect.gameObject.Add("VehicleNameView").Set("_text", OverlayText("Name", rect));
-            var bar = OverlayRect("ArmorBar", OverlayRect("Armor", rect));
-            bar.anchorMin = Vector2.zero;
-            bar.anchorMax = Vector2.one;
-            rect.gameObject.Add("ArmorbarView").Set("_ratioBar", bar);
+            rect.gameObject.Add("VehicleNameView").Set("_text", UiText("Name", rect));
+            rect.gameObject.Add("ArmorbarView").Set("_ratioBar", Bar("Armor", rect));
             rect.gameObject.Add("FuelView").Set("_fuel", Slot<Characteristic>("fuel")).Set("_currentFuel", OverlayNumber("Fuel", rect));
-            rect.gameObject.Add("VehicleIsOccupiedView").Set("_canEnterTarget", OverlayFlag("Occupied", rect));
+            rect.gameObject.Add("VehicleIsOccupiedView").Set("_canEnterTarget", Flag("Occupied", rect));
             rect.gameObject.Add("CharacterCanEnterVehicleView")
                 .Set("_canEnterVehicle", Slot("CanEnterVehicle", "canEnterVehicle"))
-                .Set("_canEnterTarget", OverlayFlag("CanEnter", rect));
+                .Set("_canEnterTarget", Flag("CanEnter", rect));
             rect.gameObject.Add("VehicleStatusView").Set("_controller", StatusList(rect));
             OverlayList(ui, "VehicleOverlays", "VehicleInstanceUIController", "_availableVehicles", Slot<VehicleInstanceList>("vehicleList"), item);
         }
@@ -165,10 +152,10 @@ namespace TacticMap.Host
         {
             var rect = OverlayItem("PrisonerOverlay", "PrisonerInstanceUI", "PrisonerInstanceUIControllerItem", out var item);
             rect.gameObject.Add("PrisonerTargetTransformView").Set("_target", rect);
-            rect.gameObject.Add("IsHoveredPrisonerInstanceView").Set("_isHover", OverlayFlag("Hovered", rect));
+            rect.gameObject.Add("IsHoveredPrisonerInstanceView").Set("_isHover", Flag("Hovered", rect));
             rect.gameObject.Add("CanBeRescuePrisonerInstanceView")
                 .Set("_canRescue", Slot("CanRescuePrisoner", "canRescuePrisoner"))
-                .Set("_canBeRescueTarget", OverlayFlag("CanRescue", rect));
+                .Set("_canBeRescueTarget", Flag("CanRescue", rect));
             OverlayList(ui, "PrisonerOverlays", "PrisonerInstanceUIController", "_availablePrisoners", Slot<PrisonerInstanceList>("prisonerList"), item);
         }
 
@@ -186,7 +173,7 @@ namespace TacticMap.Host
 
             var rect = OverlayItem("ExitMarker", "NodeRangeUI", "NodeRangeUIControllerItem", out var item);
             rect.gameObject.Add("NodeRangeTargetTransformView").Set("_target", rect);
-            rect.gameObject.Add("IsHoveredNodeRangeView").Set("_target", OverlayFlag("Hovered", rect));
+            rect.gameObject.Add("IsHoveredNodeRangeView").Set("_target", Flag("Hovered", rect));
             var arrow = OverlayRect("Arrow", rect).gameObject;
             var anim = arrow.Add("AnimSprite").Set("_image", arrow.Add<Image>());
             rect.gameObject.Add("ExitZoneTypeUiAnim")
@@ -217,7 +204,7 @@ namespace TacticMap.Host
             var icon = rect.gameObject.Add<Image>();
             icon.enabled = false;
             rect.gameObject.Add("StatusSpriteView").Set("_sprite", rect.gameObject.Add<SpriteTarget>().Set("_image", icon));
-            var name = OverlayText("Name", rect);
+            var name = UiText("Name", rect);
             rect.gameObject.Add("StatusTextView").Set("_target", name.gameObject.Add<Rentetor.Tools.Localization.LocalizeStringValueTarget>().Set("_text", name));
 
             var list = OverlayRect("Statuses", parent).gameObject.Add("StatusListController");
@@ -274,7 +261,7 @@ namespace TacticMap.Host
         private void BuildCallouts(Transform ui)
         {
             var rect = OverlayRect("Callout", _prefabs);
-            var text = OverlayText("Text", rect);
+            var text = UiText("Text", rect);
             var icon = OverlaySprite("Icon", rect);
             var item = rect.gameObject.Add("CharacterFeedbackItem")
                 .Set("_rect", rect)
@@ -330,7 +317,7 @@ namespace TacticMap.Host
         }
 
         private StateActivator FlowActivator(string name) =>
-            _sceneRoot.GetComponentsInChildren<StateActivator>(true).First(a => a.name == name);
+            _sceneRoot.GetComponentsInChildren<StateActivator>(true).Single(a => a.name == name);
 
         #endregion
 

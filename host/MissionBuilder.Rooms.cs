@@ -58,7 +58,7 @@ namespace TacticMap.Host
             // Before the banner and the flow's reset, the mission's end commits the reinforcement points it cost.
             foreach (var (activatorName, slot) in new[] { ("VictoryActivator", "victory"), ("DefeatActivator", "defeat") })
             {
-                var activator = _sceneRoot.GetComponentsInChildren<StateActivator>(true).Single(a => a.name == activatorName);
+                var activator = FlowActivator(activatorName);
                 var transition = (TransitionView)activator.gameObject.Add("FlowPostProcessTransition");
                 transition.Set("_postProcess", Slot<FlowPostProcess>(slot).Set("_postProcessors", new[] { One("ReinforcementMissionEndFlowPostProcessor") }));
                 activator.Get<List<TransitionView>>("_transitions").Insert(0, transition);
@@ -137,7 +137,7 @@ namespace TacticMap.Host
             var drop = One("DropLimitedDurationRoomsFlowPostProcessor")
                 .Set("_feedback", new Rentetor.Tools.Localization.LocalizedStringHandler("Rooms", "TurnsLeft"));
             var turnEnd = Slot<FlowPostProcess>("turnEnd").Set("_postProcessors", new[] { One("ExitZoneTimerPostProcessor"), drop });
-            var endTurn = _sceneRoot.GetComponentsInChildren<StateActivator>(true).Single(a => a.name == "EndTurnActivator");
+            var endTurn = FlowActivator("EndTurnActivator");
             Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", turnEnd);
         }
 

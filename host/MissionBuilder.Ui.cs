@@ -11,6 +11,7 @@ using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Weapons;
 using Rentetor.ValleLia.Weapons;
 using Rentetor.ValleLia.Weapons.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -393,11 +394,19 @@ namespace TacticMap.Host
         }
 
         /// <summary>A UI object: a game object with a rectangle, under its parent.</summary>
-        private static GameObject UiObject(string name, Transform parent)
+        private static GameObject UiObject(string name, Transform parent, bool active = true)
         {
             var gameObject = new GameObject(name, typeof(RectTransform));
             gameObject.transform.SetParent(parent, false);
+            gameObject.SetActive(active);
             return gameObject;
+        }
+
+        private static TMP_Text UiText(string name, Transform parent, string text = null)
+        {
+            var label = UiObject(name, parent).Add<TextMeshProUGUI>();
+            label.text = text;
+            return label;
         }
 
         private static RentetorText Text(string name, Transform parent) => UiObject(name, parent).Add<RentetorText>();
