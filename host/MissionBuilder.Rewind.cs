@@ -39,7 +39,7 @@ namespace TacticMap.Host
             }
 
             var turnStartSave = One<TurnStartSaveFlowPostProcessor>();
-            Slot<FlowPostProcess>("turnStart").Get<List<FlowPostProcessor>>("_postProcessors").Add(turnStartSave);
+            AddPostProcessor(Slot<FlowPostProcess>("turnStart"), turnStartSave);
 
             var idle = _mission.States["Idle"];
             var button = Scene.Object("RewindButton", _mission.Ui).Add<Button>();

@@ -540,21 +540,12 @@ namespace TacticMap.Host
             pulled.sprite = NewSprite("lever pulled");
             Addressables.Register("lever_pulled", pulled);
 
-            object Parameter(string slot, Action<object> setValue)
-            {
-                var value = System.Activator.CreateInstance(Scene.FindType("Rentetor.ValleLia.LevelBuilding.MsTile+ParameterValue"), true)
-                    .Set("parameter", Slot<ModuleParameter>(slot));
-                setValue(value);
-                return value;
-            }
-
             var frames = new List<Sprite> { NewSprite("lever 0"), NewSprite("lever 1"), NewSprite("lever 2") };
             var lever = Scene.Asset<MsTile>("Lever")
                 .Set("_props", new List<PropModuleConfig> { Slot<PropModuleConfig>("interactible"), obstacle });
             lever.sprite = NewSprite("lever");
-            var parameters = (System.Collections.IList)lever.Get("_parameters");
-            parameters.Add(Parameter("interactibleAnim", v => v.Set("animation", frames)));
-            parameters.Add(Parameter("interactibleFallback", v => v.Set("tileRef", new AssetReferenceT<MsTile>("lever_pulled"))));
+            Parameter(lever, "interactibleAnim", "animation", frames);
+            Parameter(lever, "interactibleFallback", "tileRef", new AssetReferenceT<MsTile>("lever_pulled"));
             return lever;
         }
 
