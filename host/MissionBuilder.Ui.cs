@@ -320,21 +320,16 @@ namespace TacticMap.Host
             panel.Add("ObjectivesContextUi").Set("_reference", Slot<Rentetor.ValleLia.TacticMap.Objectives.ObjectivesContextReference>("objectives"));
             var formatter = Slot<Rentetor.ValleLia.Missions.UI.MissionObjectiveFormatter>("objectiveFormatter");
 
-            var main = UiObject("Main", panel.transform);
-            main.Add("MainObjectiveTextUiElement").Set("_text", Text("Text", main.transform)).Set("_objectiveFormatter", formatter);
-            main.Add("MainObjectiveStateUiElement")
-                .Set("_hasObjective", Flag("HasObjective", main.transform))
-                .Set("_isOnGoing", Flag("OnGoing", main.transform))
-                .Set("_isCompleted", Flag("Completed", main.transform))
-                .Set("_isFailed", Flag("Failed", main.transform));
-
-            var secondary = UiObject("Secondary", panel.transform);
-            secondary.Add("SecondaryObjectiveTextUiElement").Set("_text", Text("Text", secondary.transform)).Set("_objectiveFormatter", formatter);
-            secondary.Add("SecondaryObjectiveStateUiElement")
-                .Set("_hasObjective", Flag("HasObjective", secondary.transform))
-                .Set("_isOnGoing", Flag("OnGoing", secondary.transform))
-                .Set("_isCompleted", Flag("Completed", secondary.transform))
-                .Set("_isFailed", Flag("Failed", secondary.transform));
+            foreach (var kind in new[] { "Main", "Secondary" })
+            {
+                var objective = UiObject(kind, panel.transform);
+                objective.Add(kind + "ObjectiveTextUiElement").Set("_text", Text("Text", objective.transform)).Set("_objectiveFormatter", formatter);
+                objective.Add(kind + "ObjectiveStateUiElement")
+                    .Set("_hasObjective", Flag("HasObjective", objective.transform))
+                    .Set("_isOnGoing", Flag("OnGoing", objective.transform))
+                    .Set("_isCompleted", Flag("Completed", objective.transform))
+                    .Set("_isFailed", Flag("Failed", objective.transform));
+            }
         }
 
         #endregion
