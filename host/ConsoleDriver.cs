@@ -349,15 +349,23 @@ namespace TacticMap.Host
             text.AppendLine($"== {turn}; flow state: {state ?? "(in transition)"}; mission: {MissionStatus()}");
 
             var objective = flow.Objectives?.MainObjective;
-            if (objective != null && _mission.Evaluator.TryFormat(objective, null, out var objectiveText))
+            if (objective != null)
             {
-                text.AppendLine($"Objective: {objectiveText}");
+                text.AppendLine($"Objective: {_mission.ObjectiveFormatter.Format(objective)}");
+                if (_mission.ObjectiveFormatter.TryFormatDetails(objective, out var details))
+                {
+                    text.AppendLine($"  {details}");
+                }
             }
 
             var secondary = flow.Objectives?.SecondaryObjective;
-            if (secondary != null && _mission.Evaluator.TryFormat(secondary, null, out var secondaryText))
+            if (secondary != null)
             {
-                text.AppendLine($"Secondary objective: {secondaryText} ({flow.Objectives.SecondaryStatus})");
+                text.AppendLine($"Secondary objective: {_mission.ObjectiveFormatter.Format(secondary)} ({flow.Objectives.SecondaryStatus})");
+                if (_mission.ObjectiveFormatter.TryFormatDetails(secondary, out var details))
+                {
+                    text.AppendLine($"  {details}");
+                }
             }
 
             void Units(string title, CharacterParty party)

@@ -21,6 +21,7 @@ namespace TacticMap.Host
         public CharacterParty EnemyParty;
         public CharacterInstanceReference SelectedCharacter;
         public MissionObjectiveEvaluator Evaluator;
+        public Rentetor.ValleLia.Missions.UI.MissionObjectiveFormatter ObjectiveFormatter;
         public GameObject RoomPrefab;
 
         /// <summary>The root of the interface: the canvas objects the `ui` command walks.</summary>

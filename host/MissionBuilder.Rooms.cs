@@ -154,12 +154,7 @@ namespace TacticMap.Host
 
             var turns = Slot<Characteristic>("turnsCount");
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
-            var valueType = typeof(MissionObjective).GetNestedType("Value", System.Reflection.BindingFlags.NonPublic);
-            object Value(Characteristic characteristic, int value) =>
-                System.Activator.CreateInstance(valueType, true).Set("characteristic", characteristic).Set("value", value);
-            var objective = Scene.Asset<MissionObjective>("Reach the exit")
-                .Set("_objectiveType", Slot<MissionObjectiveType>("reachExitZoneInXTurns"))
-                .Set("_values", new[] { Value(turns, ExitTurns), Value(units, UnitsToBring) });
+            var objective = Objective("Reach the exit", "reachExitZoneInXTurns", (turns, ExitTurns), (units, UnitsToBring));
             Slot<MissionSheetReference>("mission").Object.Set("_objectives", new List<MissionObjective> { objective });
 
             var table = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives");

@@ -82,6 +82,16 @@ namespace TacticMap.Host
         /// <summary>Whether the mission was asked with the option.</summary>
         private bool Has(string option) => Array.IndexOf(_options, option) >= 0;
 
+        /// <summary>The options followed by a value.</summary>
+        public static readonly string[] ValueOptions = { "--objective", "--secondary" };
+
+        /// <summary>The value given after the option (--objective TYPE), or null.</summary>
+        private string Option(string option)
+        {
+            var index = Array.IndexOf(_options, option);
+            return index >= 0 && index + 1 < _options.Length ? _options[index + 1] : null;
+        }
+
         public Mission Build()
         {
             _mission = new Mission();
@@ -111,6 +121,7 @@ namespace TacticMap.Host
             }
             BuildOverlays();
             BuildProps();
+            BuildObjectives();
             BuildGuide();
             BuildRewind();
 
@@ -883,6 +894,7 @@ namespace TacticMap.Host
             _mission.EnemyParty = EnemyParty;
             _mission.SelectedCharacter = SelectedCharacter;
             _mission.Evaluator = One<MissionObjectiveEvaluator>();
+            _mission.ObjectiveFormatter = Slot<Rentetor.ValleLia.Missions.UI.MissionObjectiveFormatter>("objectiveFormatter");
             _mission.Vehicles = Slot<VehicleInstanceList>("vehicleList");
             _mission.Prisoners = Slot<PrisonerInstanceList>("prisonerList");
             _mission.HoveredNode = Slot<NodeReference>("hoveredNode");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace TacticMap.Host
@@ -7,7 +8,7 @@ namespace TacticMap.Host
     /// <summary>
     /// The start: builds the mission, lets the game run to its first decision, then reads commands, one a line, from
     /// the file given as argument or from the standard input, and prints what the game logs and the state it reaches.
-    /// The options (--next-room...) choose the mission (MissionBuilder).
+    /// The options (--next-room, --objective TYPE...) choose the mission (MissionBuilder).
     /// </summary>
     public static class Program
     {
@@ -15,8 +16,10 @@ namespace TacticMap.Host
         {
             Console.SetOut(new ConsoleLog(Console.Out));
             Console.SetError(new ConsoleLog(Console.Error));
-            var options = Array.FindAll(args, a => a.StartsWith("--"));
-            args = Array.FindAll(args, a => !a.StartsWith("--"));
+            // An option that takes a value (--objective TYPE) keeps the word after it.
+            bool IsOption(int i) => args[i].StartsWith("--") || i > 0 && Array.IndexOf(MissionBuilder.ValueOptions, args[i - 1]) >= 0;
+            var options = args.Where((a, i) => IsOption(i)).ToArray();
+            args = args.Where((a, i) => !IsOption(i)).ToArray();
             var builder = new MissionBuilder(options);
             var mission = builder.Build();
             if (Environment.GetEnvironmentVariable("HOST_DEFAULTS") != null)

@@ -27,6 +27,23 @@ namespace Rentetor.ValleLia.Missions.UI
         /// </summary>
         public string Format(MissionObjective objective)
         {
+            string text = null;
+            return WithContext(objective, context => _evaluator.TryFormat(objective, context, out text)) ? text : objective.name;
+        }
+
+        /// <summary>
+        /// The objective's details (its progress, the turns left...), when its computer gives them.
+        /// </summary>
+        public bool TryFormatDetails(MissionObjective objective, out string details)
+        {
+            string text = null;
+            var formatted = WithContext(objective, context => _evaluator.TryFormatDetails(objective, context, out text));
+            details = text;
+            return formatted;
+        }
+
+        private bool WithContext(MissionObjective objective, System.Func<ObjectivesFormattingContext, bool> format)
+        {
             using (PoolableList<CharacterSheet>.Pool(out List<CharacterSheet> players))
             {
                 foreach (var config in _playerParty.GetValue)
@@ -42,7 +59,7 @@ namespace Rentetor.ValleLia.Missions.UI
                     context.CurrentTurn = _flow.HasStarted ? _flow.Turns : 1;
                     context.RemainingTurns = Mathf.Max(0, objective.GetValue(_turnsCount) - context.CurrentTurn + 1);
                     context.RandomSeed = _flow.TacticMap != null ? _flow.TacticMap.EnemiesSpawnSeed : 0;
-                    return _evaluator.TryFormat(objective, context, out var text) ? text : objective.name;
+                    return format(context);
                 }
             }
         }
