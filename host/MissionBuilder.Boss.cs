@@ -214,8 +214,8 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The boss's panel in the interface: its health and the damage the aimed attack would deal, as a bar and as
-        /// numbers, drawn again whenever the damage preview changes (after each attack).
+        /// The boss's panel in the interface: its health as a text, redrawn as the boss is hit, and the damage the aimed
+        /// attack would deal, as a bar and as numbers, drawn again whenever the damage preview changes.
         /// </summary>
         private void BuildBossPanel()
         {
@@ -237,6 +237,7 @@ namespace TacticMap.Host
             panel.Add<Canvas>();
             panel.Add<Rentetor.ValleLia.TacticMap.UI.BossInstanceUI>().Set("_reference", Slot<BossInstanceReference>("boss"));
             Text("Title", panel.transform).text = "Boss";
+            panel.Add("BossHealthTextView").Set("_text", Text("HealthText", panel.transform));
 
             // The damage preview's number and bar show while an aimed attack would hurt the boss.
             var health = Part("Health", panel.transform);

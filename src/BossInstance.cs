@@ -330,6 +330,7 @@ namespace Rentetor.ValleLia.TacticMap
             // There is no clamp at zero, so HealthPoints can go negative. Alive only checks for >
             // 0.
             HealthPoints -= damage;
+            CallUpdateCallback();
         }
 
         public void Heal(int heal)

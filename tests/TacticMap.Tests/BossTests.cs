@@ -22,6 +22,7 @@ namespace TacticMap.Tests
             var boss = game.Driver.Boss;
             Assert.Equal(MissionBuilder.BossHealth - 4, boss.HealthPoints);
             Assert.Contains("HP: \"20\"", game.Driver.Ui());
+            Assert.Contains("HealthText: \"20/24\"", game.Driver.Ui());
 
             // On its turn the boss fires its missiles (all its weight on them) at the Ranger, in line with it.
             Restore(game, new AeshiNeroData { biteWeight = 0f, missilesWeight = 1f });
