@@ -109,6 +109,7 @@ namespace TacticMap.Host
             }
 
             // The banners are scene objects under the UI; the pooled texts (damage numbers...) are not among them.
+            WatchSpeech();
             _banners ??= _mission.Ui.GetComponentsInChildren<SpriteText>(true).ToList();
             foreach (var banner in _banners)
             {

@@ -82,6 +82,11 @@ namespace TacticMap.Host
                 Line(unit.UniqueId, new SEntity(unit));
             }
 
+            foreach (var miner in Miners().Where(m => m.Alive))
+            {
+                Line(MinerName(miner), miner);
+            }
+
             foreach (var prop in Props())
             {
                 if (prop.TryGetModule(out Destructible destructible) && destructible.CurrentHP > 0)

@@ -42,7 +42,7 @@ namespace TacticMap.Host
         public static string Help => string.Join(Environment.NewLine,
             "Commands (cells are the map's x y coordinates, shown by 'state'):",
             "  state | s                  the turn, the flow's state, the units, the selection, the mission status",
-            "  map                        the map: P player unit, E enemy, B boss, o prop (C crate, M mine, F flame,",
+            "  map                        the map: P player unit, E enemy, B boss, W miner, o prop (C crate, M mine, F flame,",
             "                             Q quicksand, T trampoline), V empty vehicle, R prisoner, = exit square, ! cell an",
             "                             announced hit strikes, * shown movement range, + shown attack, # shown special",
             "                             action range",
@@ -394,6 +394,7 @@ namespace TacticMap.Host
             Units("Player units:", _mission.PlayerParty);
             Units("Enemy units:", _mission.EnemyParty);
             ReportBoss(text);
+            ReportMiners(text);
             foreach (var prop in Props())
             {
                 text.AppendLine($"Prop: {prop.Tile?.name ?? "?"} at ({prop.Origin.Coordinates.x},{prop.Origin.Coordinates.y}){PropState(prop)}");
@@ -587,6 +588,7 @@ namespace TacticMap.Host
                 marks[new Vector2Int(prisoner.CurrentNode.Coordinates.x, prisoner.CurrentNode.Coordinates.y)] = 'R';
             }
 
+            MarkMiners(marks);
             foreach (var unit in _mission.PlayerParty.AllInstances.Concat(_mission.EnemyParty.AllInstances))
             {
                 var node = unit.CurrentNode;

@@ -31,6 +31,9 @@ namespace TacticMap.Host
         public VehicleInstanceList Vehicles;
         public PrisonerInstanceList Prisoners;
 
+        /// <summary>The miners the map spawned.</summary>
+        public MinerInstanceList Miners;
+
         /// <summary>The damage the aimed attack would deal, as the attack preview holds it.</summary>
         public AttackDamagePreview AttackPreview;
 

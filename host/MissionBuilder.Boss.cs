@@ -77,23 +77,23 @@ namespace TacticMap.Host
             attackManager.Set("_audioConfig", audioConfig);
         }
 
+        /// <summary>A rifle-system weapon of the damage and range, with its magazine and ammunition.</summary>
+        private WeaponSheet Weapon(string name, int damage, int minRange, int maxRange)
+        {
+            var weapon = Scene.Asset<WeaponSheet>(name).Set("_system", Slot<WeaponSystem>("rifles"));
+            SetValues(weapon, (Slot<Characteristic>("damage"), damage), (Slot<Characteristic>("hitsPerAttack"), 1),
+                (Slot<Characteristic>("minimumRange"), minRange), (Slot<Characteristic>("range"), maxRange),
+                (Slot<Characteristic>("magazineSize"), 10), (Slot<Characteristic>("maxAmo"), 30),
+                (Slot<Characteristic>("startingAmmo"), 10), (Slot<Characteristic>("ammoPerAttack"), 1));
+            return weapon;
+        }
+
         /// <summary>
         /// Aeshi Nero's sheet: its health, its 2x2 body and its head, the module that carries its bite, its missiles and
         /// its death ray; and the cannon's weapon.
         /// </summary>
         private void BuildBossData()
         {
-            var rifles = Slot<WeaponSystem>("rifles");
-            WeaponSheet Weapon(string name, int damage, int minRange, int maxRange)
-            {
-                var weapon = Scene.Asset<WeaponSheet>(name).Set("_system", rifles);
-                SetValues(weapon, (Slot<Characteristic>("damage"), damage), (Slot<Characteristic>("hitsPerAttack"), 1),
-                    (Slot<Characteristic>("minimumRange"), minRange), (Slot<Characteristic>("range"), maxRange),
-                    (Slot<Characteristic>("magazineSize"), 10), (Slot<Characteristic>("maxAmo"), 30),
-                    (Slot<Characteristic>("startingAmmo"), 10), (Slot<Characteristic>("ammoPerAttack"), 1));
-                return weapon;
-            }
-
             AoEPatron Patron(string name, params Vector3Int[] cells) => Scene.Asset<AoEPatron>(name).Set("_cells", new List<Vector3Int>(cells));
             var line = new Vector3Int[8];
             for (int i = 0; i < line.Length; i++)

@@ -134,6 +134,21 @@ namespace TacticMap.Host
                 .Set("_texts", texts);
             var applyDamage = One("ApplyDamage");
             applyDamage.Set("_computers", applyDamage.Get<IEnumerable>("_computers").Cast<object>().Append(burstComputer).ToList());
+            BuildSpeechBubbles();
+        }
+
+        /// <summary>
+        /// The speech bubbles, built once: one per agent, where the narrator's lines show.
+        /// </summary>
+        private void BuildSpeechBubbles()
+        {
+            if (_mission.Ui.GetComponentsInChildren<Transform>(true).Any(t => t.name == "SpeechBubbles"))
+            {
+                return;
+            }
+
+            _feedbackTable = Slot("CharacterNarrationFeedbackTable", "feedbackTable");
+            Slot("CharacterNarrationFactory", "narrationFactory").Set("_feedbackTable", _feedbackTable);
 
             // The bubbles: one per agent, with its unit's name, showing the line said over it for a while (the narrator's
             // marked as hers).

@@ -121,6 +121,7 @@ namespace TacticMap.Host
             }
             BuildOverlays();
             BuildProps();
+            BuildMiners();
             BuildObjectives();
             BuildGuide();
             BuildRewind();
