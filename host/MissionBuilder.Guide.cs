@@ -229,7 +229,11 @@ namespace TacticMap.Host
                 new[] { Condition("CancelMoveTutorialCondition").Set("_party", PlayerParty) },
                 Condition("HasCancelMoveTutorialCondition"));
 
-            Slot<TutorialTooltipList>("tutorials").Set(new List<TutorialTooltip> { lever, cover, vehicle, cancelMove });
+            // With miners on the map (--miners): the one nearest the map's middle is shown, until the next action.
+            var miners = Tooltip("Miners", "Miners cannot fight: keep them out of the mummies' reach.",
+                new[] { Condition("HasMinersTutorialCondition").Set("_rectProvider", Slot<RectProviderReference>("minerRect")) });
+
+            Slot<TutorialTooltipList>("tutorials").Set(new List<TutorialTooltip> { lever, cover, vehicle, cancelMove, miners });
             _nodeSelector.Set("_factory", factory)
                 .Set("_tutorials", Slot<TutorialTooltipList>("tutorials"))
                 .Set("_triggerTuto", One<TutorialTooltipTriggerFlowPostProcessor>().Set("_factory", factory))

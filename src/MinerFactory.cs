@@ -72,7 +72,7 @@ namespace Rentetor.ValleLia.TacticMap
 			var miner = minerInstantiateOperation.Result.GetComponent<MinerInstance>();
 			
 			miner.SetPrefabLoadOperation(minerInstantiateOperation);
-			yield return miner.Restore(graph, data);
+			yield return miner.Restore(graph, data, _minersHP);
 			
 			// A restored miner joins the first revealed room. If no room is revealed, it is
 			// registered only with the graph.

@@ -157,14 +157,15 @@ namespace Rentetor.ValleLia.TacticMap
 		}
 
 		/// <summary>
-		/// The node is placed before the view loads. MaxHP is left as is.
+		/// The node is placed before the view loads. MaxHP is the factory's, as the save holds only HP.
 		/// </summary>
-		public IEnumerator Restore(TacticMapGraph graph, MinerData data)
+		public IEnumerator Restore(TacticMapGraph graph, MinerData data, int maxHP)
 		{
 			Node node = graph.GetNodeByCoordinates(data.node);
 			SetNode(node);
 			
 			HP = data.hp;
+			MaxHP = maxHP;
 			yield return _view.SetMiner(_animationPrefix);
 			
 			_view.PlayLoop("idleNormal", _view.CurrentDirection);

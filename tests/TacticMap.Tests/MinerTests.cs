@@ -48,5 +48,17 @@ namespace TacticMap.Tests
             Assert.Equal(EMissionStatus.Defeat, game.Mission.Evaluator.GetMissionStatus());
             Assert.Empty(game.Faults);
         }
+
+        /// <summary>A rewind puts the hurt miner back as the turn started, its item's HP out of its maximum.</summary>
+        [Fact]
+        public void RewindPutsTheHurtMinerBack()
+        {
+            using var game = new Game("--miners");
+            game.Deploy().Do("click 1 1", "click 2 1", "action attack", "click 2 4", "rewind");
+
+            Assert.Contains("Miner 2 at (2,4) HP 5/5", game.Driver.Report());
+            Assert.Contains("MaxHealth: \"5\"", game.Driver.Ui());
+            Assert.Empty(game.Faults);
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 {
     /// <summary>
     /// The mission as a player turn started: the rooms revealed, the turn, the units (assists apart), the enemies
-    /// (enemies[i] and enemyUnits[i] describe the same unit), vehicles, props, prisoners, boss, reinforcements and
+    /// (enemies[i] and enemyUnits[i] describe the same unit), vehicles, props, prisoners, miners, boss, reinforcements and
     /// tracked data.
     /// </summary>
     [Serializable]
@@ -23,6 +23,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         public List<VehicleInstanceData> vehicles = new List<VehicleInstanceData>();
         public List<PropData> props = new List<PropData>();
         public List<PrisonerData> prisoners = new List<PrisonerData>();
+        public List<MinerData> miners = new List<MinerData>();
         public BossData boss;
         public EnemyReinforcementsData reinforcements;
         public ExtraUnitsData trackedData;

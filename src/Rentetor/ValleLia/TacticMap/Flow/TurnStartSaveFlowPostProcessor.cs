@@ -74,6 +74,10 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             {
                 save.prisoners.Add(new PrisonerData(prisoner));
             }
+            foreach (var miner in map.Miners)
+            {
+                save.miners.Add(new MinerData(miner));
+            }
             _save = save;
         }
 
@@ -85,7 +89,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// <summary>
         /// Puts the turn's start back: the rooms (which clears the map and both parties), the turn, the vehicles before
         /// the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks first), the
-        /// prisoners, the boss, the reinforcements, the tracked data (keeping the rewinds used) and ability uses, then
+        /// prisoners, the miners, the boss, the reinforcements, the tracked data (keeping the rewinds used) and ability uses, then
         /// the player's units, selectable again. Nothing happens before the first save.
         /// </summary>
         public IEnumerator Restore()
@@ -137,6 +141,10 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             foreach (var prisoner in save.prisoners)
             {
                 yield return _factory.RestorePrisoner(map, prisoner);
+            }
+            foreach (var miner in save.miners)
+            {
+                yield return _factory.RestoreMiner(map, miner);
             }
 
             if (save.boss.hasBoss)
