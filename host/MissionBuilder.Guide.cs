@@ -134,6 +134,21 @@ namespace TacticMap.Host
                 .Set("_texts", texts);
             var applyDamage = One("ApplyDamage");
             applyDamage.Set("_computers", applyDamage.Get<IEnumerable>("_computers").Cast<object>().Append(burstComputer).ToList());
+            BuildSpeechBubbles();
+        }
+
+        /// <summary>
+        /// The speech bubbles, built once: one per agent, where the narrator's lines show.
+        /// </summary>
+        private void BuildSpeechBubbles()
+        {
+            if (_mission.Ui.GetComponentsInChildren<Transform>(true).Any(t => t.name == "SpeechBubbles"))
+            {
+                return;
+            }
+
+            _feedbackTable = Slot("CharacterNarrationFeedbackTable", "feedbackTable");
+            Slot("CharacterNarrationFactory", "narrationFactory").Set("_feedbackTable", _feedbackTable);
 
             // The bubbles: one per agent, with its unit's name, showing the line said over it for a while (the narrator's
             // marked as hers).
@@ -214,7 +229,11 @@ namespace TacticMap.Host
                 new[] { Condition("CancelMoveTutorialCondition").Set("_party", PlayerParty) },
                 Condition("HasCancelMoveTutorialCondition"));
 
-            Slot<TutorialTooltipList>("tutorials").Set(new List<TutorialTooltip> { lever, cover, vehicle, cancelMove });
+            // With miners on the map (--miners): the one nearest the map's middle is shown, until the next action.
+            var miners = Tooltip("Miners", "Miners cannot fight: keep them out of the mummies' reach.",
+                new[] { Condition("HasMinersTutorialCondition").Set("_rectProvider", Slot<RectProviderReference>("minerRect")) });
+
+            Slot<TutorialTooltipList>("tutorials").Set(new List<TutorialTooltip> { lever, cover, vehicle, cancelMove, miners });
             _nodeSelector.Set("_factory", factory)
                 .Set("_tutorials", Slot<TutorialTooltipList>("tutorials"))
                 .Set("_triggerTuto", One<TutorialTooltipTriggerFlowPostProcessor>().Set("_factory", factory))
