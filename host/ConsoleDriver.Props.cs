@@ -26,16 +26,24 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The map's mark of a prop, by what it does: C a destructible (the crate), M a land mine, F a flame, Q quicksand
-        /// or goo, T a trampoline, o any other prop.
+        /// The map's mark of a prop, by what it does: an objective's prop by its tile (MapObjectiveMarks), C a
+        /// destructible (the crate), M a land mine, F a flame, Q quicksand or goo, T a trampoline, o any other prop.
         /// </summary>
         private static char PropMark(Prop prop) =>
-            prop.HasModule<Trampoline>() ? 'T'
+            MapObjectiveMarks.TryGetValue(prop.Tile?.name ?? "", out var mark) ? mark
+            : prop.HasModule<Trampoline>() ? 'T'
             : prop.HasModule<Destructible>() ? 'C'
             : prop.HasModule<LandMine>() ? 'M'
             : prop.HasModule<Flame>() || prop.HasModule<HolyFire>() ? 'F'
             : prop.HasModule<Quicksand>() ? 'Q'
             : 'o';
+
+        /// <summary>The marks of the objectives' props: D barrel, W tower (w its ruins), X bomb (x defused), A antenna (a on), N tent, K crystal.</summary>
+        private static readonly Dictionary<string, char> MapObjectiveMarks = new Dictionary<string, char>
+        {
+            { "Barrel", 'D' }, { "Tower", 'W' }, { "Tower ruins", 'w' }, { "Bomb", 'X' }, { "Defused bomb", 'x' },
+            { "Antenna", 'A' }, { "Antenna (on)", 'a' }, { "Tent", 'N' }, { "Crystal", 'K' },
+        };
 
         /// <summary>A prop put down in play (a flame, goo, a trampoline), whose tile makes no prop of its own.</summary>
         private static bool IsTerrainAlteration(Prop prop) =>

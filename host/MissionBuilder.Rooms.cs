@@ -141,16 +141,22 @@ namespace TacticMap.Host
             Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", turnEnd);
         }
 
+        /// <summary>The yard's exit squares, with no room behind them.</summary>
+        private void BuildExitSquares()
+        {
+            foreach (var cell in ExitCells)
+            {
+                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
+            }
+        }
+
         /// <summary>
         /// The yard's exit squares with no room behind them, and the main objective of bringing units onto them within
         /// a number of turns (the objective's values).
         /// </summary>
         private void BuildExit()
         {
-            foreach (var cell in ExitCells)
-            {
-                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
-            }
+            BuildExitSquares();
 
             var turns = Slot<Characteristic>("turnsCount");
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
