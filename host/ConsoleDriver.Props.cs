@@ -49,7 +49,7 @@ namespace TacticMap.Host
         private static bool IsTerrainAlteration(Prop prop) =>
             prop.TryGetModuleGeneric(out ITerrainAlteration _) || prop.HasModule<Trampoline>();
 
-        /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left), as they tell it.</summary>
+        /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left, a crystal's holder), as they tell it.</summary>
         private static string PropState(Prop prop)
         {
             var parts = prop.Label().Split('\n').Where(l => l.StartsWith("Cover") || l.Contains("Destructible") || l.StartsWith("Flame") || l.StartsWith("Quicksand"));
@@ -57,6 +57,11 @@ namespace TacticMap.Host
             {
                 var left = trampoline.Data.maxUses - trampoline.Data.usesCount;
                 parts = parts.Append($"Trampoline: {left} use{(left == 1 ? "" : "s")} left");
+            }
+
+            if (prop.TryGetModule(out ExplorerCristal crystal) && crystal.Owner != null)
+            {
+                parts = parts.Append($"held by {crystal.Owner.UniqueId}");
             }
 
             var text = string.Join(", ", parts);
