@@ -26,22 +26,30 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The map's mark of a prop, by what it does: C a destructible (the crate), M a land mine, F a flame, Q quicksand
-        /// or goo, T a trampoline, o any other prop.
+        /// The map's mark of a prop, by what it does: an objective's prop by its tile (MapObjectiveMarks), C a
+        /// destructible (the crate), M a land mine, F a flame, Q quicksand or goo, T a trampoline, o any other prop.
         /// </summary>
         private static char PropMark(Prop prop) =>
-            prop.HasModule<Trampoline>() ? 'T'
+            MapObjectiveMarks.TryGetValue(prop.Tile?.name ?? "", out var mark) ? mark
+            : prop.HasModule<Trampoline>() ? 'T'
             : prop.HasModule<Destructible>() ? 'C'
             : prop.HasModule<LandMine>() ? 'M'
             : prop.HasModule<Flame>() || prop.HasModule<HolyFire>() ? 'F'
             : prop.HasModule<Quicksand>() ? 'Q'
             : 'o';
 
+        /// <summary>The marks of the objectives' props: D barrel, Y tower (y its ruins), X bomb (x defused), A antenna (a on), N tent, K crystal.</summary>
+        private static readonly Dictionary<string, char> MapObjectiveMarks = new Dictionary<string, char>
+        {
+            { "Barrel", 'D' }, { "Tower", 'Y' }, { "Tower ruins", 'y' }, { "Bomb", 'X' }, { "Defused bomb", 'x' },
+            { "Antenna", 'A' }, { "Antenna (on)", 'a' }, { "Tent", 'N' }, { "Crystal", 'K' },
+        };
+
         /// <summary>A prop put down in play (a flame, goo, a trampoline), whose tile makes no prop of its own.</summary>
         private static bool IsTerrainAlteration(Prop prop) =>
             prop.TryGetModuleGeneric(out ITerrainAlteration _) || prop.HasModule<Trampoline>();
 
-        /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left), as they tell it.</summary>
+        /// <summary>What the prop's modules hold that changes in play (hit points, cover, turns left, a crystal's holder), as they tell it.</summary>
         private static string PropState(Prop prop)
         {
             var parts = prop.Label().Split('\n').Where(l => l.StartsWith("Cover") || l.Contains("Destructible") || l.StartsWith("Flame") || l.StartsWith("Quicksand"));
@@ -49,6 +57,11 @@ namespace TacticMap.Host
             {
                 var left = trampoline.Data.maxUses - trampoline.Data.usesCount;
                 parts = parts.Append($"Trampoline: {left} use{(left == 1 ? "" : "s")} left");
+            }
+
+            if (prop.TryGetModule(out ExplorerCristal crystal) && crystal.Owner != null)
+            {
+                parts = parts.Append($"held by {crystal.Owner.UniqueId}");
             }
 
             var text = string.Join(", ", parts);
