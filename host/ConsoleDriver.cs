@@ -599,6 +599,7 @@ namespace TacticMap.Host
             }
 
             MarkBoss(marks);
+            MarkEscort(marks);
             var exits = new HashSet<Vector2Int>(ExitSquares());
             // The map's extent: the rooms joined so far (a room revealed later lies beyond the first).
             var nodes = Internal<IEnumerable<Node>>(graph, "Nodes").ToList();

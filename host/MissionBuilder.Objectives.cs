@@ -23,6 +23,7 @@ namespace TacticMap.Host
         {
             var kinds = new Dictionary<string, Func<MissionObjective>>();
             var computers = new List<ScriptableObject>();
+            AddEscortComputers(computers);
             _mission.Evaluator.Set("_computers", _mission.Evaluator.Get<IEnumerable>("_computers").Cast<object>().Concat(computers).ToList());
 
             var sheet = Slot<MissionSheetReference>("mission").Object;

@@ -136,9 +136,16 @@ namespace TacticMap.Host
             Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft");
             var drop = One("DropLimitedDurationRoomsFlowPostProcessor")
                 .Set("_feedback", new Rentetor.Tools.Localization.LocalizedStringHandler("Rooms", "TurnsLeft"));
-            var turnEnd = Slot<FlowPostProcess>("turnEnd").Set("_postProcessors", new[] { One("ExitZoneTimerPostProcessor"), drop });
-            var endTurn = FlowActivator("EndTurnActivator");
-            Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", turnEnd);
+            Slot<FlowPostProcess>("turnEnd").Set("_postProcessors", new[] { One("ExitZoneTimerPostProcessor"), drop });
+        }
+
+        /// <summary>The yard's exit squares, on its side towards the next room.</summary>
+        private void BuildExitSquares()
+        {
+            foreach (var cell in ExitCells)
+            {
+                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
+            }
         }
 
         /// <summary>
@@ -147,11 +154,7 @@ namespace TacticMap.Host
         /// </summary>
         private void BuildExit()
         {
-            foreach (var cell in ExitCells)
-            {
-                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
-            }
-
+            BuildExitSquares();
             var turns = Slot<Characteristic>("turnsCount");
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
             var objective = Objective("Reach the exit", "reachExitZoneInXTurns", (turns, ExitTurns), (units, UnitsToBring));

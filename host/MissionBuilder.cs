@@ -121,6 +121,7 @@ namespace TacticMap.Host
             }
             BuildOverlays();
             BuildProps();
+            BuildEscort();
             BuildObjectives();
             BuildGuide();
             BuildRewind();
@@ -388,21 +389,23 @@ namespace TacticMap.Host
             return sprite;
         }
 
+        /// <summary>The animations a unit (or a vehicle) plays.</summary>
+        private static readonly string[] UnitAnimations = { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
+
         /// <summary>
         /// The assets loaded by key that carry no game data: animations of the units and the cursor, the shadow.
         /// </summary>
         private void RegisterPresentationAssets()
         {
-            var unitAnimations = new[] { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
             foreach (var prefix in new[] { "Ranger", "Gunner", "Grunt", "Jeep" })
             {
-                RegisterAnimations(prefix, unitAnimations);
+                RegisterAnimations(prefix, UnitAnimations);
             }
 
             // The jeep: empty, and with each unit inside (its prefix, then the unit's).
             foreach (var suffix in new[] { "Empty", "Ranger", "Gunner" })
             {
-                RegisterAnimations("Jeep" + suffix, unitAnimations);
+                RegisterAnimations("Jeep" + suffix, UnitAnimations);
             }
 
             RegisterAnimations("Prisoner", "idle", "liberation", "salute", "teleport");
@@ -1017,6 +1020,7 @@ namespace TacticMap.Host
 
             var endTurn = Activator(activators, "EndTurnActivator", enemyTurn, idle, movement, attack);
             Transition(endTurn, "EndPartyTurn");
+            Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("turnEnd"));
             endTurnButton.onClick.AddListener(endTurn.RequestNextState);
 
             var performMovement = Activator(activators, "ExitMission", check, movement);
