@@ -47,7 +47,10 @@ namespace TacticMap.Host
             RegisterAnimations("Rumi", UnitAnimations);
             var config = new CharacterMissionConfig { character = sheet, weapons = new List<WeaponMissionConfig>(), abilities = new List<Rentetor.ValleLia.Abilities.Ability>() };
             One<CharacterInstanceFactory>().Set("_escortConfig", config).Set("_assistSheets", new List<CharacterSheet> { sheet });
-            Slot<CharacterList>("unselectableSheets").Add(sheet);
+            // The flow and the party read one list of the sheets the player does not select.
+            var unselectable = Slot<CharacterList>("unselectableSheets");
+            unselectable.Add(sheet);
+            PlayerParty.Set("_unselectable", unselectable);
 
             BuildExitSquares();
             Spawn<EscortSpawn>(_mission.RoomPrefab, "EscortSpawn", EscortCell);

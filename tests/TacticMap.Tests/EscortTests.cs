@@ -1,0 +1,77 @@
+using Rentetor.ValleLia.TacticMap;
+using Rentetor.ValleLia.TacticMap.Flow;
+using TacticMap.Host;
+using UnityEngine;
+using Xunit;
+
+namespace TacticMap.Tests
+{
+    /// <summary>
+    /// The escort mission (--escort): Rumi walks by itself towards the exit squares as each player turn ends; bringing
+    /// it there wins, its death loses.
+    /// </summary>
+    public class EscortTests
+    {
+        private static CharacterInstance Rumi(Game game) => game.Player("Rumi");
+
+        [Fact]
+        public void EscortWalksTowardsTheExitAsEachTurnEndsAndWinsOnceOnIt()
+        {
+            using var game = new Game("--escort");
+            game.Deploy();
+            Assert.Equal(MissionBuilder.EscortCell, Game.Cell(Rumi(game)));
+
+            game.Do("endturn");
+            Assert.Equal(new Vector2Int(6, 3), Game.Cell(Rumi(game)));
+            Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.MainStatus);
+
+            game.Do("endturn");
+
+            Assert.Equal(new Vector2Int(7, 3), Game.Cell(Rumi(game)));
+            Assert.Equal("End", game.State);
+            Assert.Equal(EObjectiveStatus.Completed, game.Flow.Objectives.MainStatus);
+            Assert.Equal(EMissionStatus.Victory, game.Mission.Evaluator.GetMissionStatus());
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void EscortsDeathFailsTheMissionWhileTheSquadLives()
+        {
+            using var game = new Game("--escort");
+            game.Deploy();
+            var rumi = Rumi(game);
+            rumi.TakeDamage(rumi.HP - 1);
+
+            // The Grunt at (6,5) shoots Rumi as it stands on (6,3).
+            game.Do("endturn");
+
+            Assert.False(rumi.Alive);
+            Assert.True(game.Player("Ranger").Alive && game.Player("Gunner").Alive);
+            Assert.Equal("End", game.State);
+            Assert.Equal(EObjectiveStatus.Failed, game.Flow.Objectives.MainStatus);
+            Assert.Equal(EMissionStatus.Defeat, game.Mission.Evaluator.GetMissionStatus());
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void ARewindPutsTheEscortBackAsTheTurnsStartHadItAndItWalksOnFromThere()
+        {
+            using var game = new Game("--escort");
+            game.Deploy().Do("endturn");
+            var hp = Rumi(game).HP;
+            Rumi(game).TakeDamage(2);
+
+            game.Do("rewind");
+
+            // The rewind makes Rumi anew, as an assist of the party.
+            var rumi = Rumi(game);
+            Assert.Equal(new Vector2Int(6, 3), Game.Cell(rumi));
+            Assert.Equal(hp, rumi.HP);
+            Assert.True(game.Mission.PlayerParty.IsAssist(rumi));
+            game.Do("endturn");
+            Assert.Equal(new Vector2Int(7, 3), Game.Cell(rumi));
+            Assert.Equal(EMissionStatus.Victory, game.Mission.Evaluator.GetMissionStatus());
+            Assert.Empty(game.Faults);
+        }
+    }
+}
