@@ -14,6 +14,15 @@ namespace TacticMap.Tests
     {
         private static CharacterInstance Rumi(Game game) => game.Player("Rumi");
 
+        /// <summary>The mission is over with its main objective and outcome, and nothing went wrong.</summary>
+        private static void Ended(Game game, EObjectiveStatus main, EMissionStatus outcome)
+        {
+            Assert.Equal("End", game.State);
+            Assert.Equal(main, game.Flow.Objectives.MainStatus);
+            Assert.Equal(outcome, game.Mission.Evaluator.GetMissionStatus());
+            Assert.Empty(game.Faults);
+        }
+
         [Fact]
         public void EscortWalksTowardsTheExitAsEachTurnEndsAndWinsOnceOnIt()
         {
@@ -28,10 +37,7 @@ namespace TacticMap.Tests
             game.Do("endturn");
 
             Assert.Equal(new Vector2Int(7, 3), Game.Cell(Rumi(game)));
-            Assert.Equal("End", game.State);
-            Assert.Equal(EObjectiveStatus.Completed, game.Flow.Objectives.MainStatus);
-            Assert.Equal(EMissionStatus.Victory, game.Mission.Evaluator.GetMissionStatus());
-            Assert.Empty(game.Faults);
+            Ended(game, EObjectiveStatus.Completed, EMissionStatus.Victory);
         }
 
         [Fact]
@@ -47,10 +53,7 @@ namespace TacticMap.Tests
 
             Assert.False(rumi.Alive);
             Assert.True(game.Player("Ranger").Alive && game.Player("Gunner").Alive);
-            Assert.Equal("End", game.State);
-            Assert.Equal(EObjectiveStatus.Failed, game.Flow.Objectives.MainStatus);
-            Assert.Equal(EMissionStatus.Defeat, game.Mission.Evaluator.GetMissionStatus());
-            Assert.Empty(game.Faults);
+            Ended(game, EObjectiveStatus.Failed, EMissionStatus.Defeat);
         }
 
         [Fact]
