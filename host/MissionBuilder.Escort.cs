@@ -52,6 +52,7 @@ namespace TacticMap.Host
             unselectable.Add(sheet);
             PlayerParty.Set("_unselectable", unselectable);
 
+            BuildAssistsPanel();
             BuildExitSquares();
             Spawn<EscortSpawn>(_mission.RoomPrefab, "EscortSpawn", EscortCell);
 
@@ -60,6 +61,21 @@ namespace TacticMap.Host
             Slot<MissionSheetReference>("mission").Object
                 .Set("_objectives", new List<MissionObjective> { escort })
                 .Set("_secondaryObjectives", new List<MissionObjective> { hp });
+        }
+
+        /// <summary>
+        /// The squad bar's assists (the list its splitter fills): one item per assist, with its name and HP.
+        /// </summary>
+        private void BuildAssistsPanel()
+        {
+            var prefab = UiObject("AssistItem", _prefabs);
+            var view = prefab.Add("CharacterInstanceUI");
+            Unbound(view, "_reference");
+            prefab.Add("CharacterInstanceUIControllerItem").Set("_ui", view);
+            UnitSummary(prefab.transform);
+            var controller = UiObject("Assists", _mission.Ui).Add("CharacterInstanceUIController")
+                .Set("_availableCharacters", Slot<CharacterInstanceList>("assists"));
+            controller.Get("_pooler").Set("_prefab", prefab.GetComponent(Scene.FindType("CharacterInstanceUIControllerItem"))).Set("_root", controller.transform);
         }
 
         /// <summary>The escort's objective computers (reaching the exit; its HP kept), with their texts.</summary>
