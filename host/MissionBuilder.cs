@@ -1020,6 +1020,7 @@ namespace TacticMap.Host
 
             var endTurn = Activator(activators, "EndTurnActivator", enemyTurn, idle, movement, attack);
             Transition(endTurn, "EndPartyTurn");
+            // The steps of the player's turn's end (the escort's walk, the timed rooms), before the enemies act.
             Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("turnEnd"));
             endTurnButton.onClick.AddListener(endTurn.RequestNextState);
 
