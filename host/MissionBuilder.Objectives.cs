@@ -25,6 +25,7 @@ namespace TacticMap.Host
             var computers = new List<ScriptableObject>();
             AddMinersComputers(computers);
             AddMapObjectives(kinds, computers);
+            AddEscortComputers(computers);
             _mission.Evaluator.Set("_computers", _mission.Evaluator.Get<IEnumerable>("_computers").Cast<object>().Concat(computers).ToList());
 
             var sheet = Slot<MissionSheetReference>("mission").Object;

@@ -136,9 +136,7 @@ namespace TacticMap.Host
             Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft");
             var drop = One("DropLimitedDurationRoomsFlowPostProcessor")
                 .Set("_feedback", new Rentetor.Tools.Localization.LocalizedStringHandler("Rooms", "TurnsLeft"));
-            var turnEnd = Slot<FlowPostProcess>("turnEnd").Set("_postProcessors", new[] { One("ExitZoneTimerPostProcessor"), drop });
-            var endTurn = FlowActivator("EndTurnActivator");
-            Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", turnEnd);
+            Slot<FlowPostProcess>("turnEnd").Set("_postProcessors", new[] { One("ExitZoneTimerPostProcessor"), drop });
         }
 
         /// <summary>The yard's exit squares, with no room behind them.</summary>
@@ -157,7 +155,6 @@ namespace TacticMap.Host
         private void BuildExit()
         {
             BuildExitSquares();
-
             var turns = Slot<Characteristic>("turnsCount");
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
             var objective = Objective("Reach the exit", "reachExitZoneInXTurns", (turns, ExitTurns), (units, UnitsToBring));

@@ -122,6 +122,7 @@ namespace TacticMap.Host
             BuildOverlays();
             BuildProps();
             BuildMiners();
+            BuildEscort();
             BuildObjectives();
             BuildGuide();
             BuildRewind();
@@ -389,21 +390,23 @@ namespace TacticMap.Host
             return sprite;
         }
 
+        /// <summary>The animations a unit (or a vehicle) plays.</summary>
+        private static readonly string[] UnitAnimations = { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
+
         /// <summary>
         /// The assets loaded by key that carry no game data: animations of the units and the cursor, the shadow.
         /// </summary>
         private void RegisterPresentationAssets()
         {
-            var unitAnimations = new[] { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
             foreach (var prefix in new[] { "Ranger", "Gunner", "Grunt", "Jeep" })
             {
-                RegisterAnimations(prefix, unitAnimations);
+                RegisterAnimations(prefix, UnitAnimations);
             }
 
             // The jeep: empty, and with each unit inside (its prefix, then the unit's).
             foreach (var suffix in new[] { "Empty", "Ranger", "Gunner" })
             {
-                RegisterAnimations("Jeep" + suffix, unitAnimations);
+                RegisterAnimations("Jeep" + suffix, UnitAnimations);
             }
 
             RegisterAnimations("Prisoner", "idle", "liberation", "salute", "teleport");
@@ -1018,6 +1021,8 @@ namespace TacticMap.Host
 
             var endTurn = Activator(activators, "EndTurnActivator", enemyTurn, idle, movement, attack);
             Transition(endTurn, "EndPartyTurn");
+            // The steps of the player's turn's end (the escort's walk, the timed rooms), before the enemies act.
+            Transition(endTurn, "FlowPostProcessTransition").Set("_postProcess", Slot<FlowPostProcess>("turnEnd"));
             endTurnButton.onClick.AddListener(endTurn.RequestNextState);
 
             var performMovement = Activator(activators, "ExitMission", check, movement);
