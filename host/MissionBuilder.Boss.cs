@@ -256,20 +256,13 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The mission's objective: the boss's death; its text read from the string tables.
+        /// The mission's objective: the boss's death (its computer is among every objective computer, BuildObjectives).
         /// </summary>
         private void BuildBossObjective()
         {
             var killBoss = Slot<MissionObjectiveType>("killBoss");
             var objective = Scene.Asset<MissionObjective>("Kill the boss").Set("_objectiveType", killBoss);
             ((MissionSheet)Slot<MissionSheetReference>("mission").Object).Set("_objectives", new List<MissionObjective> { objective });
-
-            UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives").AddEntry("KillBoss", "Kill Aeshi Nero");
-            var computer = Scene.Asset("KillBossObjectiveComputer", "KillBossObjectiveComputer")
-                .Set("_killBoss", killBoss)
-                .Set("_localizedDescription", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "KillBoss"));
-            var computers = new List<ScriptableObject>(_mission.Evaluator.Get<IEnumerable<ScriptableObject>>("_computers")) { computer };
-            _mission.Evaluator.Set("_computers", computers);
         }
     }
 }

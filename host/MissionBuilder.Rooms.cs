@@ -147,30 +147,20 @@ namespace TacticMap.Host
         /// </summary>
         private void BuildExit()
         {
-            foreach (var cell in ExitCells)
-            {
-                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
-            }
-
+            BuildExitSquares();
             var turns = Slot<Characteristic>("turnsCount");
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
             var objective = Objective("Reach the exit", "reachExitZoneInXTurns", (turns, ExitTurns), (units, UnitsToBring));
             Slot<MissionSheetReference>("mission").Object.Set("_objectives", new List<MissionObjective> { objective });
+        }
 
-            var table = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives");
-            table.AddEntry("ReachExitXTurns", "Bring {count} unit(s) to the exit within {turns} turns");
-            table.AddEntry("ReachExitXTurnsDetails", "{turnsLeft} turn(s) left");
-            table.AddEntry("ReachExitNoLoss", "Bring {count} unit(s) to the exit without a loss");
-            Slot("LocalizeVariableDescription", "countDescription").Set("_smartKey", "count");
-            Slot("LocalizeVariableDescription", "turnsDescription").Set("_smartKey", "turns");
-            Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft");
-            var computer = Scene.Asset("ReachExitZoneObjectiveComputer", "ReachExitZoneObjectiveComputer")
-                .Set("_turnsCount", turns)
-                .Set("_unitsToBringToTheExitCount", units)
-                .Set("_localizedDescriptionXTurn", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitXTurns"))
-                .Set("_localizedDetailsXTurn", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitXTurnsDetails"))
-                .Set("_localizedDescriptionNoLoss", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitNoLoss"));
-            _mission.Evaluator.Set("_computers", _mission.Evaluator.Get<IEnumerable>("_computers").Cast<object>().Append(computer));
+        /// <summary>The yard's exit squares, behind which no room lies.</summary>
+        private void BuildExitSquares()
+        {
+            foreach (var cell in ExitCells)
+            {
+                Spawn<ExitZoneNode>(_mission.RoomPrefab, $"Exit {cell.x},{cell.y}", cell).direction = ExitDirection;
+            }
         }
     }
 }
