@@ -351,7 +351,7 @@ namespace TacticMap.Host
             var objective = flow.Objectives?.MainObjective;
             if (objective != null)
             {
-                text.AppendLine($"Objective: {_mission.ObjectiveFormatter.Format(objective)}");
+                text.AppendLine($"Objective: {_mission.ObjectiveFormatter.Format(objective)} ({flow.Objectives.MainStatus})");
                 if (_mission.ObjectiveFormatter.TryFormatDetails(objective, out var details))
                 {
                     text.AppendLine($"  {details}");

@@ -141,6 +141,10 @@ namespace TacticMap.Host
                 .Set("_localizedDetailsXTurn", Line(Texts, "KillAllEnemiesXTurnsDetails", "{turnsLeft} of {turns} turn(s) left"));
             kinds["killAllEnemiesInXTurn"] = () => Objective("Kill all enemies in turns", "killAllEnemiesInXTurn", (turns, ObjectiveTurns));
 
+            Slot("LocalizeVariableDescription", "powsRemainingDescription").Set("_smartKey", "remaining");
+            _mission.Evaluator.Get<IEnumerable>("_computers").Cast<ScriptableObject>().Single(c => c.name == "FreePrisonersObjectiveComputer")
+                .Set("_localizedDetails", Line(Texts, "FreePrisonersDetails", "{remaining} of {count} left"));
+
             computers.Add(Scene.Asset("KillBossObjectiveComputer", "KillBossObjectiveComputer")
                 .Set("_localizedDescription", Line(Texts, "KillBoss", "Kill Aeshi Nero")));
 
@@ -189,7 +193,8 @@ namespace TacticMap.Host
             One<CharacterInstanceFactory>()
                 .Set("_killTargets", new List<MissionObjectiveType> { Slot<MissionObjectiveType>("killTargets"), Slot<MissionObjectiveType>("killTargetsInXTurn"), Slot<MissionObjectiveType>("killXTargetsWithY") })
                 .Set("_killLastTarget", new List<MissionObjectiveType> { Slot<MissionObjectiveType>("killTargetLast") })
-                .Set("_killTargetsWithUnit", targetsWithUnit);
+                .Set("_killTargetsWithUnit", targetsWithUnit)
+                .Set("_targetStatus", Scene.Asset<Status>("Target"));
         }
 
         /// <summary>The objectives of the damage the squad, or a unit the text names, takes.</summary>
