@@ -159,21 +159,6 @@ namespace TacticMap.Host
             var units = Slot<Characteristic>("unitsToBringToTheExitCount");
             var objective = Objective("Reach the exit", "reachExitZoneInXTurns", (turns, ExitTurns), (units, UnitsToBring));
             Slot<MissionSheetReference>("mission").Object.Set("_objectives", new List<MissionObjective> { objective });
-
-            var table = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives");
-            table.AddEntry("ReachExitXTurns", "Bring {count} unit(s) to the exit within {turns} turns");
-            table.AddEntry("ReachExitXTurnsDetails", "{turnsLeft} turn(s) left");
-            table.AddEntry("ReachExitNoLoss", "Bring {count} unit(s) to the exit without a loss");
-            Slot("LocalizeVariableDescription", "countDescription").Set("_smartKey", "count");
-            Slot("LocalizeVariableDescription", "turnsDescription").Set("_smartKey", "turns");
-            Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft");
-            var computer = Scene.Asset("ReachExitZoneObjectiveComputer", "ReachExitZoneObjectiveComputer")
-                .Set("_turnsCount", turns)
-                .Set("_unitsToBringToTheExitCount", units)
-                .Set("_localizedDescriptionXTurn", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitXTurns"))
-                .Set("_localizedDetailsXTurn", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitXTurnsDetails"))
-                .Set("_localizedDescriptionNoLoss", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ReachExitNoLoss"));
-            _mission.Evaluator.Set("_computers", _mission.Evaluator.Get<IEnumerable>("_computers").Cast<object>().Append(computer));
         }
     }
 }

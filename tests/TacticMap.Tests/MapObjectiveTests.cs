@@ -17,7 +17,7 @@ namespace TacticMap.Tests
             using var game = new Game("--objective", "destroyProps");
             game.Deploy().Do("click 1 1", "action attack", "point 4 1", "click 4 1", "wait");
             Assert.Equal(EObjectiveStatus.OnGoing, Main(game));
-            Assert.Contains("Objective: Destroy 2 barrels\n  1/2 destroyed", game.Driver.Report().Replace("\r", ""));
+            Assert.Contains("Objective: Destroy 2 barrels (OnGoing)\n  1/2 destroyed", game.Driver.Report().Replace("\r", ""));
 
             game.Do("action deselect", "click 1 3", "action attack", "point 1 5", "click 1 5", "wait");
             Assert.Equal(EObjectiveStatus.Completed, Main(game));
