@@ -313,7 +313,7 @@ namespace TacticMap.Host
                 .Set("_isEnemy", Flag("IsEnemy", shown.transform).Set("_activeWhenTrue", new List<GameObject> { enemy }));
         }
 
-        /// <summary>The objectives panel: the main and secondary objectives' texts and states.</summary>
+        /// <summary>The objectives panel: the main and secondary objectives' texts, with their details, and states.</summary>
         private void BuildObjectivesPanel(Transform ui)
         {
             var panel = UiObject("Objectives", ui);
@@ -324,6 +324,8 @@ namespace TacticMap.Host
             {
                 var objective = UiObject(kind, panel.transform);
                 objective.Add(kind + "ObjectiveTextUiElement").Set("_text", Text("Text", objective.transform)).Set("_objectiveFormatter", formatter);
+                // The text again with its computer's details, as the progress line shows it.
+                objective.Add(kind + "ObjectiveUiElement").Set("_text", Text("Progress", objective.transform)).Set("_objectiveFormatter", formatter);
                 objective.Add(kind + "ObjectiveStateUiElement")
                     .Set("_hasObjective", Flag("HasObjective", objective.transform))
                     .Set("_isOnGoing", Flag("OnGoing", objective.transform))

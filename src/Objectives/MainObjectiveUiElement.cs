@@ -33,6 +33,7 @@ namespace Rentetor.ValleLia.TacticMap.Objectives
             {
                 var main = instance.MainObjective;
                 var formattedText = main == null ? _noObjectiveText : _objectiveFormatter.Format(main);
+                if (main != null && _details.TryGetDetails(main, out var details)) formattedText += details;
                 _text.SetText(formattedText);
             }
         }

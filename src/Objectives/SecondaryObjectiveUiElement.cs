@@ -42,6 +42,7 @@ namespace Rentetor.ValleLia.TacticMap.Objectives
             else
             {
                 formattedObjective = this._objectiveFormatter.Format(objective);
+                if (this._details.TryGetDetails(objective, out var details)) formattedObjective += details;
             }
 
             // The status is read even when there is no objective, so the placeholder takes that

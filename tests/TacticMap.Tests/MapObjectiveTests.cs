@@ -18,6 +18,7 @@ namespace TacticMap.Tests
             game.Deploy().Do("click 1 1", "action attack", "point 4 1", "click 4 1", "wait");
             Assert.Equal(EObjectiveStatus.OnGoing, Main(game));
             Assert.Contains("Objective: Destroy 2 barrels (OnGoing)\n  1/2 destroyed", game.Driver.Report().Replace("\r", ""));
+            Assert.Contains("Progress: \"Destroy 2 barrels: 1/2 destroyed\"", game.Driver.Ui());
 
             game.Do("action deselect", "click 1 3", "action attack", "point 1 5", "click 1 5", "wait");
             Assert.Equal(EObjectiveStatus.Completed, Main(game));
