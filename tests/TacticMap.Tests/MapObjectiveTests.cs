@@ -1,4 +1,7 @@
+using System.Linq;
 using Rentetor.ValleLia.TacticMap.Flow;
+using TacticMap.Host;
+using UnityEngine;
 using Xunit;
 
 namespace TacticMap.Tests
@@ -107,11 +110,15 @@ namespace TacticMap.Tests
         }
 
         [Fact]
-        public void CommunicationsFailWithTheTent()
+        public void TheAntennaCallsAGruntByTheTentAndCommunicationsFailWithTheTent()
         {
             using var lost = new Game("--objective", "reestablishCommunications");
-            lost.Deploy().Do("click 1 1", "click 0 1", "action attack", "point 0 5", "click 0 5", "wait");
-            lost.Do("action deselect", "click 1 3", "click 0 3", "action attack", "point 0 5", "click 0 5", "wait");
+            lost.Deploy().Do("click 1 3", "click 0 3", "wait");
+            Assert.Single(lost.Enemies, e => Game.Cell(e) is Vector2Int cell
+                && Mathf.Abs(cell.x - MissionBuilder.TentCell.x) + Mathf.Abs(cell.y - MissionBuilder.TentCell.y) == 1);
+            Assert.Equal(3, lost.Enemies.Count());
+
+            lost.Do("endturn", "endturn");
             Assert.Equal(EObjectiveStatus.Failed, Main(lost));
             Assert.Empty(lost.Faults);
         }
