@@ -64,7 +64,7 @@ namespace TacticMap.Host
 
             return Scene.Asset<MissionObjective>(name).Set("_objectiveType", Slot<MissionObjectiveType>(type)).Set("_values", list);
         }
-    
+
         /// <summary>The turns a turn-limited objective allows (win, survive, kill all the enemies, kill the targets).</summary>
         public const int ObjectiveTurns = 2;
 
