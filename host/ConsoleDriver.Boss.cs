@@ -24,8 +24,7 @@ namespace TacticMap.Host
                 return;
             }
 
-            var node = boss.CurrentNode;
-            var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
+            var cell = CellText(boss.CurrentNode);
             var life = boss.Alive ? $"HP {boss.HealthPoints}/{boss.MaxHealthPoints}" : "dead";
             text.AppendLine($"Boss: {boss.DisplayName} at {cell} covering {BossCells().Count} cells, {life}");
         }

@@ -23,9 +23,7 @@ namespace TacticMap.Host
         {
             foreach (var miner in Miners())
             {
-                var node = miner.CurrentNode;
-                var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
-                text.AppendLine($"{MinerName(miner)} at {cell} {(miner.Alive ? $"HP {miner.HP}/{miner.MaxHP}" : "lost")}");
+                text.AppendLine($"{MinerName(miner)} at {CellText(miner.CurrentNode)} {(miner.Alive ? $"HP {miner.HP}/{miner.MaxHP}" : "lost")}");
             }
         }
 

@@ -472,10 +472,12 @@ namespace TacticMap.Host
             return objectives.MainStatus.ToString();
         }
 
+        /// <summary>A node's cell as the report writes it, "(x,y)", or "(not placed)".</summary>
+        private static string CellText(Node node) => node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
+
         private static string Describe(CharacterInstance unit)
         {
-            var node = unit.CurrentNode;
-            var cell = node != null ? $"({node.Coordinates.x},{node.Coordinates.y})" : "(not placed)";
+            var cell = CellText(unit.CurrentNode);
             var weapon = unit.EquippedWeapon != null && unit.EquippedWeapon.Sheet != null ? unit.EquippedWeapon.Sheet.DisplayName : "-";
             var life = unit.Alive ? $"HP {unit.HP}" : "dead";
             var vehicle = unit.Vehicle != null ? $" in {unit.Vehicle.Sheet.DisplayName}" : "";

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Rentetor.Tools.FSM;
-using Rentetor.Tools.Localization;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.Characters;
 using Rentetor.ValleLia.LevelBuilding;
@@ -81,16 +80,13 @@ namespace TacticMap.Host
         /// <summary>The escort's objective computers (reaching the exit; its HP kept), with their texts.</summary>
         private void AddEscortComputers(List<ScriptableObject> computers)
         {
-            var table = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives");
-            table.AddEntry("Escort", "Bring Rumi to the exit");
-            table.AddEntry("RumiHp", "Keep Rumi's HP at {minimum} or more");
             Slot("LocalizeVariableDescription", "minimumDescription").Set("_smartKey", "minimum");
             computers.Add(Scene.Asset("EscortObjectiveComputer", "EscortObjectiveComputer")
                 .Set("_escortSheet", EscortSheet)
-                .Set("_localizedDescription", new LocalizedStringHandler("Objectives", "Escort")));
+                .Set("_localizedDescription", Line(Texts, "Escort", "Bring Rumi to the exit")));
             computers.Add(Scene.Asset("RumiHpObjectiveComputer", "RumiHpObjectiveComputer")
                 .Set("_escortSheet", EscortSheet)
-                .Set("_localizedDescription", new LocalizedStringHandler("Objectives", "RumiHp")));
+                .Set("_localizedDescription", Line(Texts, "RumiHp", "Keep Rumi's HP at {minimum} or more")));
         }
     }
 }

@@ -128,12 +128,7 @@ namespace TacticMap.Host
                 .Set("_narration", narration)
                 .Set("_reaction", reaction);
             var scare = One("ScareMinersAttackPostProcessor").Set("_mummy", status);
-            var afterAttack = new List<ScriptableObject> { mummyAttack, scare };
-            afterAttack.AddRange(Slot<AttackPostProcess>("afterAttack").Get<IEnumerable>("_postProcessors").Cast<ScriptableObject>());
-            foreach (var slot in new[] { "afterAttack", "postProcess", "attackPostProcess" })
-            {
-                Slot<AttackPostProcess>(slot).Set("_postProcessors", afterAttack);
-            }
+            BeforeAfterAttack(mummyAttack, scare);
 
             var danger = Scene.Asset<MargaretExtraCoinReaction>("Miner in danger reaction")
                 .Set("_lines", new List<Rentetor.Tools.Localization.LocalizedStringHandler> { Line("Narration", "MinerInDanger", "Watch out, a miner is within that mummy's reach!") });
@@ -143,8 +138,7 @@ namespace TacticMap.Host
                 .Set("_reaction", danger)
                 .Set("_feedback", Line("Feedback", "MinerInDanger", "IN DANGER"))
                 .Set("_mummyIcon", NewSprite("mummy icon"));
-            var turnStart = Slot<FlowPostProcess>("turnStart");
-            turnStart.Set("_postProcessors", turnStart.Get<IEnumerable>("_postProcessors").Cast<object>().Append(warning).ToList());
+            AddPostProcessor(Slot<FlowPostProcess>("turnStart"), warning);
         }
 
         /// <summary>
@@ -153,15 +147,12 @@ namespace TacticMap.Host
         /// </summary>
         private void AddMinersComputers(List<ScriptableObject> computers)
         {
-            var table = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("Objectives");
-            table.AddEntry("ProtectMiners", "Keep {count} miner(s) alive for {turns} turns");
-            table.AddEntry("ProtectMinersDetails", "{turnsLeft} of {turns} turn(s) left");
             computers.Add(Scene.Asset("ProtectMinersObjectiveComputer", "ProtectMinersObjectiveComputer")
                 .Set("_protectMinersMinimum", Slot<MissionObjectiveType>("protectMinersMinimum"))
                 .Set("_minersToProtect", Slot<Characteristic>("minersToProtect"))
                 .Set("_turnsCount", Slot<Characteristic>("turnsCount"))
-                .Set("_localizedDescription", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ProtectMiners"))
-                .Set("_localizedDetails", new Rentetor.Tools.Localization.LocalizedStringHandler("Objectives", "ProtectMinersDetails"))
+                .Set("_localizedDescription", Line(Texts, "ProtectMiners", "Keep {count} miner(s) alive for {turns} turns"))
+                .Set("_localizedDetails", Line(Texts, "ProtectMinersDetails", "{turnsLeft} of {turns} turn(s) left"))
                 .Set("_countDescription", Slot("LocalizeVariableDescription", "countDescription").Set("_smartKey", "count"))
                 .Set("_turnsDescription", Slot("LocalizeVariableDescription", "turnsDescription").Set("_smartKey", "turns"))
                 .Set("_turnsLeftDescription", Slot("LocalizeVariableDescription", "turnsLeftDescription").Set("_smartKey", "turnsLeft")));

@@ -220,15 +220,7 @@ namespace TacticMap.Host
         /// <summary>
         /// The tracked data records each attack (its kills, the targets killed, the damage dealt), the enemies' too.
         /// </summary>
-        private void RecordTrackedData()
-        {
-            foreach (var slot in new[] { "afterAttack", "postProcess", "attackPostProcess" })
-            {
-                var processors = Slot<AttackPostProcess>(slot).Get<IEnumerable>("_postProcessors").Cast<ScriptableObject>().ToList();
-                processors.Insert(0, One("RecordFragsAttackPostProcessor"));
-                Slot<AttackPostProcess>(slot).Set("_postProcessors", processors);
-            }
-        }
+        private void RecordTrackedData() => BeforeAfterAttack(One("RecordFragsAttackPostProcessor"));
 
         /// <summary>The squad's names, which the text of an objective that names one of its units reads.</summary>
         private MissionObjective NamingUnits(MissionObjective objective)

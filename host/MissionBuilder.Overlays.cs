@@ -191,6 +191,17 @@ namespace TacticMap.Host
             postProcess.Get<System.Collections.IList>("_postProcessors").Add(processor);
         }
 
+        /// <summary>Puts the processors first in what follows every attack (the three lists the attacks read).</summary>
+        private void BeforeAfterAttack(params ScriptableObject[] processors)
+        {
+            var afterAttack = new List<ScriptableObject>(processors);
+            afterAttack.AddRange(Slot<AttackPostProcess>("afterAttack").Get<IEnumerable<ScriptableObject>>("_postProcessors"));
+            foreach (var slot in new[] { "afterAttack", "postProcess", "attackPostProcess" })
+            {
+                Slot<AttackPostProcess>(slot).Set("_postProcessors", afterAttack);
+            }
+        }
+
         #endregion
 
         #region Statuses
