@@ -28,6 +28,8 @@ namespace TacticMap.Host
         }
 
         private readonly Dictionary<TMP_Text, string> _linesShown = new Dictionary<TMP_Text, string>();
+        private Transform _speechBubbles;
+        private bool _speechBubblesLooked;
 
         /// <summary>
         /// Prints each line a speech bubble shows as it appears, with the unit it shows over: the narrator's lines play
@@ -35,7 +37,14 @@ namespace TacticMap.Host
         /// </summary>
         private void WatchSpeech()
         {
-            var bubbles = _mission.Ui.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == "SpeechBubbles");
+            // The bubbles' root is a scene object: looked up once, not on every frame.
+            if (!_speechBubblesLooked)
+            {
+                _speechBubbles = _mission.Ui.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == "SpeechBubbles");
+                _speechBubblesLooked = true;
+            }
+
+            var bubbles = _speechBubbles;
             if (bubbles == null)
             {
                 return;
