@@ -352,7 +352,7 @@ namespace TacticMap.Host
             if (objective != null)
             {
                 text.AppendLine($"Objective: {_mission.ObjectiveFormatter.Format(objective)} ({flow.Objectives.MainStatus})");
-                if (_mission.ObjectiveFormatter.TryFormatDetails(objective, out var details) && details.Length > 0)
+                if (_mission.ObjectiveFormatter.TryFormatDetails(objective, out var details))
                 {
                     text.AppendLine($"  {details}");
                 }
@@ -362,7 +362,7 @@ namespace TacticMap.Host
             if (secondary != null)
             {
                 text.AppendLine($"Secondary objective: {_mission.ObjectiveFormatter.Format(secondary)} ({flow.Objectives.SecondaryStatus})");
-                if (_mission.ObjectiveFormatter.TryFormatDetails(secondary, out var details) && details.Length > 0)
+                if (_mission.ObjectiveFormatter.TryFormatDetails(secondary, out var details))
                 {
                     text.AppendLine($"  {details}");
                 }
