@@ -19,7 +19,7 @@ namespace TacticMap.Host
     public partial class MissionBuilder
     {
         /// <summary>The escort's spawn point, and the HP the secondary objective keeps it at or above.</summary>
-        public static readonly Vector2Int EscortCell = new Vector2Int(3, 3);
+        public static readonly Vector2Int EscortCell = new Vector2Int(3, 4);
         public const int EscortMinimumHp = 5;
 
         /// <summary>The escorted unit's sheet, which every escort slot (factory, step, computers) reads.</summary>

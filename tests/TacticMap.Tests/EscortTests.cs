@@ -31,7 +31,7 @@ namespace TacticMap.Tests
             Assert.Equal(MissionBuilder.EscortCell, Game.Cell(Rumi(game)));
 
             game.Do("endturn");
-            Assert.Equal(new Vector2Int(6, 3), Game.Cell(Rumi(game)));
+            Assert.Equal(new Vector2Int(5, 3), Game.Cell(Rumi(game)));
             Assert.Equal(EObjectiveStatus.OnGoing, game.Flow.Objectives.MainStatus);
 
             game.Do("endturn");
@@ -48,7 +48,7 @@ namespace TacticMap.Tests
             var rumi = Rumi(game);
             rumi.TakeDamage(rumi.HP - 1);
 
-            // The Grunt at (6,5) shoots Rumi as it stands on (6,3).
+            // The Grunt at (5,2) shoots Rumi as it stands on (5,3).
             game.Do("endturn");
 
             Assert.False(rumi.Alive);
@@ -68,7 +68,7 @@ namespace TacticMap.Tests
 
             // The rewind makes Rumi anew, as an assist of the party.
             var rumi = Rumi(game);
-            Assert.Equal(new Vector2Int(6, 3), Game.Cell(rumi));
+            Assert.Equal(new Vector2Int(5, 3), Game.Cell(rumi));
             Assert.Equal(hp, rumi.HP);
             Assert.True(game.Mission.PlayerParty.IsAssist(rumi));
             game.Do("endturn");
