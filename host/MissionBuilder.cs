@@ -123,6 +123,7 @@ namespace TacticMap.Host
             BuildProps();
             BuildMiners();
             BuildEscort();
+            BuildProvocation();
             BuildObjectives();
             BuildGuide();
             BuildRewind();

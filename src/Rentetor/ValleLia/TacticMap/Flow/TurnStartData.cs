@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Rentetor.ValleLia.Missions;
+using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.EnemyReinforcements;
 
@@ -8,8 +9,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 {
     /// <summary>
     /// The mission as a player turn started: the rooms revealed, the turn, the units (assists apart), the enemies
-    /// (enemies[i] and enemyUnits[i] describe the same unit), vehicles, props, prisoners, miners, boss, reinforcements and
-    /// tracked data.
+    /// (enemies[i] and enemyUnits[i] describe the same unit), vehicles, props, prisoners, miners, boss, reinforcements,
+    /// tracked data and provocations.
     /// </summary>
     [Serializable]
     public class TurnStartData
@@ -28,5 +29,6 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         public EnemyReinforcementsData reinforcements;
         public ExtraUnitsData trackedData;
         public AbilityUsesCountData abilityUses;
+        public ProvocationData provocation;
     }
 }

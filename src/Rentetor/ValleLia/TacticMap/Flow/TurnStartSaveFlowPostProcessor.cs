@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Missions;
 using Rentetor.ValleLia.Pathfinding;
+using Rentetor.ValleLia.TacticMap.Attack;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Damage;
 using Rentetor.ValleLia.TacticMap.EnemyReinforcements;
@@ -31,6 +32,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         [SerializeField] private EnemyReinforcementsContextReference _enemyReinforcements;
         [SerializeField] private AbstractBossTable _bossTable;
         [SerializeField] private BossInstanceReference _boss;
+        [SerializeField] private ProvocationPostProcessor _provocation;
 
         [NonSerialized] private TurnStartData _save;
 
@@ -52,6 +54,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 reinforcements = _enemyReinforcements.Object?.Save(),
                 trackedData = _trackedData.Save(),
                 abilityUses = _abilityUsesCountTable.Save(),
+                provocation = _provocation.Save(),
             };
             foreach (var unit in _playerParty.AllInstances)
             {
@@ -89,8 +92,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// <summary>
         /// Puts the turn's start back: the rooms (which clears the map and both parties), the turn, the vehicles before
         /// the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks first), the
-        /// prisoners, the miners, the boss, the reinforcements, the tracked data (keeping the rewinds used) and ability uses, then
-        /// the player's units, selectable again. Nothing happens before the first save.
+        /// prisoners, the miners, the boss, the reinforcements, the tracked data (keeping the rewinds used), ability uses
+        /// and provocations, then the player's units, selectable again. Nothing happens before the first save.
         /// </summary>
         public IEnumerator Restore()
         {
@@ -158,7 +161,9 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             var trackedData = save.trackedData;
             trackedData.rewinds = _trackedData.UsedRewindsCount();
             _trackedData.Restore(trackedData);
-            _abilityUsesCountTable.Restore(save.abilityUses, _abilitiesTable, map, new List<CharacterParty> { _playerParty, _enemyParty });
+            var parties = new List<CharacterParty> { _playerParty, _enemyParty };
+            _abilityUsesCountTable.Restore(save.abilityUses, _abilitiesTable, map, parties);
+            _provocation.Restore(save.provocation, parties);
 
             yield return _flow.RestoreCharacters();
             yield return _flow.ForceSetParty();
