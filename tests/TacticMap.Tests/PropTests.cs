@@ -220,6 +220,23 @@ namespace TacticMap.Tests
         #region Rules
 
         [Fact]
+        public void UndoingTheJumpPutsTheUnitBackAndTheTrampolineItBrokeWithItsUseToJumpAgain()
+        {
+            using var game = PropsMission();
+            var ranger = game.Player("Ranger");
+            game.Do("click 1 1", "click 0 1", "click 0 2", "click 0 5", "click 0 5");
+            Assert.NotEqual('T', MapMark(game, MissionBuilder.TrampolineCell));
+
+            game.Do("action undo");
+
+            Assert.Equal(new Vector2Int(0, 1), Game.Cell(ranger));
+            Assert.Equal('T', MapMark(game, MissionBuilder.TrampolineCell));
+            game.Do("action deselect", "click 0 1", "click 0 2", "click 1 5", "click 1 5");
+            Assert.Equal(new Vector2Int(1, 5), Game.Cell(ranger));
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
         public void MineDoesNotGoOffUnderAUnitThatOnlyWalksAcrossIt()
         {
             using var game = PropsMission();
