@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.Tools.FSM;
 using Rentetor.ValleLia.Characteristics;
 using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Attack;
@@ -35,8 +36,11 @@ namespace TacticMap.Host
             provoker.name = "Provoker";
             var provoked = Slot<Status>("provoked");
             provoked.name = "Provoked";
-            // A rewind puts the statuses back by their ids, as it puts back the provocations.
-            One<StatusesTable>().Get<List<Status>>("_items").AddRange(new[] { provoker, provoked });
+            // The statuses count down as each player turn starts, and go as the provocation ends; a rewind puts them back
+            // by their ids, as it puts back the provocations.
+            var statuses = new List<Status> { provoker, provoked };
+            AddPostProcessor(Slot<FlowPostProcess>("turnStart"), One("ConsumeStatusesFlowPostProcessor").Set("_statuses", statuses));
+            One<StatusesTable>().Get<List<Status>>("_items").AddRange(statuses);
             BeforeAfterAttack(One<ProvocationPostProcessor>()
                 .Set("_provocation", taunt)
                 .Set("_counters", new List<Ability>())

@@ -27,9 +27,13 @@ namespace TacticMap.Tests
 
             game.Do("action deselect", "click 3 2", "click 1 3", "endturn");
 
-            // It steps out to (5,3) to shoot past the Ranger; the other Grunt shoots the Ranger.
-            Assert.Equal(MissionBuilder.ProvokedGruntHealth - 6, game.EnemyAt(5, 3).HP);
+            // It steps out to (5,3) to shoot past the Ranger; the other Grunt shoots the Ranger. As turn 3 starts the
+            // provocation is over, and its statuses are gone.
+            var grunt = game.EnemyAt(5, 3);
+            Assert.Equal(MissionBuilder.ProvokedGruntHealth - 6, grunt.HP);
             Assert.Equal(hp - 3, gunner.HP);
+            Assert.Empty(grunt.Statuses.AllStatuses);
+            Assert.Empty(gunner.Statuses.AllStatuses);
             Assert.Empty(game.Faults);
         }
 
