@@ -323,7 +323,9 @@ namespace TacticMap.Host
         private void BuildAdminInterface(Transform flowRoot)
         {
             var statuses = Slot<Rentetor.ValleLia.TacticMap.Statuses.StatusList>("allStatus");
-            statuses.Set(new List<Status> { Scene.Asset<Status>("Shielded") });
+            var shielded = Slot<Status>("shielded");
+            shielded.name = "Shielded";
+            statuses.Set(new List<Status> { shielded });
             Scene.Object("AdminInterface", _sceneRoot).Add<TacticMapAdminInterface>()
                 .Set("_title", "Admin")
                 .Set("_toggleAction", ActionRef("Admin"))

@@ -192,12 +192,16 @@ namespace TacticMap.Host
             kinds["killTargetLast"] = () => Targeting(Objective("Kill the target last", "killTargetLast"), LastTargetCell, EEnemySpawnPointTag.Sleeping);
 
             // The unit factory marks the targets of the objectives that ask for them: on their spawn points, or picked at
-            // random by the targets-with-a-unit computer.
+            // random by the targets-with-a-unit computer. It marks them anew on a restore, so their saved status stays
+            // out.
+            var target = Slot<Status>("target");
+            target.name = "Target";
+            Slot<Rentetor.ValleLia.TacticMap.Statuses.StatusList>("unrestorableStatuses").Set(new List<Status> { target });
             One<CharacterInstanceFactory>()
                 .Set("_killTargets", new List<MissionObjectiveType> { Slot<MissionObjectiveType>("killTargets"), Slot<MissionObjectiveType>("killTargetsInXTurn"), Slot<MissionObjectiveType>("killXTargetsWithY") })
                 .Set("_killLastTarget", new List<MissionObjectiveType> { Slot<MissionObjectiveType>("killTargetLast") })
                 .Set("_killTargetsWithUnit", targetsWithUnit)
-                .Set("_targetStatus", Scene.Asset<Status>("Target"));
+                .Set("_targetStatus", target);
         }
 
         /// <summary>The objectives of the damage the squad, or a unit the text names, takes.</summary>

@@ -36,11 +36,9 @@ namespace TacticMap.Host
             provoker.name = "Provoker";
             var provoked = Slot<Status>("provoked");
             provoked.name = "Provoked";
-            // The statuses count down as each player turn starts, and go as the provocation ends; a rewind puts them back
-            // by their ids, as it puts back the provocations.
+            // The statuses count down as each player turn starts, and go as the provocation ends.
             var statuses = new List<Status> { provoker, provoked };
             AddPostProcessor(Slot<FlowPostProcess>("turnStart"), One("ConsumeStatusesFlowPostProcessor").Set("_statuses", statuses));
-            One<StatusesTable>().Get<List<Status>>("_items").AddRange(statuses);
             BeforeAfterAttack(One<ProvocationPostProcessor>()
                 .Set("_provocation", taunt)
                 .Set("_counters", new List<Ability>())

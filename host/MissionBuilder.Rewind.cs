@@ -5,6 +5,7 @@ using Rentetor.Tools.ValueTarget;
 using Rentetor.ValleLia.Abilities;
 using Rentetor.ValleLia.Difficulty;
 using Rentetor.ValleLia.LevelBuilding;
+using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Flow;
 using TMPro;
 using UnityEngine.UI;
@@ -30,13 +31,14 @@ namespace TacticMap.Host
                 new RewindsDifficultyTable.Settings { difficulty = normal, rewindsPerMission = RewindsPerMission },
             });
 
-            // A restore finds the enemies' sheets and the units' abilities by their ids.
+            // A restore finds the enemies' sheets and the units' abilities and statuses by their ids.
             One<EnemySheetsTable>().Get<List<EnemySheet>>("_sheets").Add(_gruntEnemy);
             var abilities = One<AbilitiesTable>().Get<List<AbilitiesTable.Entry>>("_entries");
             foreach (var ability in PlayerParty.GetValue.SelectMany(config => config.abilities).Distinct())
             {
                 abilities.Add(new AbilitiesTable.Entry().Set("_ability", ability));
             }
+            One<StatusesTable>().Get<List<Status>>("_items").AddRange(_assets.Values.OfType<Status>());
 
             var turnStartSave = One<TurnStartSaveFlowPostProcessor>();
             AddPostProcessor(Slot<FlowPostProcess>("turnStart"), turnStartSave);

@@ -403,10 +403,11 @@ namespace Rentetor.ValleLia.TacticMap
             }
         }
 
-        public IEnumerator RestoreProp(TacticMapGraph graph, PropData data)
+        public IEnumerator RestoreProp(TacticMapGraph graph, PropData data, MsTile tile = null)
         {
             // A prop with no unique id that is still active was created at runtime, so it is
-            // rebuilt from the table before the matching pass below.
+            // rebuilt from the table, with the tile it showed. The matching pass below is for the
+            // props placed with the map: an empty id would match any prop created at runtime.
             if (ListExtensions.IsNullOrEmpty(data.uniqueId) && data.active)
             {
                 using (var propWrapper = PoolableWrapper<Prop>.Pool())
@@ -414,6 +415,7 @@ namespace Rentetor.ValleLia.TacticMap
                     yield return _propsTable.Restore(graph, data, propWrapper);
                     if (propWrapper.value != null)
                     {
+                        propWrapper.value.SetTile(tile);
                         AddProp(graph, propWrapper.value);
                     }
                 }
@@ -421,7 +423,7 @@ namespace Rentetor.ValleLia.TacticMap
 
             foreach (var prop in graph.AllProps)
             {
-                if (prop.UniqueId == data.uniqueId)
+                if (!ListExtensions.IsNullOrEmpty(prop.UniqueId) && prop.UniqueId == data.uniqueId)
                 {
                     prop.Restore(graph, data);
                     break;

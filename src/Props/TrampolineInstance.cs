@@ -120,6 +120,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
         public void RevealImmediate()
         {
+            _animPlayer.InitTick();
             _animPlayer.Loop(_idle.GetOrientedAnim(), false);
             _renderer.SafeSetAlpha(1f);
             _countRenderer.SafeSetAlpha(1f);

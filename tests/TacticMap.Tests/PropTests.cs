@@ -237,6 +237,22 @@ namespace TacticMap.Tests
         }
 
         [Fact]
+        public void ARewindPutsBackTheTrampolineAndTheFlameMadeInPlayAndABurntOutFlameLeavesTheTrampolineStanding()
+        {
+            using var game = AfterTurnOne();
+            game.Do("rewind");
+            var report = game.Driver.Report();
+            Assert.Contains("Prop: Trampoline at (0,2) (Trampoline: 1 use left)", report);
+            Assert.Contains("Prop: Flame at (5,2) (Flame Turns 2/4)", report);
+
+            // Turn 3 starts with the flame out; after a rewind the Ranger jumps off the trampoline and the turn goes on.
+            game.Do("endturn", "rewind", "action deselect", "click 1 2", "click 0 2", "click 1 5", "click 1 5");
+            Assert.Equal(new Vector2Int(1, 5), Game.Cell(game.Player("Ranger")));
+            Assert.Equal("Idle", game.State);
+            Assert.Empty(game.Faults);
+        }
+
+        [Fact]
         public void MineDoesNotGoOffUnderAUnitThatOnlyWalksAcrossIt()
         {
             using var game = PropsMission();

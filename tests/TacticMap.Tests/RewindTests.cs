@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Characters;
 using Rentetor.ValleLia.TacticMap.Flow;
 using TacticMap.Host;
@@ -114,6 +117,45 @@ namespace TacticMap.Tests
             Assert.Equal(20, game.Jeep.CurrentFuel);
             Assert.Equal("Mounted Gun", gunner.EquippedWeapon.Sheet.DisplayName);
             Assert.Empty(game.Faults);
+        }
+
+        [Fact]
+        public void ARewindPutsBackATimedStatusAndMarksATargetOnce()
+        {
+            // Turn 3 of the miners' mission starts with the Gunner mummified.
+            using var game = new Game("--miners");
+            game.Deploy().Do("click 1 3", "click 4 3", "endturn", "endturn", "rewind");
+            var statuses = new Dictionary<Status, int>();
+            game.Player("Gunner").Statuses.FillStatuses(statuses);
+            var mummy = Assert.Single(statuses);
+            Assert.Equal("Status mummy", mummy.Key.name);
+            Assert.Equal(1, mummy.Value);
+
+            // The factory marks the targets anew on a restore; their saved mark is not put back on top.
+            using var targets = new Game("--objective", "killTargets");
+            targets.Deploy().Do("rewind");
+            var target = targets.EnemyAt(MissionBuilder.TargetCell.x, MissionBuilder.TargetCell.y);
+            Assert.Equal("Target", Assert.Single(target.Statuses.AllStatuses).name);
+            Assert.Empty(targets.Faults);
+        }
+
+        [Fact]
+        public void ARewindKeepsTheTimedRoomsTurnOfRevealTheBosssHitPointsAndTheBattlesSeed()
+        {
+            using var timed = new Game("--timed-room");
+            timed.Deploy().Do("endturn", "rewind");
+            Assert.Contains("Timed room: room_yard, 2 turn(s) left (it drops at the end of turn 3)", timed.Driver.Report());
+
+            using var boss = new Game("--boss");
+            boss.Deploy().Do("click 1 1", "click 2 4", "action attack", "click 5 4", "endturn", "rewind");
+            Assert.Equal(MissionBuilder.BossHealth - 4, boss.Driver.Boss.HealthPoints);
+
+            using var objective = new Game("--objective", "killXEnemiesWithY");
+            objective.Deploy();
+            var seed = objective.Flow.TacticMap.EnemiesSpawnSeed;
+            objective.Do("rewind");
+            Assert.Equal(seed, objective.Flow.TacticMap.EnemiesSpawnSeed);
+            Assert.Empty(timed.Faults.Concat(boss.Faults).Concat(objective.Faults));
         }
     }
 }

@@ -50,6 +50,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             {
                 rooms = Copy(map.RevealedRoomsContext.Rooms),
                 turn = _flow.Turns,
+                roomSeeds = map.RoomSeeds,
                 boss = map.Boss.IsNotNull() ? _bossTable.Save(map, map.Boss) : default,
                 reinforcements = _enemyReinforcements.Object?.Save(),
                 trackedData = _trackedData.Save(),
@@ -72,6 +73,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             foreach (var prop in map.AllProps)
             {
                 save.props.Add(new PropData(prop));
+                save.propTiles.Add(prop.Tile);
             }
             foreach (var prisoner in map.Prisoners)
             {
@@ -90,10 +92,12 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         }
 
         /// <summary>
-        /// Puts the turn's start back: the rooms (which clears the map and both parties), the turn, the vehicles before
-        /// the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks first), the
-        /// prisoners, the miners, the boss, the reinforcements, the tracked data (keeping the rewinds used), ability uses
-        /// and provocations, then the player's units, selectable again. Nothing happens before the first save.
+        /// Puts the turn's start back: the rooms (which clears the map and both parties; the first room is recorded
+        /// with the graph's turn, so that turn is first set to the room's reveal), the turn, the battle's seeds, the
+        /// vehicles before the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks
+        /// first; those made in play get their tiles back), the prisoners, the miners, the boss and its hit points, the
+        /// reinforcements, the tracked data (keeping the rewinds used), ability uses and provocations, then the
+        /// player's units, selectable again. Nothing happens before the first save.
         /// </summary>
         public IEnumerator Restore()
         {
@@ -103,9 +107,12 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 yield break;
             }
 
+            _flow.TilemapGraph.SetTurn(save.rooms[0].turnOfReveal);
             yield return _flow.RestoreGraph(_flow.TilemapGraph, Copy(save.rooms));
             _flow.RestoreTurns(save.turn);
             var map = _flow.TacticMap;
+            var seeds = save.roomSeeds;
+            map.SetUpSpawnParameters(seeds.seed, seeds.completionCount, seeds.regionsWonInRunCount, seeds.difficultyTable);
             var units = _factory.UnitFactory;
 
             foreach (var vehicle in save.vehicles)
@@ -137,9 +144,9 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             {
                 _factory.RestorePropFallbacks(map, prop);
             }
-            foreach (var prop in save.props)
+            for (int i = 0; i < save.props.Count; i++)
             {
-                yield return _factory.RestoreProp(map, prop);
+                yield return _factory.RestoreProp(map, save.props[i], save.propTiles[i]);
             }
             foreach (var prisoner in save.prisoners)
             {
@@ -153,6 +160,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             if (save.boss.hasBoss)
             {
                 yield return _factory.RespawnBoss(map, save.boss);
+                yield return map.Boss.Restore(save.boss, map);
                 yield return _factory.RestoreBoss(map, save.boss);
                 _boss.SetObject(map.Boss);
             }
