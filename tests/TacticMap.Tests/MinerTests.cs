@@ -60,5 +60,25 @@ namespace TacticMap.Tests
             Assert.Contains("MaxHealth: \"5\"", game.Driver.Ui());
             Assert.Empty(game.Faults);
         }
+
+        /// <summary>
+        /// The mummy's hit frees its list of targets twice (its using block and its own Free); the pools outlive a
+        /// scene, so the next mission's attacks must still find their targets: the Grunt on (5,2) dies of two shots.
+        /// </summary>
+        [Fact]
+        public void AfterTheMummysHitTheNextAttacksStillFindTheirTargets()
+        {
+            using (var miners = new Game("--miners"))
+            {
+                miners.Deploy().Do("click 1 3", "click 4 3", "endturn", "endturn");
+            }
+
+            using var game = new Game();
+            var grunt = game.Deploy().EnemyAt(5, 2);
+            game.Do("click 1 1", "click 1 2", "action attack", "click 5 2", "click 1 3", "click 3 2", "action attack", "click 5 2");
+            Assert.False(grunt.Alive);
+            Assert.Null(grunt.CurrentNode);
+            Assert.Empty(game.Faults);
+        }
     }
 }

@@ -4,11 +4,13 @@ using System.Collections.Generic;
 namespace Rentetor.Tools
 {
     /// <summary>
-    /// The free elements of one type for StaticPooler, with the count of elements handed out and not given back.
+    /// The free elements of one type for StaticPooler, with the count of elements handed out and not given back. An
+    /// element freed again while free (a using block that ends after an explicit Free) stays in the pool once.
     /// </summary>
     public sealed class StaticPool
     {
         private readonly Stack<object> _free = new Stack<object>();
+        private readonly HashSet<object> _freeSet = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
         internal StaticPool(Type type)
         {
@@ -23,6 +25,7 @@ namespace Rentetor.Tools
         internal object Get()
         {
             var element = _free.Count > 0 ? _free.Pop() : Activator.CreateInstance(Type, true);
+            _freeSet.Remove(element);
             ActiveCount++;
             (element as IPoolable)?.Prepare();
             return element;
@@ -30,6 +33,11 @@ namespace Rentetor.Tools
 
         internal void Free(object element)
         {
+            if (!_freeSet.Add(element))
+            {
+                return;
+            }
+
             (element as IPoolable)?.ResetElement();
             ActiveCount--;
             _free.Push(element);
