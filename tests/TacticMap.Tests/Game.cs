@@ -83,6 +83,14 @@ namespace TacticMap.Tests
             return node == null ? (Vector2Int?)null : new Vector2Int(node.Coordinates.x, node.Coordinates.y);
         }
 
+        /// <summary>The unit's statuses, with the turns left of a timed one.</summary>
+        public static Dictionary<Status, int> Statuses(CharacterInstance unit)
+        {
+            var statuses = new Dictionary<Status, int>();
+            unit.Statuses.FillStatuses(statuses);
+            return statuses;
+        }
+
         public static int Distance(Vector2Int a, Vector2Int b) => Mathf.Abs(a.x - b.x) + Mathf.Abs(a.y - b.y);
 
         /// <summary>

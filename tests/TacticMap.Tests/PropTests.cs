@@ -30,13 +30,6 @@ namespace TacticMap.Tests
             return row[2 + 2 * cell.x];
         }
 
-        private static Dictionary<Status, int> Statuses(CharacterInstance unit)
-        {
-            var statuses = new Dictionary<Status, int>();
-            unit.Statuses.FillStatuses(statuses);
-            return statuses;
-        }
-
         /// <summary>
         /// Turn 1 of host/props.txt: the Ranger walks onto the mine and shoots the covered Grunt at (5,2), the Gunner
         /// shoots it too (which stuns it and brings the crate down); the enemies' turn follows.
@@ -119,7 +112,7 @@ namespace TacticMap.Tests
             var grunt = game.EnemyAt(5, 2);
             game.Do("click 1 3", "click 3 2", "action attack", "click 5 2");
 
-            var stun = Assert.Single(Statuses(grunt));
+            var stun = Assert.Single(Game.Statuses(grunt));
             Assert.Equal("Stun", stun.Key.DisplayName);
             Assert.Equal(1, stun.Value);
             Assert.Equal(0, grunt.AttackPoints);
@@ -129,7 +122,7 @@ namespace TacticMap.Tests
             game.Do("endturn");
             Assert.DoesNotContain($"{grunt.UniqueId} attacks", game.Log.Substring(logged));
             Assert.Equal(new Vector2Int(5, 2), Game.Cell(grunt));
-            Assert.Empty(Statuses(grunt));
+            Assert.Empty(Game.Statuses(grunt));
             Assert.Equal(1, grunt.AttackPoints);
 
             // Free again, it shoots the Gunner in line with it on the enemies' next turn.

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Rentetor.ValleLia.TacticMap;
 using Rentetor.ValleLia.TacticMap.Characters;
@@ -125,9 +124,7 @@ namespace TacticMap.Tests
             // Turn 3 of the miners' mission starts with the Gunner mummified.
             using var game = new Game("--miners");
             game.Deploy().Do("click 1 3", "click 4 3", "endturn", "endturn", "rewind");
-            var statuses = new Dictionary<Status, int>();
-            game.Player("Gunner").Statuses.FillStatuses(statuses);
-            var mummy = Assert.Single(statuses);
+            var mummy = Assert.Single(Game.Statuses(game.Player("Gunner")));
             Assert.Equal("Status mummy", mummy.Key.name);
             Assert.Equal(1, mummy.Value);
 
