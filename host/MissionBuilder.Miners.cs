@@ -84,7 +84,8 @@ namespace TacticMap.Host
         }
 
         /// <summary>
-        /// The mummy: a slow enemy whose bandages mummify what they hit; its animations, and the miner's once mummified.
+        /// The mummy: a slow enemy whose bandages mummify what they hit; its animations, and the miner's and the squad's
+        /// once mummified.
         /// </summary>
         private EnemySheet BuildMummy()
         {
@@ -100,13 +101,15 @@ namespace TacticMap.Host
             var animations = new[] { "idle", "move", "jump", "hit", "death", "attack", "fire", "Victory", "revive" };
             RegisterAnimations("Mummy", animations);
             RegisterAnimations("minerMummy", animations);
+            RegisterAnimations("RangerMummy", animations);
+            RegisterAnimations("GunnerMummy", animations);
             return mummy;
         }
 
         /// <summary>
-        /// What the mummy adds to the attacks (a hit mummifies: a miner becomes a mummy; miners scared by a mummified
-        /// unit's attack) and to the player turn's start (a miner in a living mummy's area: the narrator's line once,
-        /// the camera on it and its mummies, a callout over them).
+        /// What the mummy adds to the attacks (a hit mummifies, with its effects over and under the unit: a miner becomes
+        /// a mummy; miners scared by a mummified unit's attack) and to the player turn's start (a miner in a living mummy's
+        /// area: the narrator's line once, the camera on it and its mummies, a callout over them).
         /// </summary>
         private void BuildMinersRules(EnemySheet mummy)
         {
@@ -126,7 +129,12 @@ namespace TacticMap.Host
                 .Set("_mummySheet", mummy)
                 .Set("_abilities", new List<MummyAttackPostProcessor.StatusByAbility> { mummified })
                 .Set("_narration", narration)
-                .Set("_reaction", reaction);
+                .Set("_reaction", reaction)
+                .Set("_fx", new Rentetor.ValleLia.Fx.FxHandle().Set("_anim", "mummify"))
+                .Set("_fxUL", new Rentetor.ValleLia.Fx.FxHandle().Set("_anim", "mummifyUL"));
+            RegisterAnimations("mummify fx", "mummify", "mummifyUL");
+            Addressables.LoadAssetAsync<CharacterAnimationsTable>(Rentetor.ValleLia.Fx.FxPlayer.TableId).WaitForCompletion().Get<List<MsAnimation>>("_animations")
+                .AddRange(Addressables.LoadAssetAsync<CharacterAnimationsTable>("mummify fx").WaitForCompletion().Get<List<MsAnimation>>("_animations"));
             var scare = One("ScareMinersAttackPostProcessor").Set("_mummy", status);
             BeforeAfterAttack(mummyAttack, scare);
 

@@ -127,6 +127,7 @@ namespace TacticMap.Tests
             var mummy = Assert.Single(Game.Statuses(game.Player("Gunner")));
             Assert.Equal("Status mummy", mummy.Key.name);
             Assert.Equal(1, mummy.Value);
+            Assert.Empty(game.Faults);
 
             // The factory marks the targets anew on a restore; their saved mark is not put back on top.
             using var targets = new Game("--objective", "killTargets");
