@@ -132,9 +132,7 @@ namespace TacticMap.Host
                 .Set("_reaction", reaction)
                 .Set("_fx", new Rentetor.ValleLia.Fx.FxHandle().Set("_anim", "mummify"))
                 .Set("_fxUL", new Rentetor.ValleLia.Fx.FxHandle().Set("_anim", "mummifyUL"));
-            RegisterAnimations("mummify fx", "mummify", "mummifyUL");
-            Addressables.LoadAssetAsync<CharacterAnimationsTable>(Rentetor.ValleLia.Fx.FxPlayer.TableId).WaitForCompletion().Get<List<MsAnimation>>("_animations")
-                .AddRange(Addressables.LoadAssetAsync<CharacterAnimationsTable>("mummify fx").WaitForCompletion().Get<List<MsAnimation>>("_animations"));
+            AddEffects("mummify fx", "mummify", "mummifyUL");
             var scare = One("ScareMinersAttackPostProcessor").Set("_mummy", status);
             BeforeAfterAttack(mummyAttack, scare);
 

@@ -45,9 +45,7 @@ namespace TacticMap.Host
             var spawn = One("SpawnEnemyReinforcementsFlowPostProcessor")
                 .Set("_onTouchGroundFx", new Rentetor.ValleLia.Fx.FxHandle().Set("_anim", "landing"))
                 .Set("_incubatorRef", new AssetReferenceT<MsTile>("incubator tile"));
-            RegisterAnimations("landing fx", "landing");
-            Addressables.LoadAssetAsync<CharacterAnimationsTable>(Rentetor.ValleLia.Fx.FxPlayer.TableId).WaitForCompletion().Get<List<MsAnimation>>("_animations")
-                .AddRange(Addressables.LoadAssetAsync<CharacterAnimationsTable>("landing fx").WaitForCompletion().Get<List<MsAnimation>>("_animations"));
+            AddEffects("landing fx", "landing");
             var incubator = Scene.Asset<MsTile>("Incubator");
             incubator.sprite = NewSprite("incubator");
             Addressables.Register("incubator tile", incubator);

@@ -384,6 +384,14 @@ namespace TacticMap.Host
             Addressables.Register(id, table);
         }
 
+        /// <summary>Registers the effects' animations under id, and adds them to the fx table.</summary>
+        private void AddEffects(string id, params string[] names)
+        {
+            RegisterAnimations(id, names);
+            Addressables.LoadAssetAsync<CharacterAnimationsTable>(Rentetor.ValleLia.Fx.FxPlayer.TableId).WaitForCompletion().Get<List<MsAnimation>>("_animations")
+                .AddRange(Addressables.LoadAssetAsync<CharacterAnimationsTable>(id).WaitForCompletion().Get<List<MsAnimation>>("_animations"));
+        }
+
         private static Sprite NewSprite(string name)
         {
             var sprite = Sprite.Create(null, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
