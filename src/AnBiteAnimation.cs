@@ -29,7 +29,7 @@ namespace Rentetor.ValleLia.TacticMap
 
             material.SetVector("_biteCenter", delayedHit.origin.ElevatedPosition);
 
-            while (lerp < _lerpTo)
+            while (lerp < Mathf.Min(_lerpTo, 1f))
             {
                 lerp += Time.deltaTime * _lerpSpeed;
                 // The value sent to the shader stays within 0..1. For example, a speed of 2 at 60
