@@ -59,7 +59,7 @@ namespace Rentetor.ValleLia.TacticMap
 			_animsTable = _animsTableLoadOperation.Result;
 			
 			// With no table, every animation field stays null, _hidden stays false and _busy stays
-			// false, so Update can still start Play with null clips.
+			// false; Update does nothing while no table is loaded.
 			if ( _animsTable == null )
 			{
 				Debug.LogWarning( $"Cannot retrieve animation table \"{_spawnPoint.sheet.AnimPrefix}\"" );
@@ -92,7 +92,7 @@ namespace Rentetor.ValleLia.TacticMap
 		{
 			// While a clip is playing, state changes wait, so an escape is never cut off by a
 			// spawn and the reverse.
-			if ( _busy )
+			if ( _busy || _animsTable == null )
 				return;
 
 			bool mustHide = MustHide();
