@@ -142,9 +142,14 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         public void ComputeAndCacheCandidates(AttackContext attack, Node node)
         {
             // A node already covered by a pending delayed hit from this attacker is skipped and
-            // keeps the previous node's candidates.
+            // leaves no cached candidates.
             if (attack.HasAbility(_preventDelayedHitOverlap) && _delayedHits.HasHitsContainingNodeFrom(node, attack.Attacker))
+            {
+                _hasCharacter = _hasDestructible = _hasVehicle = _hasBossModule = _hasMiner = false;
+                _character = _spotlightProxy = null;
+                _bossModule = null;
                 return;
+            }
             var targetContext = GetPreventTargetContext(attack);
             
             // The node may change to the spotlight invoker's node, and the later destructible,
