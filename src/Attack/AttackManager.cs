@@ -520,10 +520,9 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 {
                     routines.StartAndAddRoutine(CamShake.Shake(fx.camShakeIntensity, fx.camShakeDuration));
 
-                    // Not yielded, so the impacts spawn in the background while the hit goes on.
-                    SpawnGroundImpacts(attack, fx);
-
-                    fx.Free();
+                    // Not yielded, so the impacts spawn in the background while the hit goes on; the
+                    // config is freed once they have spawned.
+                    CoroutineHelper.StartCoroutine(SpawnGroundImpacts(attack, fx).Append(() => { fx.Free(); }));
                 }
 
                 Dictionary<Target, DamageContext> damageContexts = hit.Damages;
@@ -540,12 +539,12 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                                 EDirection.NorthWest, out PoolableProjectileConfig
                                     chainReactionFx))
                         {
-                            SpawnGroundImpacts(damageContext.AttackContext, chainReactionFx);
                             target.TryGetTransform(out Transform targetTransform);
                             _audioConfig.player.Play(chainReactionFx.impactSfx, targetTransform);
                             ProjectilePlayer.PlayImpactFx(chainReactionFx, EDirection.NorthWest, target.WorldPosition,
                                 applyDamage, damageContext.AttackContext);
-                            chainReactionFx.Free();
+                            CoroutineHelper.StartCoroutine(SpawnGroundImpacts(damageContext.AttackContext, chainReactionFx)
+                                .Append(() => { chainReactionFx.Free(); }));
                         }
                     }
 
