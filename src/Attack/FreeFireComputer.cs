@@ -126,8 +126,8 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         }
 
         /// <summary>
-        /// Only the first struck node is examined: the loop always returns on its first pass. An
-        /// empty node list gives false.
+        /// Every struck node is examined: the boss counts as aligned when any of them lines up with
+        /// it. An empty node list gives false.
         /// </summary>
         private bool IsBossTargetted(AttackContext attack, List<Node> targetnodes)
         {
@@ -158,12 +158,10 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                     }
                 }
 
-                if (node == null)
+                if (node != null && node.DirectionFromNotAligned(targetnode) != EDirection.VOID)
                 {
-                    return false;
+                    return true;
                 }
-
-                return node.DirectionFromNotAligned(targetnode) != EDirection.VOID;
             }
 
             return false;
