@@ -189,13 +189,18 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 ComputeDestructibleAoeDamage(hitContext, aoe, target.Destructible, additionalTargets, blasts);
             }
 
+            int blastCount = blasts.Count;
             if (TryGetReaperAoe(target, attack, damages, blasts, out aoe))
             {
                 // The reaper AOE is merged into the attack and then returned to the pool; the
                 // destructible AOE is kept on the attack instead.
                 using (aoe)
+                using (PoolableList<Node>.Pool(out List<Node> newBlasts))
                 {
+                    newBlasts.AddRange(blasts.GetRange(blastCount, blasts.Count - blastCount));
+                    blasts.RemoveRange(blastCount, newBlasts.Count);
                     ComputeReaperAoeDamage(hitContext, aoe, additionalTargets, blasts);
+                    blasts.AddRange(newBlasts);
                     attack.Merge(aoe);
                 }
             }
@@ -326,8 +331,8 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                     // removed when the scope is disposed.
                     using (AddTemporaryAbilityScope.Pool(attacker, _forcePivotInRange))
                     {
-                        // Nodes are marked as blasted before the blasts are created, so the later
-                        // damage pass skips them.
+                        // Nodes are marked as blasted before the blasts are created, so later
+                        // reapers in the chain skip them.
                         blasts.AddRange(nodesWithEnemies);
                         foreach (Node node in nodesWithEnemies)
                         {
