@@ -97,7 +97,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 // when the party has none.
                 var unit = hyperfocusUnits.SafeGet(0);
 
-                if (_playerParty.IsAssist(unit))
+                if (unit == null || _playerParty.IsAssist(unit))
                     yield break;
 
                 // Overkill targets no longer sit on their death node, so no copies are spawned for
