@@ -164,7 +164,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             if (nodeContainsAMine)
                 yield break;
 
-            yield return SpawnMine(attack.Graph, attack.Attacker, node, true);
+            yield return SpawnMine(attack.Graph, attack.Attacker, node, true, attack.Attacker.IsNotNull());
         }
 
         private ElectricMine CreateMine(TacticMapGraph graph, Prop prop, LandMineInstance instance, CharacterInstance owner, out IEnumerator teslammo)
