@@ -80,9 +80,9 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                             revengeHits.Add(selfDestructAttack);
                             break;
                         case EResult.ExplosiveDecoy:
-                            // Unlike the other two branches, the decoy is built from the outer
-                            // attack rather than from the attack that made the kill.
-                            AttackContext decoyAttack = GetExplosiveDecoy(killedUnit, attack);
+                            // Like the other two branches, the decoy is built from the attack
+                            // that made the kill.
+                            AttackContext decoyAttack = GetExplosiveDecoy(killedUnit, attackThatKilled);
                             revengeHits.Add(decoyAttack);
                             break;
                     }
