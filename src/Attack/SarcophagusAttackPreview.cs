@@ -109,6 +109,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 				}
 				_unitPooler.Free(view);
 			}
+			views.Clear();
 		}
 	}
 }
