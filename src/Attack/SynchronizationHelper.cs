@@ -257,6 +257,8 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 					else
 						simulatedAttack.Dispose();
 				}
+				else
+					simulatedAttack.Dispose();
 			}
 			// False when no valid attack scored above LOWESTSCORE.
 			return maxScore > LOWESTSCORE;
@@ -377,6 +379,8 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 					else
 						simulatedAttack.Dispose();
 				}
+				else
+					simulatedAttack.Dispose();
 			}
 			return maxScore > -1000;
 		}
