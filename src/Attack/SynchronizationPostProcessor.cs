@@ -271,8 +271,9 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 
             foreach (var context in contexts)
             {
-                // attacks is not cleared between contexts, so attacks from earlier contexts are
-                // visited again for later ones.
+                // attacks is cleared for each context, so only that context's attacks are
+                // visited.
+                attacks.Clear();
                 attacks.AddRange(context.GetSynchronizedAttacks());
 
                 foreach (var attack in attacks)
