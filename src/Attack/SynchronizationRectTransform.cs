@@ -52,8 +52,13 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             _sheet = sheet;
             var config = _table.GetConfig(sheet);
             // config is null when the table has no portraits, and layoutSheet is null when the
-            // layer is missing; both are used below without a check.
-            var layoutSheet = config.Layers.SafeGetValue(_layer);
+            // layer is missing; in either case the previous sprite is released and nothing is applied.
+            var layoutSheet = config == null ? null : config.Layers.SafeGetValue(_layer);
+            if (layoutSheet == null)
+            {
+                ReleaseSprite();
+                return;
+            }
             
             var sideData = layoutSheet.Sides.SafeGetValue(_side); 
             _rectTransform.Load(sideData);
