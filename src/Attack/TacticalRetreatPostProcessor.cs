@@ -50,7 +50,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 var killed = killedPerAttack.Value;
                 var attack = killedPerAttack.Key;
                 var attacker = attack.Attacker;
-                if (killed > 0 && TryGetValidBonus(attack, out var retreatEffect))
+                if (killed > 0 && PostProcess(attack, out BonusMovementByAbility retreatEffect))
                 {
                     yield return _applyBonus.AddBonusMovementFeedback(attacker, retreatEffect.BonusMovementPoints, retreatEffect.Ability);
                 }
