@@ -304,7 +304,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         }
 
         /// <summary>
-        /// Queued dead targets are always appended, whether or not charactersOnly is set.
+        /// Queued dead targets are appended; with charactersOnly, only those whose character died are kept.
         /// </summary>
         private void FillKilledTargets(List<Target> toFill, bool charactersOnly)
         {
@@ -322,7 +322,17 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                 }
             }
 
+            int queuedStart = toFill.Count;
             TargetQueue.FillDeadTargets(toFill);
+
+            if (charactersOnly)
+            {
+                for (int i = toFill.Count - 1; i >= queuedStart; i--)
+                {
+                    if (toFill[i].CharacterDied() == false)
+                        toFill.RemoveAt(i);
+                }
+            }
         }
 
         private void FillHitTargets(List<Target> toFill)
@@ -333,9 +343,9 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                     toFill.AddNotNullNoDuplicate(target);
             }
 
-            // Plain Add here, so a queued target already in Targets could appear twice.
+            // The head of the queue is included when it was hit.
             if (TargetQueue.HasTarget(out var queuedTarget) && queuedTarget.IsHit)
-                toFill.Add(queuedTarget);
+                toFill.AddNotNullNoDuplicate(queuedTarget);
 
             TargetQueue.FillDeadTargets(toFill);
         }
