@@ -129,12 +129,13 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         }
 
         /// <summary>
-        /// AppliedStatuses is not cleared here.
+        /// AppliedStatuses is cleared here as well.
         /// </summary>
         public void Reset()
         {
             Statuses.FreeValuesAndClear();
             HpBeforeInitialAttack.Clear();
+            AppliedStatuses.FreeValuesAndClear();
         }
     }
     
