@@ -33,10 +33,10 @@ namespace Rentetor.ValleLia.TacticMap.Attack
                     if (childAttack.Attacker.IsNull()) continue;
                     foreach (SVampirism vampirism in _vampirisms) // Abilities
                     {
-                        // Validity and amount are checked against the parent attack, not the
-                        // child, so every child attacker is credited the same parent-level amount
+                        // Validity and amount are checked against the child attack, so each
+                        // child attacker is credited the amount its own attack earns
                         // for each valid ability.
-                        if (vampirism.IsValid(attack, out int healedAmount)) // Heal valid
+                        if (vampirism.IsValid(childAttack, out int healedAmount)) // Heal valid
                         {
                             // The first heal for an attacker creates the entry; later ones add to
                             // it, so two abilities worth 3 and 2 give a total of 5.
