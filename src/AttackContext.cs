@@ -204,10 +204,10 @@ namespace Rentetor.ValleLia.TacticMap {
       Node     newOrigin,
       Node     newPivot
     ) {
-      // The early exit needs all four tests together: new graph, new attacker, same origin and
+      // The early exit needs all four tests together: same graph, same attacker, same origin and
       // same pivot. Any other mix resets and returns true.
-      if ( this.Graph    != newGraph
-           && this.Attacker != newAttacker
+      if ( this.Graph    == newGraph
+           && this.Attacker == newAttacker
            && this.Origin   == newOrigin
            && this.Pivot    == newPivot ) {
         return false;
@@ -243,8 +243,8 @@ namespace Rentetor.ValleLia.TacticMap {
 
     public void Copy (AttackContext original) {
       Reset();
-      // Reset runs first, so TryReset always gets past its early exit because fields are cleared
-      // and Graph and Attacker are null.
+      // Reset runs first, so TryReset gets past its early exit unless the original's graph,
+      // attacker, origin and pivot are all null, matching the cleared fields.
       TryReset (original.Graph, original.Attacker, original.Origin, original.Pivot);
       ExtendGraph.Copy (original.ExtendGraph);
       RangeContext.Copy (original.RangeContext);
