@@ -89,7 +89,8 @@ namespace Rentetor.ValleLia.TacticMap {
             preview.MergeHits(source);
             using (source.PoolExtraAttacksRecursive(out var extraAttacks)) {
                 foreach (var extra in extraAttacks) {
-                    Merge(extra, preview);
+                    preview.MergeAoe(extra);
+                    preview.MergeHits(extra);
                 }
             }
         }
