@@ -76,11 +76,11 @@ namespace Rentetor.ValleLia.TacticMap.Audio {
 
             var dictionary = GetDictionary(unit);
             // Lookup order: the chosen dictionary, then the base dictionary; when the chosen one
-            // already is the base, a miss returns true with a null entry.
+            // already is the base, a miss returns false.
             return 
                 dictionary.TryGetValue(unit.Sheet, out entry) 
-                || dictionary == _entries
-                || _entries.TryGetValue(unit.Sheet, out entry);
+                || (dictionary != _entries
+                && _entries.TryGetValue(unit.Sheet, out entry));
         }
 
         private SerializedDictionary<CharacterSheet, Entry> GetDictionary(CharacterInstance unit) {
