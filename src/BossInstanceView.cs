@@ -342,11 +342,11 @@ namespace Rentetor.ValleLia.TacticMap
                 collider.SafeSetEnabled(false);
                 return;
             }
+            collider.SafeSetEnabled(true);
             Sprite s = renderer.sprite;
 
             // Only the paths both objects have are replaced. Example: a sprite with 3 shapes on a
-            // collider with 2 paths updates 2 paths; extra collider paths keep their old points,
-            // and the collider is never re-enabled here.
+            // collider with 2 paths updates 2 paths; extra collider paths keep their old points.
             int pathCount = Mathf.Min(s.GetPhysicsShapeCount(), collider.pathCount);
             using (var path = PoolableList<Vector2>.Pool())
             {
