@@ -40,9 +40,9 @@ namespace Rentetor.ValleLia.TacticMap
         /// </summary>
         public bool Destroyed => Sheet != null && Sheet.Destructible && HealthPoints <= 0;
 
-        public int MaxHealthPoints { get => Sheet.Destructible ? _maxHealthPoints : Owner.MaxHealthPoints; private set => _maxHealthPoints = value; }
+        public int MaxHealthPoints { get => Sheet != null && Sheet.Destructible ? _maxHealthPoints : Owner.MaxHealthPoints; private set => _maxHealthPoints = value; }
 
-        public int HealthPoints { get => Sheet.Destructible ? _healthPoints : Owner.HealthPoints; private set => _healthPoints = value; }
+        public int HealthPoints { get => Sheet != null && Sheet.Destructible ? _healthPoints : Owner.HealthPoints; private set => _healthPoints = value; }
 
         private List<WeaponInstance> Weapons => _weapons ??= new List<WeaponInstance>(5);
 
@@ -134,9 +134,9 @@ namespace Rentetor.ValleLia.TacticMap
 
         public void TryDestroy()
         {
-            // The "Broken" name prefix acts as a once-only flag, so ModuleDestroyed is reported a
-            // single time per module.
-            if (!Destroyed || _animPlayer.name.StartsWith("Broken"))
+            // The "Broken" name prefix on the anim player acts as a once-only flag, so ModuleDestroyed
+            // is reported a single time per module that has one.
+            if (!Destroyed || (_animPlayer != null && _animPlayer.name.StartsWith("Broken")))
             {
                 return;
             }
