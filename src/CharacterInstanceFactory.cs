@@ -383,7 +383,10 @@ namespace Rentetor.ValleLia.TacticMap
             SetUpAbilities(parameters.enemySheet, parameters.level, unit);
             agent.value = unit;
             yield return unit.InitEnemy(parameters.enemySheet, parameters.level, _health, parameters.direction, _aiTable);
-            _enemyParty.AddAssist(unit);
+            if (parameters.isAssist)
+                _enemyParty.AddAssist(unit);
+            else
+                _enemyParty.AddInstance(unit);
             
             if (parameters.newTurn)
                 yield return unit.NewTurn();

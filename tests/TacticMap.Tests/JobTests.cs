@@ -38,6 +38,7 @@ namespace TacticMap.Tests
             }
 
             Assert.Equal(MissionBuilder.EnemySpawnCells.OrderBy(c => c.x), game.Enemies.Select(e => Game.Cell(e).Value).OrderBy(c => c.x));
+            Assert.DoesNotContain(game.Enemies, game.Mission.EnemyParty.IsAssist);
             Assert.Equal("PlaceUnits", game.State);
 
             game.Deploy();
