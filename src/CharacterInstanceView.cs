@@ -157,6 +157,10 @@ namespace Rentetor.ValleLia.TacticMap
 
         private List<AsyncOperationHandle<CharacterAnimationsTable>> _layeredAnimTableLoadOperations = new();
 
+        private CharacterAnimationsTable _overrideAnimationTable = null;
+        private AsyncOperationHandle<CharacterAnimationsTable> _overrideAnimationTableLoadOperation;
+        private List<AsyncOperationHandle<CharacterAnimationsTable>> _overrideLayeredAnimTableLoadOperations = new();
+
         private bool _hasInGamePlaceHolderLoadOperation;
         private AsyncOperationHandle<Sprite> _inGamePlaceHolderLoadOperation;
 
@@ -230,6 +234,7 @@ namespace Rentetor.ValleLia.TacticMap
             _compositeAnims = null;
             ReleaseMainAnimTable();
             ReleaseLayeredAnimTables();
+            ReleaseOverrideAnimTables();
             ReleaseWeaponAnimTable();
             ReleaseIcon();
             ReleaseInGamePlaceHolder();
@@ -634,7 +639,10 @@ namespace Rentetor.ValleLia.TacticMap
                     // The laser hit blinks for 11 frames of Tick.FrameDuration, whatever the
                     // length of the hit animation.
                     yield return HitBlink(11 * Tick.FrameDuration);
-                    LoopAnim(Idle, laserAnimDirection);
+                    if (!_dead)
+                    {
+                        LoopAnim(Idle, laserAnimDirection);
+                    }
                     yield break;
                 }
             }
@@ -1582,15 +1590,32 @@ namespace Rentetor.ValleLia.TacticMap
             Stopwatch sw = new();
             sw.Start();
 
-            // The main-table handle is shared by the main and override contexts, so loading an
-            // override releases the handle recorded for the previous load.
-            ReleaseMainAnimTable();
-            _mainAnimationTableLoadOperation = CharacterAnimationsTable.LoadAsync(tableId);
-            yield return _mainAnimationTableLoadOperation;
-            _mainAnimationTable = _mainAnimationTableLoadOperation.Result;
+            // Each context keeps its own handles, so loading an override releases only the
+            // handles recorded for the previous override load.
+            bool isOverride = animContext == OverrideAnims;
+            if (isOverride)
+            {
+                ReleaseOverrideAnimTables();
+            }
+            else
+            {
+                ReleaseMainAnimTable();
+            }
+            AsyncOperationHandle<CharacterAnimationsTable> loadOperation = CharacterAnimationsTable.LoadAsync(tableId);
+            yield return loadOperation;
+            if (isOverride)
+            {
+                _overrideAnimationTableLoadOperation = loadOperation;
+                _overrideAnimationTable = loadOperation.Result;
+            }
+            else
+            {
+                _mainAnimationTableLoadOperation = loadOperation;
+                _mainAnimationTable = loadOperation.Result;
+            }
             
             
-            animContext.MainAnimsTable = loadedTable = _mainAnimationTableLoadOperation.Result;
+            animContext.MainAnimsTable = loadedTable = loadOperation.Result;
             animContext.LayeredAnimTables.Clear();
 
             yield return LoadLayeredAnimTables(prefix, suffix, animContext);
@@ -1614,7 +1639,7 @@ namespace Rentetor.ValleLia.TacticMap
         {
             if (_mainAnimationTable != null)
             {
-                Addressables.Release(_mainAnimationTable);
+                Addressables.Release(_mainAnimationTableLoadOperation);
                 _mainAnimationTable = null;
             }
         }
@@ -1628,6 +1653,20 @@ namespace Rentetor.ValleLia.TacticMap
             _layeredAnimTableLoadOperations.Clear();
         }
 
+        private void ReleaseOverrideAnimTables()
+        {
+            if (_overrideAnimationTable != null)
+            {
+                Addressables.Release(_overrideAnimationTableLoadOperation);
+                _overrideAnimationTable = null;
+            }
+            foreach (AsyncOperationHandle<CharacterAnimationsTable> operation in _overrideLayeredAnimTableLoadOperations)
+            {
+                Addressables.Release(operation);
+            }
+            _overrideLayeredAnimTableLoadOperations.Clear();
+        }
+
         private IEnumerator LoadLayeredAnimTables(string prefix, string suffix, CharacterAnimContext animContext)
         {
             // Non-player characters only use the single main table; layered tables are loaded just
@@ -1637,7 +1676,10 @@ namespace Rentetor.ValleLia.TacticMap
                 yield break;
             }
 
-            ReleaseLayeredAnimTables();
+            if (animContext != OverrideAnims)
+            {
+                ReleaseLayeredAnimTables();
+            }
             using (PoolableList<string> prefixes = PoolableList<string>.Pool())
             {
                 FillLayerTablesPrefixes(prefix, suffix, prefixes.List);
@@ -1654,9 +1696,9 @@ namespace Rentetor.ValleLia.TacticMap
                         {
                             animContext.LayeredAnimTables.AddNotNullNoDuplicate(tableLoadOperation.Result);
                         }
-                        // The handle is kept even when loading failed so ReleaseLayeredAnimTables
-                        // can still release it.
-                        _layeredAnimTableLoadOperations.Add(tableLoadOperation);
+                        // The handle is kept even when loading failed so it can still be
+                        // released.
+                        (animContext == OverrideAnims ? _overrideLayeredAnimTableLoadOperations : _layeredAnimTableLoadOperations).Add(tableLoadOperation);
                     }
                     else
                     {
@@ -1696,6 +1738,7 @@ namespace Rentetor.ValleLia.TacticMap
             }
 
             OverrideAnims.Clear();
+            ReleaseOverrideAnimTables();
             if (AnimsTable == null)
             {
                 // With the override gone and no main table left to play, ticking is stopped so the
