@@ -46,6 +46,7 @@ namespace Rentetor.ValleLia.TacticMap
 			yield return _shadowSpriteLoadOperation;
 			_shadowSprite = _shadowSpriteLoadOperation.Result;
 			_renderer.SafeSetSprite(_shadowSprite);
+			_renderer.SafeSetGameobjectActive(true);
 		}
 
 		internal void Show(bool toggle)
