@@ -193,12 +193,16 @@ namespace Rentetor.ValleLia.TacticMap.Characters {
                         Debug.LogError($"Couldn't restore ability uses count for {e.unitId} {e.abilities[i]}", this);
                         continue;
                     }
-                    // Replays each saved use through IncrementUses, so totals are rebuilt but
-                    // every use gets the current turn. The saved latestUseTurns are not read, so
-                    // cooldowns restart from the turn of the restore.
-                    for (int u = 0; u < count; ++u) {
-                        IncrementUses(unit, ability);
+                    // Rebuilds the saved totals with the saved latest-use turn, and logs one use on
+                    // that turn so per-turn counts keep the restored use.
+                    if (count <= 0) { continue; }
+                    int latestTurn = e.latestUseTurns[i];
+                    if (!AbilityUsesTable.TryGetValue(unit, out PoolableDictionary<Ability, (int, int)> d)) {
+                        d = PoolableDictionary<Ability, (int, int)>.Pool();
+                        AbilityUsesTable.Add(unit, d);
                     }
+                    d.Dictionary[ability] = (count, latestTurn);
+                    Entries.Add(new AbilityUseEntry() { user = unit, ability = ability, turn = latestTurn });
                 }
             }
             CallUpdateCallback();
