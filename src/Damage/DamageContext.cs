@@ -266,7 +266,7 @@ namespace Rentetor.ValleLia.TacticMap.Damage {
         }
 
         /// <summary>
-        /// Called on release to the pool. Modifiers is reset in place, not replaced.
+        /// Called on release to the pool. Modifiers is replaced, not reset in place.
         /// </summary>
         public void ResetElement() {
             AttackContext = null;
@@ -288,7 +288,7 @@ namespace Rentetor.ValleLia.TacticMap.Damage {
 
             AppliedDamage = 0;
 
-            Modifiers.ResetElement();
+            Modifiers = new Modifiers();
         }
 
         public void Dispose() => StaticPooler.Free(this);
