@@ -49,6 +49,7 @@ namespace Rentetor.ValleLia.TacticMap
 			if (_flow.TacticMap != ActiveGraphDuringLatestBonus)
 			{
 				ActiveGraphDuringLatestBonus = _flow.TacticMap;
+				LatestTurnAppliedBonus.Clear();
 				return true;
 			}
 
