@@ -134,7 +134,7 @@ namespace Rentetor.ValleLia.TacticMap
             // Three rays: the view centre and one radius to each side, so wide sprites still
             // register partial overlap; every ray fills context.hits even when an earlier one
             // already hit.
-            bool viewNeedsTransparency = Hits(context, Vector3.zero) || Hits(context, Vector3.left) || Hits(context, Vector3.right);
+            bool viewNeedsTransparency = Hits(context, Vector3.zero) | Hits(context, Vector3.left) | Hits(context, Vector3.right);
 
             bool alphad = false;
             bool beforeAtLeastOneTilemap = false;
@@ -170,8 +170,13 @@ namespace Rentetor.ValleLia.TacticMap
                         continue;
                     }
 
-                    propCache = new PropCache(prop);
-                    PropsCache[prop] = propCache;
+                    using (var context = StaticPooler<DepthComputationContext>.Get())
+                    using (var nodes = PoolableList<Node>.Pool())
+                    {
+                        context.graph = _flow.TacticMap;
+                        FillNodesBehind(context, prop, nodes.List);
+                    }
+                    propCache = PropsCache[prop];
                     propCache.Hide();
                 }
             }
