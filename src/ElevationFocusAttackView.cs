@@ -44,7 +44,7 @@ namespace Rentetor.ValleLia.TacticMap
         protected override bool NeedsRedraw(AttackContext attack) => 
             _elevationFocus.Enable &&
             base.NeedsRedraw(attack) &&
-            (attack != null ||
+            (attack == null ||
              _attacker != attack.Attacker ||
              _weapon != attack.Weapon ||
              _origin != attack.Origin);
