@@ -34,7 +34,8 @@ namespace Rentetor.ValleLia.TacticMap
 			PoolableDictionary<Node, T> poolableList = PoolableDictionary<Node, T>.Pool(out nodes);
 
 			foreach(T entity in entities)
-				nodes[entity.CurrentNode] = entity;
+				if(entity.CurrentNode != null)
+					nodes[entity.CurrentNode] = entity;
 
 			return poolableList;
 		}
