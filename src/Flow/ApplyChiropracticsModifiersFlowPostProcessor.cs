@@ -39,7 +39,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow {
                 foreach (var unit in units.List) {
                     // Checked before adding, so a unit that already has the modifiers gets no
                     // second "+1 MP" feedback.
-                    var shouldAddModifier = !unit.ContainsModifiers(_modifiers.GetModifiers);
+                    var shouldAddModifier = _modifiers.IsNotNull() && !unit.ContainsModifiers(_modifiers.GetModifiers);
                     
                     // Without a modifiers sheet, the feedback or status below still runs but no
                     // modifier is added.
