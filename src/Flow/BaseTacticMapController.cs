@@ -452,6 +452,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 
             _nodeSelector.Hide();
             _nodeSelector.AfterTarget();
+            ResetLatestTarget();
         }
 
         #endregion
