@@ -32,6 +32,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         internal override bool IsValid(Node node)
         {
             var instance = _selectedCharacter.SafeGetObject();
+            // Units in a vehicle cannot rescue.
+            if(!instance.IsNull() && instance.Vehicle != null) return false;
             // Finds the prisoner on the node and then validates it.
             return TryGetValidPrisoner(instance, node, out _);
         }
