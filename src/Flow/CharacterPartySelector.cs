@@ -78,14 +78,16 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             {
                 if (forward)
                 {
-                    if (TryGetNextValidCharacter(instances, instances.SafeCount() - 1, 1, out CharacterInstance next))
+                    if (TryGetNextValidCharacter(instances, instances.SafeCount() - 1, 1, out CharacterInstance next)
+                        || CanSelect(next = instances.SafeGet(instances.SafeCount() - 1)))
                     {
                         SelectCharacter(next);
                     }
                 }
                 else
                 {
-                    if (TryGetNextValidCharacter(instances, 0, -1, out CharacterInstance next))
+                    if (TryGetNextValidCharacter(instances, 0, -1, out CharacterInstance next)
+                        || CanSelect(next = instances.SafeGet(0)))
                     {
                         SelectCharacter(next);
                     }
