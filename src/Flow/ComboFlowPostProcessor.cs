@@ -70,8 +70,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 }
             }
 
-            // When no unit qualifies the per turn counters are reset here; this line is not
-            // reached when the coroutine runs.
+            // When no unit qualifies the per turn counters are reset here; when the coroutine runs,
+            // it resets them once done.
             _unitsData.ResetComboWonThisTurn();
             
             postProcess = null;
@@ -105,6 +105,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                     yield return PostProcess(gain, unit, consume: true);
                 }
             }
+
+            _unitsData.ResetComboWonThisTurn();
         }
         
         private IEnumerator PostProcess(int gain, CharacterInstance unit, bool consume)
