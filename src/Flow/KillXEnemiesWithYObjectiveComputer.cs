@@ -101,7 +101,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 return false;
             }
             
-            int count = objective.GetValue(_enemiesToKillCount);
+            int count = objective.GetValue(_enemiesToKillCount) + RoomProfileOffset();
             
             CharacterSheet unit = GetUnit(context);
             // Pick is overwritten on every call, even with null, so formatting again can switch
@@ -150,8 +150,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         private bool GetObjectivesCount(MissionObjective objective, out CharacterInstance unit, out int objectiveCount, out int remaining)
         {
             objectiveCount = objective.GetValue(_enemiesToKillCount);
-            // The required count includes the difficulty offset, while TryFormat shows the raw
-            // value; e.g. 3 with offset 1 needs 4 kills but the description says 3.
+            // The required count includes the difficulty offset, as TryFormat shows too;
+            // e.g. 3 with offset 1 needs 4 kills and the description says 4.
             objectiveCount += RoomProfileOffset();
             
             unit = GetUnitInstance();
