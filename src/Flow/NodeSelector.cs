@@ -615,8 +615,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 
             // The sorted order puts the topmost node at index 0, so any index above 0 means there
             // are tiles above it.
-            bool hasNodeBelow = CurrentIndex > 0;
-            bool hasNodeAbove = CurrentIndex < HoveredNodes.Count - 1;
+            bool hasNodeAbove = CurrentIndex > 0;
+            bool hasNodeBelow = CurrentIndex < HoveredNodes.Count - 1;
 
             _hasNodeAboveSign.SafeSetValue(hasNodeAbove);
             _hasNodeBelowSign.SafeSetValue(hasNodeBelow);
