@@ -220,6 +220,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             // party member.
             if (instance.IsNotNull() && instance.CurrentNode == null)
             {
+                Current = instance;
                 return;
             }
             
