@@ -181,10 +181,10 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             yield return _tacticMapFactory.SpawnEnemy(_flow.TacticMap, sheet, node, direction, true);
             CharacterInstance spawned = _flow.TacticMap.GetCharacterOnNode(node);
             // If the spawn left no character on the node, spawned is null and nothing is added,
-            // but the action-point reset below still runs on it.
+            // and the action-point reset below is skipped.
             spawnedEnemies.AddNotNullNoDuplicate(spawned);
             
-            if (!_spawnWithActionPoints)
+            if (!_spawnWithActionPoints && spawned != null)
             {
                 spawned.SetMovementActionPoints(0);
                 spawned.SetAttackPoints(0);
