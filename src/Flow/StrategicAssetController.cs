@@ -52,6 +52,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 
 		protected override bool CanClick(Node target)
 		{
+			if (StrategicAsset.IsNull())
+				return false;
 			StrategicAsset.CleanUpdateEffect(_context.Object);
 			bool isValid = IsValid(target) && _context.Object.validTargets.Contains(target);
 			if (false == isValid)
