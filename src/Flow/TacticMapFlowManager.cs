@@ -571,9 +571,9 @@ namespace Rentetor.ValleLia.TacticMap.Flow
 			{
 				yield return _playerParty.Instances[i].NewTurn();
 			}
-			foreach (CharacterInstance unit in _enemyParty.Instances)
+			for (int i = _enemyParty.Instances.Count - 1; i >= 0; i--)
 			{
-				yield return unit.NewTurn();
+				yield return _enemyParty.Instances[i].NewTurn();
 			}
 			foreach (var vehicle in TacticMap.Vehicles)
 			{
