@@ -20,9 +20,9 @@ namespace Rentetor.ValleLia.TacticMap
 
         private void Update()
         {
-            // A zero amplitude still needs a nonzero change, so the smallest positive float is
-            // used.
-            float amplitude = _amplitude > 0 ? _amplitude : float.Epsilon;
+            // A zero amplitude still needs a nonzero change, so a step scaled to the cell width,
+            // large enough to survive float rounding and Vector3's approximate ==, is used.
+            float amplitude = _amplitude > 0 ? _amplitude : Mathf.Max(Mathf.Abs(CellSize.x), 1f) * 1e-4f;
             var cellSize = CellSize + amplitude * Vector3.right;
 
             // In one frame both writes land before rendering; otherwise the size alternates each
