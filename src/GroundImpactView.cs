@@ -46,6 +46,7 @@ namespace Rentetor.ValleLia.TacticMap
 
             _spriteLoadOperation = Addressables.LoadAssetAsync<Sprite>(spriteRef.RuntimeKey);
             yield return _spriteLoadOperation;
+            if (!_spriteLoadOperation.IsValid()) yield break;
             
             _sprite = _spriteLoadOperation.Result;
             _spriteRenderer.sprite = _spriteLoadOperation.Result;
@@ -53,11 +54,11 @@ namespace Rentetor.ValleLia.TacticMap
 
         private void ReleaseSprite()
         {
-            // Release is keyed on the loaded sprite rather than the handle, so a load that
-            // produced no sprite is not released here.
-            if (_sprite != null)
+            // Release is keyed on the handle, so a pending or failed load is released too.
+            if (_spriteLoadOperation.IsValid())
             {
                 Addressables.Release(_spriteLoadOperation);
+                _spriteLoadOperation = default;
                 _sprite = null;
                 _spriteRenderer.sprite = null;
             }
