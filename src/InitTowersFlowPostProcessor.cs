@@ -57,7 +57,6 @@ namespace Rentetor.ValleLia.TacticMap
                         yield return tower.Reveal();
                     }
                 }
-                towers.Free();
             }
         }
     }
