@@ -58,7 +58,7 @@ namespace Rentetor.ValleLia.TacticMap.Narration
         {
             // A speaker without a sheet, or a sheet with no entry, falls back to the default
             // lines.
-            CharacterSheet sheet = context.speaker.Safe().Sheet;
+            CharacterSheet sheet = context.speaker.Safe()?.Sheet;
             if (sheet.IsNull() || !this._textTable.TryGetValue(sheet, out CharacterTextEntry value))
             {
                 return this._default.GetText(context);
