@@ -65,7 +65,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
                 // A blocking occupant is blocked at once. A pass-through tile is kept so Compute
                 // can decide for each target.
                 if (agent == selectedAgent || agent.CurrentNode == null || agent.CurrentNode == selectedAgent.CurrentNode) continue;
-                if (Blocks(agent))
+                if (!selectedAgent.IsPlayer() || Blocks(agent))
                 {
                     Blocked.Add(agent.CurrentNode);
                     agent.CurrentNode.BlockNode(true);
