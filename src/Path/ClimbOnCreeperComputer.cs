@@ -22,7 +22,10 @@ namespace Rentetor.ValleLia.TacticMap.Path
         protected override void Compute(TacticMapGraph graph, CharacterInstance selectedAgent, Node target)
         {
             if(!ComputedCache)
+            {
+                ClearCache();
                 ComputeCache(graph, selectedAgent);
+            }
 
             foreach (var edge in Cache)
             {
