@@ -45,7 +45,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
                     int delta = current.ElevationDeltaTo(next);
 
                     int jumpOver = ComputeJump(context, maxJumpOver, maxJumpDelta, i, delta);
-                    if(jumpOver > 0)
+                    if(jumpOver >= 0)
                     {
                         // Skips the nodes that were jumped over so they get no climb or drop; the
                         // loop's own increment then moves on from the landing node.
@@ -59,7 +59,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
         }
 
         /// <summary>
-        /// Returns how many nodes were jumped over, or 0 when the step is not a downward jump and
+        /// Returns how many nodes were jumped over, or -1 when the step is not a downward jump and
         /// should be handled as a plain climb or drop.
         /// </summary>
         int ComputeJump(PathContext context, int maxJumpOver, int maxJumpDelta, int i, int delta)
@@ -130,7 +130,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
                     return selected;
                 }
             }
-            return 0;
+            return -1;
         }
 
         bool TryGetLeafCarpet(Node node, PathContext context)
