@@ -145,9 +145,9 @@ namespace Rentetor.ValleLia.TacticMap.Path
                 var position = unit.CurrentNode.ElevatedPosition;
                 using (PoolableList<FxConfig>.Pool(out var configs))
                 {
-                    // The land configs are fetched and the list goes back to the pool without them
-                    // being played.
-                    groundCache.TryGetSurfaceFxs(path, node, direction, position, configs, EWalkingFxType.Land);
+                    // The land configs are fetched and played before the list goes back to the pool.
+                    if (groundCache.TryGetSurfaceFxs(path, node, direction, position, configs, EWalkingFxType.Land))
+                        foreach (var config in configs) CoroutineHelper.StartCoroutine(config.Play());
                 }
             }
 
