@@ -141,7 +141,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
                 Edge opposite = GetReverse(modifiedEdge, graph);
                 // When the reverse edge is also blocked, both directions are stored as a pair so
                 // unlocking connects them both; otherwise only the forward direction is added.
-                if (opposite.Blocked) edges.Add((modifiedEdge, opposite));
+                if (opposite != null && opposite.Blocked) edges.Add((modifiedEdge, opposite));
                 else edges.Add((modifiedEdge, null));
             }
             Node node = selectedAgent.CurrentNode;
@@ -250,7 +250,7 @@ namespace Rentetor.ValleLia.TacticMap.Path
                         // the end of the pass.
                         CopyPath(computingPathCopy, computingPath);
                     }
-                    else if(adrenalineUsed <= bestCost)
+                    else if(adrenalineUsed <= bestCost && (pathIsWalkable || !foundWalkablePath))
                     {
                         int pathCost = path.Cost;
                         // On equal adrenaline, a route with a higher path cost is skipped; a lower
