@@ -341,6 +341,8 @@ namespace Rentetor.ValleLia.TacticMap.Path
             }
             if (NeedComputeAttack(unit, range))
             {
+                range.ResetAttack();
+                range.SetupAttack(unit);
                 yield return ComputeAttackRange(TacticMap, unit, range).ForeachTime(Time.deltaTime);
             }
         }
@@ -638,8 +640,6 @@ namespace Rentetor.ValleLia.TacticMap.Path
                     }
                 }
                 range.aoeNodes.AddRangeNotNullNoDuplicate(aoeNodes);
-                // Clears the weapon override on every origin.
-                _equipWeapon.OverrideWeapon(unit, null, false);
             }
         }
         #endregion
