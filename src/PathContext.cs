@@ -565,6 +565,12 @@ namespace Rentetor.ValleLia.TacticMap
 			if (line != null)
 			{
 				line.endIndex--;
+				int length = line.endIndex - line.startIndex + 1;
+				for (int i = line.startIndex; i < line.endIndex; i++)
+				{
+					length += path.Nodes[i].Distance(path.Nodes[i + 1]) - 1;
+				}
+				line.length = length;
 				if (line.startIndex == line.endIndex)
 				{
 					Lines.RemoveLast();
