@@ -36,13 +36,6 @@ namespace Rentetor.ValleLia.TacticMap.Props
 			_config = config;
 			_boxInstance = boxInstance;
 		}
-		/// <summary>
-		/// Releases any loaded animation sprites when the object is finalized.
-		/// </summary>
-		~Crane()
-		{
-			ReleaseAnimations();
-		}
 		public IEnumerator Run(InteractibleContext context)
 		{
 			using (AttackContext attack = StaticPooler<AttackContext>.Get())
@@ -79,6 +72,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 				Addressables.Release(loadOp);
 			}
 			_fallAnimLoadOperations.Clear();
+			_fallAnim.Clear();
 		}
 		private void ReleaseDestroyAnimation()
 		{
@@ -87,6 +81,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 				Addressables.Release(loadOp);
 			}
 			_destroyAnimLoadOperations.Clear();
+			_destroyAnim.Clear();
 		}
 		private IEnumerator DeathAndBox(AttackContext attack, bool performAoe)
 		{
@@ -117,6 +112,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 				// The pooled attack is returned only after its routine has finished.
 				StaticPooler.Free(aoe);
 			}
+			ReleaseAnimations();
 		}
 		private IEnumerator BoxFall(EDirection attackDirection)
 		{
@@ -130,8 +126,8 @@ namespace Rentetor.ValleLia.TacticMap.Props
 			var offset = _config.GetOffset(PropTile);
 			var from = Origin.ElevatedPosition + offset;
 			var target = fallEndNode.ElevatedPosition;
-			// Sprites load once and are reused on later drops; the handles stay until
-			// ReleaseAnimations.
+			// Sprites are loaded for each drop; DeathAndBox releases the handles once the box is
+			// gone.
 			if (_fallAnimLoadOperations.Count == 0)
 			{
 				foreach (var spriteRef in _config.FallAnim)
