@@ -94,7 +94,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
             // Looping is cancelled only when no fallback will replace the prop, so a prop about to
             // be swapped keeps its last frames until replaced.
             yield return _prop.PlayAnim(_activationAnimation, hasFallBack is false);
-            if (_prop.Fallback != null)
+            if (hasFallBack && _prop.Fallback != null)
             {
                 _prop.ReplaceWithFallback();
             }
