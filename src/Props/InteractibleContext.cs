@@ -161,7 +161,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
                 }
                 var nodes = attackContext.AoeContext.Nodes;
                 ValidTargets.AddNotNullNoDuplicate(node);
-                RequiredConfirmation = false;
+                RequiredConfirmation = nodes.SafeCount() > 0;
                 // The node counts as an attack setup only when the preview area holds at least one
                 // node.
                 return nodes.SafeCount() > 0;
