@@ -22,7 +22,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
             // Without a context, redraws only if something is still cached; with one, redraws when
             // the attack flag flips or the targets change.
             return !_context.HasValue
-                ? Cache.List.IsNullOrEmpty()
+                ? !Cache.List.IsNullOrEmpty()
                 : DrawingAttack != _context.Object.DrawingAttack
                     || !Cache.List.Identical(_context.Object.ValidTargets);
         }
