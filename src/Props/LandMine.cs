@@ -120,12 +120,12 @@ namespace Rentetor.ValleLia.TacticMap.Props
                 attack = null;
                 return false;
             }
-            if (TryGetAttack(path.Graph, attackFactory, out attack) is false)
+            if (TryGetAttack(path?.Graph, attackFactory, out attack) is false)
             {
                 return false;
             }
-            // Without a path the mine always counts as triggered; with one, only if the path's
-            // target is inside the blast area.
+            // Without a path there is no graph, so no attack was made above and the mine does not
+            // trigger; with one, only if the path's target is inside the blast area.
             var match = path is null || attack.AoeContext.Contains(path.Target);
             if (match is false)
             {
