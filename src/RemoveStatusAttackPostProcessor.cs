@@ -68,6 +68,8 @@ namespace Rentetor.ValleLia.TacticMap
                     return attack.AttackType == TacticMap.EAttackType.Standard;
                 case EAttackType.Synchronization: 
                     return attack.AttackType == TacticMap.EAttackType.Synchronization;
+                case EAttackType.SpecialAction:
+                    return false;
                 default:
                     return true;
             }
