@@ -86,6 +86,7 @@ namespace Rentetor.Tools.Timelines
 		private int FrameAtStart { get; set; }
 		private float _frameDuration;
 		private bool _firstFrame = false;
+		private bool _freezeAtFrame;
 		
 		private UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Values.SpriteListValue> _spritesOperation;
 
@@ -109,6 +110,7 @@ namespace Rentetor.Tools.Timelines
 			
 			_frameDuration = _table.FrameDuration;
 			_firstFrame = false;
+			_freezeAtFrame = freezeAtFrame;
 			// Overwritten on the first ProcessFrame, so counting starts when the clip plays, not
 			// when the graph is built.
 			FrameAtStart = DTT.Utils.Tick.CurrentFrame;
@@ -134,6 +136,7 @@ namespace Rentetor.Tools.Timelines
 			_sheet = _sheet.Synchronize(sprites.SafeGetValue());
 			_frameDuration = frameDuration;
 			_firstFrame = false;
+			_freezeAtFrame = freezeAtFrame;
 			FrameAtStart = DTT.Utils.Tick.CurrentFrame;
 			if (freezeAtFrame)
 			{
@@ -168,8 +171,9 @@ namespace Rentetor.Tools.Timelines
 			int modulo = frame;
 			if (frame >= _sheet.Count)
 			{
-				// Wraps the frame onto the sheet; e.g. frame 11 on a 4-sprite sheet shows index 3.
-				modulo = frame % _sheet.Count;
+				// Holds the appended frozen sprite when freezing; otherwise wraps the frame onto the
+				// sheet; e.g. frame 11 on a 4-sprite sheet shows index 3.
+				modulo = _freezeAtFrame ? _sheet.Count - 1 : frame % _sheet.Count;
 			}
 			_renderer.SafeSetSprite(_sheet.SafeGet(modulo));
 		}
