@@ -233,7 +233,7 @@ namespace Rentetor.ValleLia.WeaponMods
                 if(o.mod == mod)
                     entries.Add(o);
 
-                if (o.system.IsNull())
+                if (o.mod == mod && o.system.IsNull())
                     defaultOverride = o;
             }
 
