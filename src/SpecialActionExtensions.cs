@@ -132,9 +132,11 @@ namespace Rentetor.ValleLia.TacticMap
 
             foreach (var node in context.range)
             {
-                if (context.IsValidTarget(node))
+                // The tile is listed first so SetTarget accepts it while it is tested.
+                context.validTargets.Add(node);
+                if (!context.IsValidTarget(node))
                 {
-                    context.validTargets.Add(node);
+                    context.validTargets.Remove(node);
                 }
             }
         }
