@@ -99,8 +99,8 @@ namespace Rentetor.ValleLia.TacticMap
             TilemapGraph = tilemapGraph;
             FirstRoom = room;
             _grid = grid;
-            // Subscribes to prop deactivation. The finalizer unsubscribes, so the subscription
-            // lasts until this object is garbage collected. The DijkstraGraph constructor never
+            // Subscribes to prop deactivation. Clear unsubscribes, so the subscription
+            // lasts until the map is cleared. The DijkstraGraph constructor never
             // subscribes.
             Prop.RegisterDeactivatedCallback(OnPropsDeactivatedCallback, true);
         }
@@ -617,6 +617,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// </summary>
         public void Clear()
         {
+            Prop.RegisterDeactivatedCallback(OnPropsDeactivatedCallback, false);
             // AllProps is cleared, including props already removed from Props, so inactive ones
             // are cleared too.
             foreach (var prop in AllProps)
