@@ -2074,11 +2074,11 @@ namespace Rentetor.ValleLia.TacticMap
 			var pool = PoolableList<Transform>.Pool(out transforms);
 			foreach (TacticMapRoom room in graph.RevealedRoomsContext.RevealedRooms)
 			{
-				if (includeRooms)
-				{
-					transforms.Add(room.transform);
-				}
 				graph.FillEntitiesTransforms(room, transforms);
+				if (!includeRooms)
+				{
+					transforms.Remove(room.transform);
+				}
 			}
 
 			return pool;
@@ -2996,7 +2996,7 @@ namespace Rentetor.ValleLia.TacticMap
 					Node node = graph.GetSpawnNode(spawn.position, spawn.isOdd, true);
 					// A spawn is kept when it is free or already holds a player unit, so spawns
 					// that players occupy still count.
-					if(graph.IsNodeFree(node) || (graph.TryFindCharacterOnNode(node, out var c) && c.IsPlayer()))
+					if(node != null && (graph.IsNodeFree(node) || (graph.TryFindCharacterOnNode(node, out var c) && c.IsPlayer())))
 						nodes.AddNotNullNoDuplicate(node);
 				}
 
@@ -4096,9 +4096,8 @@ namespace Rentetor.ValleLia.TacticMap
 						for (int i = 0, iMax = Mathf.Min(remainingSheets, available.Count); i < iMax; i ++)
 						{
 							var node = available.PopRandom();
-							// The index restarts at 0 here, so after close spawns the same leading
-							// sheets are used again and the last sheets are never used.
-							var sheet = sheets[i];
+							// The index continues after the sheets already used by close spawns.
+							var sheet = sheets[sheets.Count - remainingSheets + i];
 							spawns[node] = sheet;
 						}
 					}
