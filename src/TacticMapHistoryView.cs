@@ -69,6 +69,7 @@ namespace Rentetor.ValleLia.TacticMap
             {
                 if (_registeredHistory != null)
                     _registeredHistory.RegisterUpdateCallback(OnHistoryChangeCallback, false);
+                _registeredHistory = null;
 
                 _maxEntries.ListenValueRef(this, OnHistoryChangeCallback, ref _registeredMaxEntries, false);
                 _reverseEntries.ListenValueRef(this, OnHistoryChangeCallback, ref _registeredReverseEntries, false);
