@@ -845,7 +845,7 @@ namespace Rentetor.ValleLia.TacticMap
                 case ERoomOjective.PlayerExit:
                     foreach (var item in _playerParty.Instances)
                     {
-                        if (ExitZoneNodes.TryGetValue(item.CurrentNode, out var node) && !UnlockedDirections.Contains(node.direction))
+                        if (item.CurrentNode != null && ExitZoneNodes.TryGetValue(item.CurrentNode, out var node) && !UnlockedDirections.Contains(node.direction))
                         {
                             _nextRoomDirection = node.direction;
                             complete = true;
@@ -853,13 +853,13 @@ namespace Rentetor.ValleLia.TacticMap
                         }
                     }
                     break;
-                // Every player unit must stand on some exit square, whatever its direction. An
+                // Every placed player unit must stand on some exit square, whatever its direction. An
                 // empty party counts as complete.
                 case ERoomOjective.MoveToExitSquare:
                     complete = true;
                     foreach (var item in _playerParty.Instances)
                     {
-                        if (!ExitZoneNodes.ContainsKey(item.CurrentNode))
+                        if (item.CurrentNode != null && !ExitZoneNodes.ContainsKey(item.CurrentNode))
                         {
                             complete = false;
                             break;
