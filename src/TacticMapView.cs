@@ -34,6 +34,7 @@ namespace Rentetor.ValleLia.TacticMap
         [SerializeField] private Values.BoolValueRef _drawPreviewsAsync;
         [NonSerialized] private bool _blocked;
         private PathContext _interactPreviewPath;
+        private AttackContext _interactPreviewAttack;
 
         /// <summary>
         /// Open SBlockViewScope instances. Created lazily, so an unused view allocates nothing.
@@ -42,7 +43,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         //=====Properties=====
         private List<SBlockViewScope> BlockScopes => _blockScopes ?? (_blockScopes = new List<SBlockViewScope>(5));
-        private bool IsBlocked => !_blocked && !BlockScopes.IsNullOrEmpty();
+        private bool IsBlocked => _blocked || !BlockScopes.IsNullOrEmpty();
         private WaitForRentetorCoroutine DrawAsyncRoutine { get; set; }
         internal AttackDamagePreview DamagePreview => _attackPreview;
 
@@ -155,6 +156,8 @@ namespace Rentetor.ValleLia.TacticMap
             // The previous interaction path preview is disposed before any new one is built.
             _interactPreviewPath?.Dispose();
             _interactPreviewPath = null;
+            _interactPreviewAttack?.Dispose();
+            _interactPreviewAttack = null;
 
             interactibleContext.DrawingAttack = false;
             // On success the path or attack preview stays. Otherwise the map falls back to a plain
@@ -193,9 +196,10 @@ namespace Rentetor.ValleLia.TacticMap
         {
             if (interactibleContext.TacticMap.TryFindPropModuleGeneric(interactibleContext.SelectedNode, out Props.IInteractibleAttackProvider interactible))
             {
-                // The attack context is disposed when this block ends, after Draw has used it
-                // synchronously. With async previews the routine may still hold it.
-                using (AttackContext attack = interactible.GetAttackPreview(interactibleContext, target))
+                // The attack context is kept until the next interaction preview, so an async
+                // preview routine can still use it.
+                _interactPreviewAttack = interactible.GetAttackPreview(interactibleContext, target);
+                AttackContext attack = _interactPreviewAttack;
                 {
                     if (attack != null)
                     {

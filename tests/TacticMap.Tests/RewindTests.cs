@@ -42,8 +42,10 @@ namespace TacticMap.Tests
             Assert.Equal(1, game.Flow.Turns);
             Assert.Equal("Idle", game.State);
 
-            // The turn goes on from its start: the Ranger walks and shoots again.
-            game.Do("click 1 1", "click 3 2", "action attack", "click 5 2");
+            // The turn goes on from its start: the Ranger, its range shown again, walks and shoots again.
+            game.Do("click 1 1");
+            Assert.NotEmpty(game.ShownRange);
+            game.Do("click 3 2", "action attack", "click 5 2");
             Assert.Equal(new Vector2Int(3, 2), Game.Cell(ranger));
             Assert.Equal(6 - 4, game.EnemyAt(5, 2).HP);
             Assert.Empty(game.Faults);

@@ -96,8 +96,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// with the graph's turn, so that turn is first set to the room's reveal), the turn, the battle's seeds, the
         /// vehicles before the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks
         /// first; those made in play get their tiles back), the prisoners, the miners, the boss and its hit points, the
-        /// reinforcements, the tracked data (keeping the rewinds used), ability uses and provocations, then the
-        /// player's units, selectable again. Nothing happens before the first save.
+        /// reinforcements, the tracked data (keeping the rewinds used), ability uses and provocations, then unblocks
+        /// the view (the rooms' rebuild blocked it) and makes the player's units selectable again. Nothing happens before the first save.
         /// </summary>
         public IEnumerator Restore()
         {
@@ -173,6 +173,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             _abilityUsesCountTable.Restore(save.abilityUses, _abilitiesTable, map, parties);
             _provocation.Restore(save.provocation, parties);
 
+            yield return _flow.TilemapGraph.AfterRevealRoom(false);
             yield return _flow.RestoreCharacters();
             yield return _flow.ForceSetParty();
         }
