@@ -124,7 +124,7 @@ namespace Rentetor.ValleLia.TacticMap
             {
                 _virtualBaseSorting.SetSorting(virtualLayer, virtualOrder + _overrideSortingOffset);
             }
-            else
+            else if (_virtualBaseSorting.IsNotNull())
             {
                 _virtualBaseSorting.SetSorting(_defaultLayer, _defaultOrder);
             }
