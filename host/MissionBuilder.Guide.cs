@@ -229,7 +229,7 @@ namespace TacticMap.Host
                 new[] { Condition("CancelMoveTutorialCondition").Set("_party", PlayerParty) },
                 Condition("HasCancelMoveTutorialCondition"));
 
-            // With miners on the map (--miners): the one nearest the map's middle is shown, until the next action.
+            // With miners on the map (--miners): the one farthest from the map's middle is shown, until the next action.
             var miners = Tooltip("Miners", "Miners cannot fight: keep them out of the mummies' reach.",
                 new[] { Condition("HasMinersTutorialCondition").Set("_rectProvider", Slot<RectProviderReference>("minerRect")) });
 

@@ -16,7 +16,7 @@ namespace Rentetor.ValleLia.TacticMap.Tutorials
         private MinersRectProvider Provider => _provider ?? (_provider = new MinersRectProvider());
 
         /// <summary>
-        /// Picks among the alive miners the one whose elevated node position is nearest the
+        /// Picks among the alive miners the one whose elevated node position is farthest from the
         /// barycentre of all graph nodes, then publishes its rect.
         /// </summary>
         protected override bool Compute()
@@ -27,8 +27,8 @@ namespace Rentetor.ValleLia.TacticMap.Tutorials
                 return false;
 
             Vector3 barycentre = map.NavigationGraph.Nodes.Barycentre();
-            // Starts at float.MaxValue so the first alive miner is always taken.
-            float maxDinstanceSqr = float.MaxValue;
+            // Starts at float.MinValue so the first alive miner is always taken.
+            float maxDinstanceSqr = float.MinValue;
             MinerInstance mostExternalMiner = null;
 
             foreach (MinerInstance miner in map.Miners)
@@ -36,7 +36,7 @@ namespace Rentetor.ValleLia.TacticMap.Tutorials
                 {
                     Vector3 directionToBarycenter = miner.CurrentNode.ElevatedPosition - barycentre;
                     float distanceSqr = directionToBarycenter.sqrMagnitude;
-                    if (distanceSqr < maxDinstanceSqr)
+                    if (distanceSqr > maxDinstanceSqr)
                     {
                         maxDinstanceSqr = distanceSqr;
                         mostExternalMiner = miner;
