@@ -37,13 +37,15 @@ namespace Rentetor.ValleLia.TacticMap.UI
         private Action OnCharacterUpdateCallback => _onCharacterUpdateCallback ?? (_onCharacterUpdateCallback = () => { OnCharacterUpdate(); });
 
         private CharacterInstance _registeredCharacter;
+        private Prop _previewedInstance;
 
         protected override void SetUp(Prop instance)
         {
-            // Listeners and this prop's preview entry are dropped first, so every early return
-            // leaves no stale registration or list entry.
+            // Listeners and the preview entry this view last added are dropped first, so every
+            // early return leaves no stale registration or list entry.
             Register(false);
-            _previewedInteractibles.Remove(instance);
+            _previewedInteractibles.Remove(_previewedInstance);
+            _previewedInstance = null;
 
             // An absent or inactive prop clears all four flags, and because nothing is
             // re-registered it stops refreshing until SetUp is called again.
@@ -105,6 +107,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
             if (previewInteraction)
             {
                 _previewedInteractibles.Add(instance);
+                _previewedInstance = instance;
             }
         }
 
