@@ -49,6 +49,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
 
         private WaitForRentetorCoroutine Routine { get; set; }
 
+        private WaitForRentetorCoroutine TextRoutine { get; set; }
+
         protected override void SetUp(CharacterInstance instance)
         {
             // SetUp runs on every refresh; skipping when the same unit shows the same adrenaline
@@ -63,6 +65,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
             // write the text at once and the later value is always the one left on screen.
             Routine.SafeStopIfRunning();
             Routine = null;
+            TextRoutine.SafeStopIfRunning();
+            TextRoutine = null;
 
             // The gain animation plays only when the same unit's adrenaline went up; a new unit, a
             // drop or a null instance sets the text at once with no animation.
@@ -99,7 +103,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
                 // Cadre and text are started even without a heart so the number still updates when
                 // no heart sprite is assigned.
                 CoroutineHelper.StartAndAddRoutine(Cadre(), routines);
-                CoroutineHelper.StartAndAddRoutine(SetText(adrenaline), routines);
+                TextRoutine = CoroutineHelper.StartCoroutine(SetText(adrenaline));
+                routines.Add(TextRoutine);
 
                 yield return CoroutineHelper.WaitForRoutines(routines);
             }
