@@ -47,6 +47,10 @@ namespace Rentetor.ValleLia.TacticMap.UI
         int GetDamage(Prop instance)
         {
             int damage = 0;
+            if (instance == null)
+            {
+                return damage;
+            }
             // The destructible's weapon takes precedence over a mine; a destructible without a
             // weapon falls through to the mine check.
             if (instance.TryGetModule(out Destructible destructible) && destructible.Weapon.IsNotNull())
