@@ -33,6 +33,10 @@ namespace Rentetor.ValleLia.TacticMap.UI
         int GetDamage(Prop instance)
         {
             int damage = 0;
+            if (instance == null)
+            {
+                return damage;
+            }
             // The weapon takes precedence; a destructible without a weapon falls through to the
             // mine check.
             if (instance.TryGetModule<Destructible>(out var destructible) && destructible.Weapon.IsNotNull())
