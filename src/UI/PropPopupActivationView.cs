@@ -46,6 +46,10 @@ namespace Rentetor.ValleLia.TacticMap.UI
                 // change.
                 OnHover(_isHovered.SafeGetValue(false));
             }
+            else
+            {
+                OnHover(false);
+            }
         }
 
         /// <summary>
@@ -60,7 +64,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
         void OnHover(bool toggle)
         {
             // Nothing is registered while no prop is shown.
-            if (Current == null) return;
+            if (toggle && Current == null) return;
             
             _popupRect.RegisterObject(_rect, toggle);
         }
