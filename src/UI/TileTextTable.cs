@@ -21,7 +21,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
         /// <summary>
         /// Editor rows are made from tile names from the family table.
         /// </summary>
-        protected override IEnumerable<STextTableEntry> EditorEntriesToFill() => FamilyDictionary?.Keys.Select(a => new TextTable<string>.STextTableEntry(a));
+        protected override IEnumerable<STextTableEntry> EditorEntriesToFill() => FamilyDictionary == null ? null : new HashSet<string>(FamilyDictionary.Values).Select(a => new TextTable<string>.STextTableEntry(a));
 
         public LocalizedStringHandler this[MsTile key] => TryGetValue(key, out var result) ? result : null;
 
