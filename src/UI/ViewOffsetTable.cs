@@ -107,13 +107,14 @@ namespace Rentetor.ValleLia.TacticMap.UI
         public Vector3 GetWorldPosition(Destructible destructible) => GetWorldPosition((PropModule)destructible);
 
         /// <summary>
-        /// A boss module is placed over the centre of all nodes the boss occupies, with the boss's
-        /// current node used when there is no map.
+        /// A boss module, as its boss, is placed over the centre of all nodes the boss occupies, with
+        /// the boss's current node used when there is no map.
         /// </summary>
-        public Vector3 GetWorldPosition(BossModuleInstance bossModule)
+        public Vector3 GetWorldPosition(BossModuleInstance bossModule) => GetWorldPosition(bossModule.Owner);
+
+        public Vector3 GetWorldPosition(BossInstance boss)
         {
             var map = _flow.TacticMap;
-            var boss = bossModule.Owner;
             var barycentre = boss.CurrentNode.ElevatedPosition;
             if (map != null)
             {
@@ -124,7 +125,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
                 }
             }
 
-            return barycentre + GetOffset(bossModule);
+            return barycentre + _default;
         }
         
         public Vector3 GetWorldPosition(Prop prop)
