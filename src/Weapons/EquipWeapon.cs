@@ -373,7 +373,10 @@ namespace Rentetor.ValleLia.TacticMap.Weapons
                         if (weapon.TryFillMods(modsFree))
                         {
                             _weaponModAbilityTable.FillAbilities(modsFree, system, abilities2Free);
-                            weapon.AddAbilities(abilities2Free, toggle);
+                            if (toggle)
+                            {
+                                weapon.AddAbilities(abilities2Free, true);
+                            }
                         }
 
                         weapon.FillAbilities(abilitiesFree);
@@ -395,6 +398,11 @@ namespace Rentetor.ValleLia.TacticMap.Weapons
                             {
                                 weapon.OverrideAoePatron(overrider);
                             }
+                        }
+
+                        if (!toggle)
+                        {
+                            weapon.AddAbilities(abilities2Free, false);
                         }
                     }
                 }
