@@ -207,11 +207,12 @@ namespace Rentetor.ValleLia.TacticMap
 		
 		private bool IsFirstSpawnThisTurn()
 		{
-			// A different active map resets first-spawn tracking, so the first spawn on a new map
-			// always counts as first, even if its turn number already has spawns recorded.
+			// A different active map clears the per-turn spawn counts, so turn numbers from an
+			// earlier map do not count.
 			if (_flow.TacticMap != _activeGraphDuringLatestSpawn)
 			{
 				_activeGraphDuringLatestSpawn = _flow.TacticMap;
+				SpawnPerTurns.Clear();
 				return true;
 			}
 			
