@@ -31,7 +31,7 @@ namespace Rentetor.ValleLia.TacticMap
             material.SetVector("_laserStart", delayedHit.pivot.ElevatedPosition);
             material.SetInt("_laserDirection", GetDirection(delayedHit.direction));
 
-            while (lerp < _lerpTo)
+            while (lerp < Mathf.Min(_lerpTo, 1f))
             {
                 lerp += Time.deltaTime * _lerpSpeed;
                 // The value sent to "_laserProgression" stays within 0..1. For example, a speed of

@@ -32,7 +32,7 @@ namespace Rentetor.ValleLia.TacticMap
             material.SetVector("_missileStart", delayedHit.pivot.ElevatedPosition);
             material.SetInt("_missileDirection", GetDirection(direction));
 
-            while (lerp < _lerpTo)
+            while (lerp < Mathf.Min(_lerpTo, 1f))
             {
                 lerp += Time.deltaTime * _lerpSpeed;
                 // The value sent to "_missileProgression" stays within 0..1. For example, a speed
