@@ -54,7 +54,7 @@ namespace Rentetor.ValleLia.TacticMap
         {
             return direction switch
             {
-                EDirection.N => 2,
+                EDirection.N => 3,
                 EDirection.E => 0,
                 EDirection.S => 1,
                 EDirection.W => 2,
