@@ -110,7 +110,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 
         internal void FillDeadTargets(List<Target> toFill)
         {
-            toFill.AddRange(DeadTargets);
+            toFill.AddRangeNotNullNoDuplicate(DeadTargets);
         }
 
         internal void FillAll(List<Target> toFill)
