@@ -585,10 +585,14 @@ namespace Rentetor.ValleLia.TacticMap.UI
             this._trigger.Listen(this.OnPopupTriggerCallback, toggle);
 
             // On register, the current hover state is applied at once so a pointer already over
-            // the element is picked up.
+            // the element is picked up; on unregister the hovered rect is released.
             if (toggle == true)
             {
                 this.OnHover(this._isHovered.SafeGetValue(false));
+            }
+            else
+            {
+                this.OnHover(false);
             }
 
             // The popup character is always cleared on both register and unregister, so no popup
@@ -600,7 +604,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
 
         private void OnHover(bool toggle)
         {
-            if (this.Current == null)
+            if (toggle == true && this.Current == null)
             {
                 return;
             }

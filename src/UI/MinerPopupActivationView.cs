@@ -42,9 +42,11 @@ namespace Rentetor.ValleLia.TacticMap.UI
             _trigger.Listen(OnPopupTriggerCallback, toggle);
 
             // On enable, the current hover state is applied at once instead of waiting for the
-            // next change.
+            // next change; on disable the hovered rect is released.
             if (toggle)
             { OnHover(_isHovered.SafeGetValue(false)); }
+            else
+            { OnHover(false); }
 
             // Runs on both register and unregister, so the popup miner reference is always
             // scheduled to be cleared here.
@@ -57,7 +59,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
 
         private void OnHover(bool toggle)
         {
-            if (Current == null)
+            if (toggle && Current == null)
             { return; }
 
             // The hovered rect is registered as the popup anchor only while hovered, and

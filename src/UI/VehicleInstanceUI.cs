@@ -610,10 +610,13 @@ namespace Rentetor.ValleLia.TacticMap.UI
             _trigger.Listen(OnPopupTriggerCallback, toggle);
 
             // Both on register and on unregister a clearing pass is queued first, then on register
-            // the current hover state is applied at once instead of waiting for the next change.
+            // the current hover state is applied at once instead of waiting for the next change, and
+            // on unregister the hovered rect is released.
             OnPopupTrigger(toggle: false);
             if (toggle)
                 OnHover(_isHovered.SafeGetValue());
+            else
+                OnHover(false);
         }
 
         protected override void SetUp(VehicleInstance _)
@@ -622,7 +625,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
 
         private void OnHover(bool toggle)
         {
-            if (Current == null)
+            if (toggle && Current == null)
                 return;
 
             _popupRect.RegisterObject(_rect, toggle);
