@@ -62,7 +62,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 return false;
             }
             
-            int count = objective.GetValue(_enemiesToKillCount);
+            int count = objective.GetValue(_enemiesToKillCount) + RoomProfileOffset();
             
             CharacterSheet unit = GetUnit(context);
             Pick = unit;
