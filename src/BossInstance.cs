@@ -521,8 +521,8 @@ namespace Rentetor.ValleLia.TacticMap
                     {
                         // Missing nodes at the needed heights are created in the extend graph, so
                         // tall bodies can fill cells above the walkable surface.
-                        graph.TryGetOrCreateNodeAtElevation(graph.ExtendGraph, node, i, out Node baog);
-                        occupied.Add(baog);
+                        graph.TryGetOrCreateNodeAtElevation(graph.ExtendGraph, node, i, out Node occupiedNode);
+                        occupied.Add(occupiedNode);
                     }
                 }
             }

@@ -21,22 +21,22 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         {
             // The target and ability lists are pooled here and handed to the returned coroutine,
             // which frees them when it finishes; on the false path they are freed immediately.
-            var poll = PoolableList<CharacterInstance>.Pool();
-            attack.FillTargets(poll.List, TargetsContext.ETargetFilter.ActualOnly);
-            var ablList = PoolableList<Ability>.Pool();
-            attack.Attacker.FillUnitAndWeaponAbilities(ablList.List);
+            var targets = PoolableList<CharacterInstance>.Pool();
+            attack.FillTargets(targets.List, TargetsContext.ETargetFilter.ActualOnly);
+            var abilities = PoolableList<Ability>.Pool();
+            attack.Attacker.FillUnitAndWeaponAbilities(abilities.List);
 
             // Checking before building the coroutine lets the caller skip this processor when no
             // target or ability would get a modifier.
-            if (CanApply(attack, poll.List, ablList.List))
+            if (CanApply(attack, targets.List, abilities.List))
             {
-                postProcess = Apply(attack, poll, ablList);
+                postProcess = Apply(attack, targets, abilities);
                 return true;
             }
             else
             {
-                poll.Free();
-                ablList.Free();
+                targets.Free();
+                abilities.Free();
                 postProcess = null;
                 return false;
             }

@@ -636,11 +636,11 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         /// </summary>
         public static bool TryGetHitContainingNode(this DelayedHitsListValue delayedHits, Node target, out DelayedHit hit)
         {
-            foreach (var camp in delayedHits.Hits)
+            foreach (var delayedHit in delayedHits.Hits)
             {
-                if (camp.nodes.Contains(target))
+                if (delayedHit.nodes.Contains(target))
                 {
-                    hit = camp;
+                    hit = delayedHit;
                     return true;
                 }
             }
@@ -651,11 +651,11 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 
         public static bool TryGetHitWithPivot(this DelayedHitsListValue delayedHits, Node target, out DelayedHit hit)
         {
-            foreach (var camp in delayedHits.Hits)
+            foreach (var delayedHit in delayedHits.Hits)
             {
-                if (camp.pivot == target)
+                if (delayedHit.pivot == target)
                 {
-                    hit = camp;
+                    hit = delayedHit;
                     return true;
                 }
             }

@@ -68,7 +68,7 @@ namespace Rentetor.ValleLia.TacticMap.Characters {
         /// The argument is ignored. It only lets a struct constructor exist, since a
         /// default-constructed ExtraUnitsData has every list null.
         /// </summary>
-        public ExtraUnitsData(int foo) {
+        public ExtraUnitsData(int unused) {
             extraCoins = 0;
 
             rewinds = 0;

@@ -132,11 +132,11 @@ namespace Rentetor.ValleLia.TacticMap.Path
             return true;
         }
 
-        private Edge FindEdgeBetweenNodes(Node prev, Node nfj, List<Edge> processed)
+        private Edge FindEdgeBetweenNodes(Node prev, Node to, List<Edge> processed)
         {
             foreach (var edge in processed)
             {
-                if (edge.From == prev && edge.To == nfj) return edge;
+                if (edge.From == prev && edge.To == to) return edge;
             }
 
             return null;

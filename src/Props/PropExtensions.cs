@@ -132,23 +132,23 @@ namespace Rentetor.ValleLia.TacticMap.Props
 		/// </summary>
 		public static bool TryGetRoomTilemap(this Prop prop, out RoomTilemap propTilemap)
 		{
-			Tilemap pt = prop?.Tilemap;
-			Room tmr = prop?.Room.Safe<TacticMapRoom>()?.RoomInstance;
+			Tilemap tilemap = prop?.Tilemap;
+			Room room = prop?.Room.Safe<TacticMapRoom>()?.RoomInstance;
 
-			if (tmr.IsNull())
+			if (room.IsNull())
 			{
-				if (pt.IsNull())
+				if (tilemap.IsNull())
 				{
 					propTilemap = null;
 					return false;
 				}
 
-				return pt.TryGetComponent(out propTilemap);
+				return tilemap.TryGetComponent(out propTilemap);
 			}
 
-			foreach (RoomTilemap tmLayer in tmr.AllTilemaps)
+			foreach (RoomTilemap tmLayer in room.AllTilemaps)
 			{
-				if (pt == tmLayer.Tilemap)
+				if (tilemap == tmLayer.Tilemap)
 				{
 					propTilemap = tmLayer;
 					return true;

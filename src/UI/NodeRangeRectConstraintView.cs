@@ -167,13 +167,13 @@ namespace Rentetor.ValleLia.TacticMap.UI
         {
             var baseOffset = _offset;
             
-            foreach(var sopffset in _offsets)
+            foreach(var zoomOffset in _offsets)
             {
                 // Only the first entry whose zoom matches the current zoom adds its offset; with
                 // no match, only the base offset is used.
-                if (_zoom.IsNotNull() && _zoom.GetValue.Approximately(sopffset.zoom))
+                if (_zoom.IsNotNull() && _zoom.GetValue.Approximately(zoomOffset.zoom))
                 {
-                    baseOffset += sopffset.offset;
+                    baseOffset += zoomOffset.offset;
                     break;
                 }
             }
