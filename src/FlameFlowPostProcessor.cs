@@ -215,9 +215,9 @@ namespace Rentetor.ValleLia.TacticMap
                         // First() on an empty intersection is expected to give null here, which
                         // AddNotNullNoDuplicate then ignores; duplicates are skipped, so a node a
                         // unit already added is not triggered twice.
-                        Node flame = flames.Intersect(bossNodes).First();
+                        Node flameNode = flames.Intersect(bossNodes).First();
                         Node holyFireNode = holyFire.Intersect(bossNodes).First();
-                        targetNodes.AddNotNullNoDuplicate(flame);
+                        targetNodes.AddNotNullNoDuplicate(flameNode);
                         targetNodes.AddNotNullNoDuplicate(holyFireNode);
                     }
                 }

@@ -127,7 +127,7 @@ namespace Rentetor.ValleLia.TacticMap
         {
             // Statistics are recorded before the explosions, so the record does not depend on how
             // the mines resolve.
-            IsInAOE(path);
+            RecordMovedInMine(path);
 
             using (path.Graph.PoolPropModules(out List<LandMine> pLandMines))
             {
@@ -143,7 +143,7 @@ namespace Rentetor.ValleLia.TacticMap
         /// Records at most once per path, and only for an enemy special action that starts inside
         /// an electric mine's area.
         /// </summary>
-        private void IsInAOE(PathContext path)
+        private void RecordMovedInMine(PathContext path)
         {
             if (!path.SpecialAction || !path.Owner.IsEnemy())
             {
@@ -152,9 +152,9 @@ namespace Rentetor.ValleLia.TacticMap
 
             using (path.Graph.PoolPropModules(out List<ElectricMine> pElectrics))
             {
-                foreach (var landMine in pElectrics)
+                foreach (var electricMine in pElectrics)
                 {
-                    using (landMine.PoolAoeNodes(path.Graph, _aoeComputer, out var pAoeNodes))
+                    using (electricMine.PoolAoeNodes(path.Graph, _aoeComputer, out var pAoeNodes))
                     {
                         // Check AOE :
                         if (pAoeNodes.Contains(path.Origin))

@@ -3582,10 +3582,10 @@ namespace Rentetor.ValleLia.TacticMap
 			if (graph == null || builder == null || graph.TilemapGraph == null)
 				return;
 			using var pool = graph.PoolAllEntities(out var entities);
-			foreach (IEntity node in entities)
+			foreach (IEntity entity in entities)
 			{
-				if (node != null)
-					builder.AppendLine(node.Details());
+				if (entity != null)
+					builder.AppendLine(entity.Details());
 			}
 			
 		}

@@ -43,13 +43,13 @@ namespace Rentetor.ValleLia.TacticMap.Attack
         /// <summary>
         /// True as soon as any target under the filter matches the unit; false for an empty list.
         /// </summary>
-        public static bool HasTarget(this TargetsContext context, Rentetor.ValleLia.TacticMap.Props.Destructible unit, TargetsContext.ETargetFilter targetType)
+        public static bool HasTarget(this TargetsContext context, Rentetor.ValleLia.TacticMap.Props.Destructible destructible, TargetsContext.ETargetFilter targetType)
         {
             using (var list = context.GetPoolableTargetList(targetType))
             {
                 foreach (var target in list)
                 {
-                    if (target.Matches(unit))
+                    if (target.Matches(destructible))
                     {
                         return true;
                     }
@@ -250,9 +250,9 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             return Pool(attacker, origin, pivot, direction, nodes, default, weaponSheet);
         }
 
-        public static DelayedHit Pool(CharacterInstance attacker, Node origin, Node pivot, EDirection direction, List<Node> nodes, WeaponInstance weaponSheet)
+        public static DelayedHit Pool(CharacterInstance attacker, Node origin, Node pivot, EDirection direction, List<Node> nodes, WeaponInstance weapon)
         {
-            return Pool(attacker, origin, pivot, direction, nodes, default, weaponSheet?.Sheet);
+            return Pool(attacker, origin, pivot, direction, nodes, default, weapon?.Sheet);
         }
 
         public static DelayedHit Pool(CharacterInstance attacker, Node origin, Node pivot, EDirection direction, List<Node> nodes, Color color)

@@ -37,7 +37,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
         protected override void OnFallback(Prop fallbackProp)
         {
             // Passes this module to the fallback so ownership lasts after the prop is replaced.
-            if(fallbackProp.TryGetModule(out ExplorerCristal flame) == false || flame != this)
+            if(fallbackProp.TryGetModule(out ExplorerCristal cristal) == false || cristal != this)
             {
                 _prop.Fallback.AddModule(this);
             }

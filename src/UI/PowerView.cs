@@ -43,8 +43,8 @@ namespace Rentetor.ValleLia.TacticMap.UI
                 // Pip i is filled when power reaches i + 1, e.g. power 2 of max 4 fills the first
                 // two.
                 bool owned = power >= i + 1;
-                BoolTarget node = _pooler.Get();
-                node.SetValue(owned);
+                BoolTarget pip = _pooler.Get();
+                pip.SetValue(owned);
             }
         }
     }

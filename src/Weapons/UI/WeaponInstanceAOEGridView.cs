@@ -11,10 +11,10 @@ namespace Rentetor.ValleLia.TacticMap.Weapons.UI
         [SerializeField] private AoEPatronView _view;
 
 
-        protected override void SetUp(WeaponInstance sheet)
+        protected override void SetUp(WeaponInstance weapon)
         {
             // A null instance passes a null AoE to the view.
-            _view.Setup(sheet.Safe()?.Aoe);
+            _view.Setup(weapon.Safe()?.Aoe);
         }
     }
 }
