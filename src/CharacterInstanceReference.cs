@@ -9,15 +9,6 @@ using Rentetor.ValleLia.Weapons;
 
 namespace Rentetor.ValleLia.TacticMap
 {
-    /// <summary>
-    /// Project asset holding a list of character instances; all list behaviour comes from
-    /// ListValue.
-    /// </summary>
-    [CreateAssetMenu(fileName = "CharacterInstanceList", menuName = "ValleLia/TacticMap/Characters/CharacterInstanceList")]
-    public class CharacterInstanceList : ListValue<CharacterInstance>
-    {
-    }
-
     [CreateAssetMenu(fileName = "CharacterInstanceReference", menuName = "ValleLia/TacticMap/Characters/CharacterInstanceReference")]
     public class CharacterInstanceReference : Reference<CharacterInstance>
     {
