@@ -44,13 +44,12 @@ namespace TacticMap.Host
                 _speechBubblesLooked = true;
             }
 
-            var bubbles = _speechBubbles;
-            if (bubbles == null)
+            if (_speechBubbles == null)
             {
                 return;
             }
 
-            foreach (var line in bubbles.GetComponentsInChildren<TMP_Text>(true).Where(t => t.name == "Line"))
+            foreach (var line in _speechBubbles.GetComponentsInChildren<TMP_Text>(true).Where(t => t.name == "Line"))
             {
                 var text = line.gameObject.activeInHierarchy ? line.text ?? "" : "";
                 _linesShown.TryGetValue(line, out var shown);

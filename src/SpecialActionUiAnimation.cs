@@ -67,9 +67,7 @@ namespace Rentetor.ValleLia.TacticMap
 
         private IEnumerator Preview()
         {
-            WeaponSheet action = _weaponSheet;
-            CharacterInstance character = _selectedCharacter.Object;
-            yield return Play(character, action);
+            yield return Play(_selectedCharacter.Object, _weaponSheet);
         }
 
         private RectStorage PortraitRectStorage => _portraitRectStorage ??= new();

@@ -35,8 +35,7 @@ namespace Rentetor.ValleLia.TacticMap
 		{
 			var prevSize = prev.GetSize();
 			var nextSize = next.GetSize();
-			Vector2Int baseOffset = TilemapGraphComputer.GetOffset(prevSize, nextSize, direction);
-			return baseOffset;
+			return TilemapGraphComputer.GetOffset(prevSize, nextSize, direction);
 		}
 
 		public static BoundsInt Offset(this BoundsInt bounds, Grid grid, Vector3 offset)

@@ -101,8 +101,7 @@ namespace Rentetor.ValleLia.TacticMap.Cameras
                 return DisposableDummy.Instance;
             
             // Pooled scope, active until disposed.
-            var scope = OverrideLerpDurationScope.Pool(camera, lerpDuration);
-            return scope;
+            return OverrideLerpDurationScope.Pool(camera, lerpDuration);
         }
 
         /// <summary>
@@ -117,8 +116,7 @@ namespace Rentetor.ValleLia.TacticMap.Cameras
             if (zoomDuration <= 0)
                 return DisposableDummy.Instance;
 
-            var scope = OverrideZoomDurationScope.Pool(camera, zoomDuration);
-            return scope;
+            return OverrideZoomDurationScope.Pool(camera, zoomDuration);
         }
 
         #endregion

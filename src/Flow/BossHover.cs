@@ -167,9 +167,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
             
             Hits = Physics2D.GetRayIntersectionNonAlloc(ray, Raycasts, float.MaxValue, mask);
             
-            var hit = Hits > 0;
-            
-            return hit;
+            return Hits > 0;
         }
 
         private bool IsGameObjectRaycasted(GameObject go)
@@ -231,10 +229,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 return;
             }
             
-            {
-                var node = currentNode;
-                context.hoveredNodes.AddNotNullNoDuplicate(node);
-            }
+            context.hoveredNodes.AddNotNullNoDuplicate(currentNode);
         }
         
         private void TryHoverBoss(NodeSelectorContext context)

@@ -56,8 +56,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 CoroutineHelper.StartCoroutine(_camera.FocusPath(computedPath));
             }
 
-            IEnumerator routine = computedPath.Owner.SetPath(computedPath);
-            yield return routine;
+            yield return computedPath.Owner.SetPath(computedPath);
 
             yield return _postProcess.PostProcess(computedPath);
 

@@ -49,8 +49,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
                 // The camera focuses only on a snake that stayed out after trying to hide.
                 if (snake.SnakeIsOut)
                 {
-                    WaitForRentetorCoroutine focus = CoroutineHelper.StartCoroutine(_flow.Camera.FocusNode(snake.Origin));
-                    yield return focus;
+                    yield return CoroutineHelper.StartCoroutine(_flow.Camera.FocusNode(snake.Origin));
                 }
             }
             

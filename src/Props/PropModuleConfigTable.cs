@@ -553,8 +553,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
             var nodes = new List<Node>(10);
             FillCoveredNodes(tile, prop, graph, nodes);
             
-            var cover = new Cover(damageReduction, nodes);
-            return cover;
+            return new Cover(damageReduction, nodes);
         }
 
         /// <summary>
@@ -1007,9 +1006,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
 
         private int GetDestructibleElevation(MsTile tile)
         {
-            var elevation = GetObstacleElevation(tile);
-
-            return elevation;
+            return GetObstacleElevation(tile);
         }
 
         /// <summary>

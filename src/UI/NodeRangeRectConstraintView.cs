@@ -158,8 +158,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
             // Exactly one flag is true after each call.
             foreach(var pair in Targets)
             {
-                var tmpBool = pair.Key == relativePosition;
-                pair.Value.SafeSetValueIfChange(tmpBool);
+                pair.Value.SafeSetValueIfChange(pair.Key == relativePosition);
             }
         }
         

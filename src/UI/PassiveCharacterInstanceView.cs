@@ -48,7 +48,6 @@ namespace Rentetor.ValleLia.TacticMap.UI
         
         private AbilityContext GetAbilityContext(CharacterInstance unit, Ability ability)
         {
-            Ability actualAbility = ability;
             // Abilities outside any dependency chain keep the default chain type.
             EChainType type = default;
 
@@ -57,11 +56,11 @@ namespace Rentetor.ValleLia.TacticMap.UI
                 type = chain.ChainType;
             }
             
-            var abilityType = _descriptionsTable.GetTypeDescription(actualAbility);
+            var abilityType = _descriptionsTable.GetTypeDescription(ability);
             // Passive entries are always marked available and carry no requirement.
             return new AbilityContext
             {
-                ability = actualAbility,
+                ability = ability,
                 available = true,
                 requirement = null,
                 chainType = type,
