@@ -124,16 +124,16 @@ namespace Rentetor.ValleLia.TacticMap
 		public static Vector3 GetNextRoomOffset(Grid grid, Vector3 prevPos, Room prev, Room neighbour, EDirection direction)
 		{
 			var nextBounds = neighbour.GetBounds();
-			var nextLeft   = (Vector3) grid.CellToWorld(nextBounds.min);
-			var nextRight  = (Vector3) grid.CellToWorld(nextBounds.max);
+			var nextLeft   = grid.CellToWorld(nextBounds.min);
+			var nextRight  = grid.CellToWorld(nextBounds.max);
 			// This is the world position of the cell at min plus the full height, so it is the
 			// top-left corner of the bounds.
-			var nextTop    = (Vector3) grid.CellToWorld(nextBounds.min + (nextBounds.size.y) * Vector3Int.up);
+			var nextTop    = grid.CellToWorld(nextBounds.min + (nextBounds.size.y) * Vector3Int.up);
 
 			var prevBounds = prev.GetBounds();
-			var prevLeft   = (Vector3) grid.CellToWorld(prevBounds.min);
-			var prevRight  = (Vector3) grid.CellToWorld(prevBounds.max);
-			var prevTop    = (Vector3) grid.CellToWorld(prevBounds.min + (prevBounds.size.y) * Vector3Int.up);
+			var prevLeft   = grid.CellToWorld(prevBounds.min);
+			var prevRight  = grid.CellToWorld(prevBounds.max);
+			var prevTop    = grid.CellToWorld(prevBounds.min + (prevBounds.size.y) * Vector3Int.up);
 
 			Vector3 nextRoomPos = default;
 			switch (direction)

@@ -239,7 +239,7 @@ namespace Rentetor.ValleLia.TacticMap
             var firstBounds = _firstRoom.RoomInstance.GetBounds();
             // Camera target is the cell at the room's centre; for bounds at (0,0) with size (10,6)
             // that is cell (5,3).
-            var position = (Vector3Int)firstBounds.position + firstBounds.size / 2;
+            var position = firstBounds.position + firstBounds.size / 2;
             var finalPosition = _grid.GetCellCenterWorld(position).SetZ(_camera.transform.position.z);
             _camera.FocusImmediate(finalPosition);
             // Shown fully opaque at once instead of fading in like later rooms.
@@ -870,7 +870,7 @@ namespace Rentetor.ValleLia.TacticMap
             // direction, added to latest's own offset, so offsets add up along the chain.
             var latestSize = latest.RoomInstance.GetSize();
             var offset = TilemapGraphComputer.GetOffset(latestSize, direction);
-            var boundsOffset = (Vector3Int) (latest.BoundsOffset + new Vector3Int(offset.x, offset.y));
+            var boundsOffset = latest.BoundsOffset + new Vector3Int(offset.x, offset.y);
             room.SetBoundsOffset(boundsOffset);
 
             // One frame passes between setting the offset and connecting the graph so the room is

@@ -29,7 +29,7 @@ namespace Rentetor.ValleLia.TacticMap.Adrenaline
 
 
             // Only killed targets count; targets that are hit but survive give nothing.
-            var count = (int)attack.TargetsContext.GetTargetsCount(Rentetor.ValleLia.TacticMap.Attack.TargetsContext.ETargetFilter.KilledCharactersOnly);
+            var count = attack.TargetsContext.GetTargetsCount(Rentetor.ValleLia.TacticMap.Attack.TargetsContext.ETargetFilter.KilledCharactersOnly);
             context.Add(attack.Attacker, count);
         }
 

@@ -26,7 +26,7 @@ namespace Rentetor.ValleLia.TacticMap.Adrenaline
             }
 
 
-            var count = (int)attack.TargetsContext.GetTargetsCount(Rentetor.ValleLia.TacticMap.Attack.TargetsContext.ETargetFilter.KilledCharactersOnly);
+            var count = attack.TargetsContext.GetTargetsCount(Rentetor.ValleLia.TacticMap.Attack.TargetsContext.ETargetFilter.KilledCharactersOnly);
             // Example: 2 kills with a factor of 3 give 6.
             context.Add(attack.Attacker, count * TotalBonusFactor);
         }
