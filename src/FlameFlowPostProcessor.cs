@@ -316,7 +316,7 @@ namespace Rentetor.ValleLia.TacticMap
                 yield return instance.LoadSprite(spriteRef);
                 // Drawn 5 sorting orders above the node's base, so for a base of 10 it sits at 15,
                 // over the ground.
-                instance.SpriteRenderer.SetSorting(sortingLayer, sortingOrder + 5);
+                instance.SpriteRenderer.SetSorting(sortingLayer, sortingOrder + FlamePostProcessor.SORTINGOFFSETBURNTGROUND);
                 instance.SpriteRenderer.SetAlpha(0f);
                 yield return instance.SpriteRenderer.LerpAlpha(1f, duration);
             }

@@ -359,7 +359,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
             using var simulAttackPool = factory.CreateAttack(graph, playerUnit, playerUnit.CurrentNode, playerUnit.CurrentNode);
             AttackRangeContext range = simulAttackPool.RangeContext;
 
-			float maxScore = -1000;
+			float maxScore = LOWESTSCORE;
 			attack = null;
 
 			foreach (Node node in range.Nodes)
@@ -382,7 +382,7 @@ namespace Rentetor.ValleLia.TacticMap.Attack
 				else
 					simulatedAttack.Dispose();
 			}
-			return maxScore > -1000;
+			return maxScore > LOWESTSCORE;
 		}
 		#endregion
 
