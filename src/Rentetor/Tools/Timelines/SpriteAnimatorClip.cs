@@ -20,7 +20,7 @@ namespace Rentetor.Tools.Timelines
 		[SerializeField] private string _tableID = "";
 		
 		/// <summary>
-		/// Identifier of asset that client should request with AddressableAssetManager to retrieve CharacterAnimationTable.
+		/// Identifier of asset that client should request with Addressables to retrieve CharacterAnimationsTable.
 		/// </summary>
 		public string TableID
 		{
