@@ -4,9 +4,9 @@ using Xunit;
 namespace TacticMap.Tests
 {
     /// <summary>
-    /// Jobs that rest on the mends of step 16, played through the host.
+    /// A unit's hover overlay, played through the host.
     /// </summary>
-    public class MendTests
+    public class HoverTests
     {
         [Fact]
         public void PointingAtAUnitShowsItsHoverOverlayUntilThePointerLeavesIt()
