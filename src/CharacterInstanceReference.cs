@@ -1,11 +1,5 @@
 using Rentetor.Tools.References;
-using Rentetor.Tools;
-using Sirenix.OdinInspector;
 using UnityEngine;
-using Values;
-using DTTools;
-using UnityEngine.Tilemaps;
-using Rentetor.ValleLia.Weapons;
 
 namespace Rentetor.ValleLia.TacticMap
 {
