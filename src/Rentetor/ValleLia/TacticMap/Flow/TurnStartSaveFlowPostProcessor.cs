@@ -97,7 +97,8 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         /// vehicles before the units that may sit in them, the squad, its assists, the enemies, the props (fallbacks
         /// first; those made in play get their tiles back), the prisoners, the miners, the boss and its hit points, the
         /// reinforcements, the tracked data (keeping the rewinds used), ability uses and provocations, then unblocks
-        /// the view (the rooms' rebuild blocked it) and makes the player's units selectable again. Nothing happens before the first save.
+        /// the view (the rooms' rebuild blocked it) and makes the player's units selectable again. Nothing happens before
+        /// the first save.
         /// </summary>
         public IEnumerator Restore()
         {
