@@ -18,7 +18,7 @@ namespace Rentetor.ValleLia.TacticMap.Adrenaline
         
 
         /// <summary>
-        /// Adds one point per killed target, without multiplying by _bonusPerKill.
+        /// Adds _bonusPerKill points per killed target.
         /// </summary>
         protected override void Compute(AdrenalineContext context, AttackContext attack)
         {
@@ -30,7 +30,7 @@ namespace Rentetor.ValleLia.TacticMap.Adrenaline
 
             // Only killed targets count; targets that are hit but survive give nothing.
             var count = attack.TargetsContext.GetTargetsCount(Rentetor.ValleLia.TacticMap.Attack.TargetsContext.ETargetFilter.KilledCharactersOnly);
-            context.Add(attack.Attacker, count);
+            context.Add(attack.Attacker, count * TotalBonusFactor);
         }
 
         protected override void Compute(AdrenalineContext context, PathContext path)
