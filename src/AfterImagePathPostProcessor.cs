@@ -114,20 +114,21 @@ namespace Rentetor.ValleLia.TacticMap
 			
 			
 			CharacterMissionConfig afterImageConfig = _assist.afterImage;
+			bool magnify = false;
 			if (invoker.HasAbility(_assist.flash))
 			{
 				afterImageConfig = _assist.afterImageFlash;
-				if (invoker.HasAbility(_magnify.ability))
-				{
-					// This edits the serialized config asset's weapon list in place, so the change
-					// persists across spawns.
-					afterImageConfig.weapons.Clear();
-					afterImageConfig.weapons.Add(_magnify.aoeWeapon);
-				}
+				magnify = invoker.HasAbility(_magnify.ability);
 			}
 			
 			using var agent = PoolableWrapper<CharacterInstance>.Pool();
 			using var config = _bonuses.PoolConfig(invoker, afterImageConfig);
+			if (magnify)
+			{
+				// The pooled copy's weapons are replaced, so the config asset keeps its own.
+				config.weapons.Clear();
+				config.weapons.Add(_magnify.aoeWeapon);
+			}
 			// Adding the status with false appears to remove the after-image status from the
 			// invoker; it happens before the spawn.
 			if (removeAfterImageStatus)
