@@ -201,9 +201,12 @@ namespace Rentetor.Tools.Timelines
 			} 
 		}
 
+		/// <summary>
+		/// Each sprite shows for _frameDuration seconds, rounded to whole ticks (one at least).
+		/// </summary>
 		private int GetCurrentFrame(Playable playable)
 		{
-			return DTT.Utils.Tick.CurrentFrame - FrameAtStart;
+			return (DTT.Utils.Tick.CurrentFrame - FrameAtStart) / Mathf.Max(1, Mathf.RoundToInt(_frameDuration / Tick.FrameDuration));
 		}
 	}
 
