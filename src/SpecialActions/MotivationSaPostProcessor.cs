@@ -26,9 +26,9 @@ namespace Rentetor.ValleLia.TacticMap.SpecialActions
         private IEnumerator PostProcess(SAContext context)
         {
             yield return CharacterFeedback.FeedbackStatus(_feedback, context.user, _motivation);
-            // The status is added again while the unit already has it, and the adrenaline gained
-            // equals the action's cost; for example, a cost of 2 gives 2.
-            context.user.AddStatus(_motivation);
+            // The status is consumed, and the adrenaline gained equals the action's cost; for
+            // example, a cost of 2 gives 2.
+            context.user.AddStatus(_motivation, false);
             yield return _applyAdrenaline.AddAdrenalineFeedback(context.user, context.cost, context.ability);
         }
     }
