@@ -187,17 +187,12 @@ namespace Rentetor.ValleLia.TacticMap.Weapons
                 {
                     int ammo = unit.GetWeaponValue(_magazineSize, weapon);
                     int maxAmmo = unit.GetWeaponValue(_maxAmo, weapon);
-                    // Zero or negative max ammo marks infinite reserve, so only the magazine is
-                    // filled. Otherwise the magazine gets the full max: with magazine 6 and max
-                    // 30, Reload(30, 30).
+                    // Zero or negative max ammo marks infinite reserve. Each magazine adds its
+                    // size, up to the max: with magazine 6 and max 30, Reload(6, 30).
                     if (maxAmmo <= 0)
                     {
                         // Infinite total ammo
                         maxAmmo = int.MaxValue;
-                    }
-                    else
-                    {
-                        ammo = maxAmmo;
                     }
                     weapon.Reload(ammo, maxAmmo);
                 }

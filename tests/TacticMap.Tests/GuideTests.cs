@@ -147,6 +147,22 @@ namespace TacticMap.Tests
             Assert.Empty(game.Faults);
         }
 
+        /// <summary>The host's rifles hold 10 of 30 rounds; a refill is one magazine of 10.</summary>
+        [Fact]
+        public void AdminAmmoRefillAddsOneMagazineNotTheWholeReserve()
+        {
+            using var game = new Game("--guide");
+            game.Deploy();
+            OpenAdmin(game, true);
+            var rifle = game.Player("Ranger").EquippedWeapon;
+            Assert.Equal(10, rifle.CurrentAmmo);
+
+            game.Do("gui Ammo");
+
+            Assert.Equal(20, rifle.CurrentAmmo);
+            Assert.Empty(game.Faults);
+        }
+
         #endregion
     }
 }
