@@ -682,9 +682,8 @@ namespace Rentetor.ValleLia.TacticMap
         public IEnumerator PlayHit(EDirection direction, string attackerWeapon)
         {
             CallUpdateCallback();
-            // The returned enumerator is not iterated, so any override's yielded steps do not run
-            // here.
-            OnPlayHit(direction);
+            // The hit reaction runs alongside the hit, as a vehicle runs its occupant's.
+            CoroutineHelper.StartCoroutine(OnPlayHit(direction));
             yield return AttackModule.PlayHit(direction, attackerWeapon);
         }
 
