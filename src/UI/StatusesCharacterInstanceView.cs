@@ -20,6 +20,7 @@ namespace Rentetor.ValleLia.TacticMap.UI
             {
                 _list.Clear();
                 _hasAnyStatus.SafeSetValueIfChange(false);
+                _controller.Safe()?.OverrideItems(_list.GetValue);
                 return;
             }
         
