@@ -9,7 +9,7 @@ namespace Rentetor.ValleLia.TacticMap.Props
     {
         public int DurationInTurns { get; private set; }
         public int TurnsCount { get; private set; }
-        public NanitesCloudData Data { get; private set; } = default;
+        public NanitesCloudData Data => new NanitesCloudData { durationInTurns = DurationInTurns, turnsCount = TurnsCount };
         public NanitesCloudInstance Instance { get; set; } = null;
 
         public NanitesCloud(int duration)
@@ -48,7 +48,8 @@ namespace Rentetor.ValleLia.TacticMap.Props
         }
         public void Restore(NanitesCloudData data)
         {
-            Data = data;
+            DurationInTurns = data.durationInTurns;
+            TurnsCount = data.turnsCount;
             Instance.RevealImmediate();
         }
 
