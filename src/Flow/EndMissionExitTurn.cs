@@ -8,7 +8,7 @@ namespace Rentetor.ValleLia.TacticMap.Flow
         [SerializeField] private MissionObjectiveEvaluator _evaluator;
 
         /// <summary>
-        /// Fires as soon as the mission has any outcome other than None.
+        /// Fires as soon as the mission has any outcome other than OnGoing.
         /// </summary>
         protected override bool TryAutomaticActivation()
         {
